@@ -1,0 +1,37 @@
+using TruckManagerPlugin.Common.Model;
+using PRIRORIO.Plugins.Truck.Core;
+namespace PRIRORIO.Plugins.Truck
+{
+    /// <summary>
+    /// UI model that keeps the loaded device state in its own fields and pending edits in
+    /// ModifyData, so change detection compares the two.
+    /// </summary>
+    public class MainModelForUi : MainModel
+    {
+        private MainModelForUi _modifyData;
+        public MainModelForUi ModifyData
+        {
+            get { return _modifyData; }
+            set
+            {
+                _modifyData = value;
+            }
+        }
+        public bool IsRefresh { get; set; }
+
+        /// <summary>
+        /// Copies only the fields the panel edits; ModifyData and IsRefresh stay untouched.
+        /// </summary>
+        public void CopyValueFromMainModel(MainModel model)
+        {
+            OnLine = model.OnLine;            
+            ClipDestinationPage = model.ClipDestinationPage;
+            ClipDestinationBank = model.ClipDestinationBank;
+            PlaylistDestinationPage = model.PlaylistDestinationPage;
+            AttachServerId = model.AttachServerId;
+            AttachRemoteId = model.AttachRemoteId;
+            AttachServerIp = model.AttachServerIp;
+            AttachServerName = model.AttachServerName;
+        }
+    }   
+}
