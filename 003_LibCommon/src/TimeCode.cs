@@ -241,16 +241,12 @@ namespace Lib.Common
             return ToString(true);
         }
 
-        /// <summary>
-        /// The year is left out. The third slot holds the hour and the time string after it holds
-        /// the hour again, so 10:05 on 3 May reads "05-03 10 10:05:00:00".
-        /// </summary>
         private string ToString(bool hasParity)
         {
             string str = string.Format("{0}-{1}-{2} {3}",
+                                       Year.ToString("D4", NumberFormatInfo.InvariantInfo),
                                        Month.ToString("D2", NumberFormatInfo.InvariantInfo),
                                        Day.ToString("D2", NumberFormatInfo.InvariantInfo),
-                                       Hour.ToString("D2", NumberFormatInfo.InvariantInfo),
                                        ToStringWithoutDateMax24Hour(hasParity));
             return str;
         }

@@ -5,7 +5,7 @@ using Lib.Base;
 namespace Lib.Common
 {
     /// <summary>
-    /// Keeps a clock in step with a server by storing the local-minus-server offset once, then
+    /// Keeps a clock in step with a server by storing the server-minus-local offset once, then
     /// deriving server time from the local clock on every tick and read.
     /// </summary>
     public sealed class TimeSync : IDisposable
@@ -31,10 +31,7 @@ namespace Lib.Common
 
         public void SyncTime(DateTime dateTime)
         {
-            // Stored as local minus server, and read back with Add, so the value raised is local
-            // plus that offset, not server time: local 10:00:05 and server 10:00:00 give an offset
-            // of 5 s and a reported 10:00:10.
-            _offetTs = DateTime.Now - dateTime;
+            _offetTs = dateTime - DateTime.Now;
             // Stop then Start restarts the one-second interval, so the first tick after a sync
             // comes a full second later.
             _timer.Stop();

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
-using ICSharpCode.SharpZipLib.Checksums;
+using ICSharpCode.SharpZipLib.Checksum;
 using ICSharpCode.SharpZipLib.Zip;
 
 namespace Lib.Common {
@@ -41,7 +41,7 @@ namespace Lib.Common {
 
       if (srcFiles != null) {
         foreach (string srcFile in srcFiles) {
-          CreateZipFile(srcFile, crc, zipStream, @"\");
+          CreateZipFile(srcFile, crc, zipStream, srcFile);
         }
       }
 
@@ -98,7 +98,7 @@ namespace Lib.Common {
 
       var buffer = new byte[fileStream.Length];
       fileStream.Read(buffer, 0, buffer.Length);
-      string tempFile = file.Substring(staticFile.LastIndexOf("\\") + 1);
+      string tempFile = file.Substring(staticFile.LastIndexOf(Path.DirectorySeparatorChar) + 1);
 
       var entry = new ZipEntry(tempFile);
       // Stamped with the time of zipping, not the file's own time.

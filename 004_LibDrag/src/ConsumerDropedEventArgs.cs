@@ -10,7 +10,7 @@ namespace Lib.Drag
         where TSourceObject : class
     {
         /// <summary>
-        /// The element under the drop that the consumer resolved.
+        /// The dragged object: the provider's SourceObject, or the dropped files or text.
         /// </summary>
         public TSourceObject SourceObject { get; private set; }
         public IDataProvider DataProvider { get; private set; }

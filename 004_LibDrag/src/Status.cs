@@ -1,0 +1,12 @@
+namespace Lib.Drag
+{
+    /// <summary>
+    /// Drag phase kept by StatusManager.
+    /// </summary>
+    public enum Status
+    {
+        Idle,
+        ChangingOrder,
+        ChangingOrderByInsert,
+    }
+}
