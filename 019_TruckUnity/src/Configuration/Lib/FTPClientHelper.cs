@@ -4,13 +4,12 @@ using System.Collections;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Net.FtpClient;
+using FluentFTP;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
 using Lib.Base;
 using Truck.Model.Configuration;
-using Truck.Plugin.Contract;
 using Truck.Unity.Configuration.Lib.Exceptions;
 
 namespace Truck.Unity.Configuration.Lib
