@@ -237,7 +237,7 @@ namespace Truck.Controls.Configuration
                 // Manual association is offered while any device is offline. Auto association also
                 // requires an offline device that did not come from discovery.
                 ManualAssociateButtonVisibility = DataCache.Instance.GetSelectsCacheData().Any(item => !item.IsOnline) ? Visibility.Visible : Visibility.Collapsed;
-                AutoAssociateButtonVisibility = DataCache.Instance.GetSelectsCacheData().Any(item => !item.IsOnline && item.DeviceSourceType != DeviceSourceType.Online) ? Visibility.Visible : Visibility.Collapsed;
+                AutoAssociateButtonVisibility = DataCache.Instance.GetSelectsCacheData().Any(item => !item.IsOnline && item.DeviceSourceType != DeviceSourceType.Discovery) ? Visibility.Visible : Visibility.Collapsed;
             };
 
 
@@ -829,7 +829,7 @@ namespace Truck.Controls.Configuration
                  {
                      GetWidgetViewModelBase(offlineData).Associate(onlineData);
                      ManualAssociateButtonVisibility = DataCache.Instance.GetSelectsCacheData().Any(item => !item.IsOnline) ? Visibility.Visible : Visibility.Collapsed;
-                     AutoAssociateButtonVisibility = DataCache.Instance.GetSelectsCacheData().Any(item => !item.IsOnline && item.DeviceSourceType != DeviceSourceType.Online) ? Visibility.Visible : Visibility.Collapsed;
+                     AutoAssociateButtonVisibility = DataCache.Instance.GetSelectsCacheData().Any(item => !item.IsOnline && item.DeviceSourceType != DeviceSourceType.Discovery) ? Visibility.Visible : Visibility.Collapsed;
                  }
                  catch (Exception e)
                  {
@@ -853,7 +853,7 @@ namespace Truck.Controls.Configuration
                         GetWidgetViewModelBase(item.OfflineData).Associate(item.OnlineData, () =>
                         {
                             ManualAssociateButtonVisibility = DataCache.Instance.GetSelectsCacheData().Any(d => !d.IsOnline) ? Visibility.Visible : Visibility.Collapsed;
-                            AutoAssociateButtonVisibility = DataCache.Instance.GetSelectsCacheData().Any(d => !d.IsOnline && d.DeviceSourceType != DeviceSourceType.Online) ? Visibility.Visible : Visibility.Collapsed;
+                            AutoAssociateButtonVisibility = DataCache.Instance.GetSelectsCacheData().Any(d => !d.IsOnline && d.DeviceSourceType != DeviceSourceType.Discovery) ? Visibility.Visible : Visibility.Collapsed;
                         });
                     }
                     catch (Exception ex)
@@ -970,7 +970,7 @@ namespace Truck.Controls.Configuration
                     {
                         IsBusy = isBusy;
                         ManualAssociateButtonVisibility = DataCache.Instance.GetSelectsCacheData().Any(item => !item.IsOnline) ? Visibility.Visible : Visibility.Collapsed;
-                        AutoAssociateButtonVisibility = DataCache.Instance.GetSelectsCacheData().Any(item => !item.IsOnline && item.DeviceSourceType != DeviceSourceType.Online) ? Visibility.Visible : Visibility.Collapsed;
+                        AutoAssociateButtonVisibility = DataCache.Instance.GetSelectsCacheData().Any(item => !item.IsOnline && item.DeviceSourceType != DeviceSourceType.Discovery) ? Visibility.Visible : Visibility.Collapsed;
                         if (!IsBusy)
                         {
                             TruckErrorMessageUnity.Instance.StopReceiveMsg(10000);
@@ -996,7 +996,7 @@ namespace Truck.Controls.Configuration
                 // A confirmation is asked only when at least one CCDP device with a loaded remote
                 // plugin reports a pending clear request.
                 if (DataCache.Instance.CloneSelectDatas(true)
-                .Where(d => d.CustomDeviceType == DeviceType.CcdpDevice && d.Products.Any(p => p.Plugin != null && p.Plugin.RemotePlugin != null))
+                .Where(d => d.CustomDeviceType == DeviceType.XT && d.Products.Any(p => p.Plugin != null && p.Plugin.RemotePlugin != null))
                 .Select(xtDevice => xtDevice.Products[0].Plugin.RemotePlugin.GetParameterValue("/status/disks/video/clearrequest").ToBoolean())
                 .Any(clearDiskActivatedParameterValue => clearDiskActivatedParameterValue))
                     if (!MessageBoxManager.ShowWarning("Clear disks will be performed on the multicam devices. Are you sure you want to continue?", MessageBoxButton.YesNo))
@@ -1152,7 +1152,7 @@ namespace Truck.Controls.Configuration
                     return;
                 }
 
-                foreach (var device in DataCache.Instance.GetSelectsCacheData().Where(d => d.CustomDeviceType == DeviceType.CcdpDevice))
+                foreach (var device in DataCache.Instance.GetSelectsCacheData().Where(d => d.CustomDeviceType == DeviceType.XT))
                 {
                     // One queued upload per CCDP device at background priority. The dialog closes
                     // first, and each device reports its own result message.
@@ -1361,7 +1361,7 @@ namespace Truck.Controls.Configuration
         {
             // Returns an empty name for devices that are not CCDP, or that have no products.
             // Otherwise it reads the name from the first product's plugin.
-            if (device.CustomDeviceType != DeviceType.CcdpDevice || device.Products == null || device.Products.Count == 0)
+            if (device.CustomDeviceType != DeviceType.XT || device.Products == null || device.Products.Count == 0)
                 return string.Empty;
 
             return device.Products[0].Plugin.RemotePlugin.GetParameterValue("/network/sdti/name");
@@ -1729,12 +1729,12 @@ namespace Truck.Controls.Configuration
                     Thread.Sleep(200);
                     // Entries loaded from a config file, and entries that already came from
                     // discovery, are only counted here. Their state is not probed in this branch.
-                    if (data.IsLoadConfigData || data.DeviceSourceType == DeviceSourceType.Online)
+                    if (data.IsLoadConfigData || data.DeviceSourceType == DeviceSourceType.Discovery)
                     {
                         count[0]++;
                         continue;
                     }
-                    if (data.DeviceSourceType == DeviceSourceType.Offline)
+                    if (data.DeviceSourceType == DeviceSourceType.Manual)
                     {
                         // The first host NIC that answers a ping within 1000 ms is used. If none
                         // answers, the device is counted at once and refreshed, which marks it
@@ -1812,7 +1812,7 @@ namespace Truck.Controls.Configuration
                 }
 
                 ManualAssociateButtonVisibility = DataCache.Instance.GetSelectsCacheData().Any(item => !item.IsOnline) ? Visibility.Visible : Visibility.Collapsed;
-                AutoAssociateButtonVisibility = DataCache.Instance.GetSelectsCacheData().Any(item => !item.IsOnline && item.DeviceSourceType != DeviceSourceType.Online) ? Visibility.Visible : Visibility.Collapsed;
+                AutoAssociateButtonVisibility = DataCache.Instance.GetSelectsCacheData().Any(item => !item.IsOnline && item.DeviceSourceType != DeviceSourceType.Discovery) ? Visibility.Visible : Visibility.Collapsed;
                 DataModifyCache.Instance.RefreshModifyData(dataInfo);
                 Logger.Info("KeepAlive.log", "[MonitorDevice]end RefreshDeviceOnline." + dataInfo.HostName);
             }
@@ -1862,7 +1862,7 @@ namespace Truck.Controls.Configuration
                         // guid.
                         userControl.Tag = data;
                         ManualAssociateButtonVisibility = DataCache.Instance.GetSelectsCacheData().Any(item => !item.IsOnline) ? Visibility.Visible : Visibility.Collapsed;
-                        AutoAssociateButtonVisibility = DataCache.Instance.GetSelectsCacheData().Any(item => !item.IsOnline && item.DeviceSourceType != DeviceSourceType.Online) ? Visibility.Visible : Visibility.Collapsed;
+                        AutoAssociateButtonVisibility = DataCache.Instance.GetSelectsCacheData().Any(item => !item.IsOnline && item.DeviceSourceType != DeviceSourceType.Discovery) ? Visibility.Visible : Visibility.Collapsed;
                     };
                     // Each widget reports error changes here; the handler feeds the Apply All
                     // enabled state.

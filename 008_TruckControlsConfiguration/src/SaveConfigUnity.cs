@@ -454,7 +454,7 @@ namespace Truck.Controls.Configuration
 
                         data.IsOnline = false;
                         data.IsLoadConfigData = true;
-                        data.InintRightPanelType = InintRightPanelType.ConfigData;
+                        data.InintRightPanelType = InintRightPanelType.NewConfiguration;
                         //将配置文件中配置的productVersion修改为本地
                         data.Products.ForEach(item =>
                         {
@@ -533,7 +533,7 @@ namespace Truck.Controls.Configuration
 
                         data.IsOnline = false;
                         data.IsLoadConfigData = true;
-                        data.InintRightPanelType = InintRightPanelType.ConfigData;
+                        data.InintRightPanelType = InintRightPanelType.NewConfiguration;
                         data.Products.ForEach(item =>
                         {
                             // Products other than the requested one keep their saved version.
@@ -696,7 +696,7 @@ namespace Truck.Controls.Configuration
                 {
                     try
                     {
-                        common.InintRightPanelType = InintRightPanelType.ConfigData;
+                        common.InintRightPanelType = InintRightPanelType.NewConfiguration;
                         (data.ViewPanel.DataContext as RightPanelViewModelBase)?.InitData(common);
 
                     }

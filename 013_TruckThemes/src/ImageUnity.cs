@@ -81,7 +81,7 @@ namespace Truck.Themes
 
                 // Media carousels are cached under their device family, while the FTP path below
                 // still uses the device type.
-                var imagePath = Path.Combine(path, string.Format("{0}.png", data.CustomDeviceType == DeviceType.MediaCarousel ? data.DeviceFamily : data.DeviceType));
+                var imagePath = Path.Combine(path, string.Format("{0}.png", data.CustomDeviceType == DeviceType.MPC ? data.DeviceFamily : data.DeviceType));
 
                 // the resource has been existed on local
                 if (FileUnity.Exists(imagePath) && !FileUnity.FileSizeIsZero(imagePath))

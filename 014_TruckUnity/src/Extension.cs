@@ -235,7 +235,7 @@ namespace Truck.Unity
         /// Failures are logged and reported as false instead of being thrown; an existing zip file
         /// with the same name causes a failure.
         /// </summary>
-        public static bool ZipFile(string sourceDirectory, string zipFileName)
+        public static bool ZipFile(this string sourceDirectory, string zipFileName)
         {
             try
             {
@@ -253,7 +253,7 @@ namespace Truck.Unity
         /// Extraction fails, and returns false, if a file in the archive already exists in the
         /// target directory.
         /// </summary>
-        public static bool UnZipFile(string zipFileName, string targetDirectory)
+        public static bool UnZipFile(this string zipFileName, string targetDirectory)
         {
             try
             {

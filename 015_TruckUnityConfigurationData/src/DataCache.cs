@@ -40,7 +40,7 @@ namespace Truck.Unity.Configuration.Data
         public void AddCacheData(CommonData dataInfo)
         {
             // This reset happens even when the device is already cached and the add is skipped.
-            dataInfo.InintRightPanelType = InintRightPanelType.NoSelect;
+            dataInfo.InintRightPanelType = InintRightPanelType.None;
 
             // A duplicate DeviceGuid is ignored and raises no add event.
             if (IsOnlyDiscCached(dataInfo.DeviceGuid))
@@ -271,8 +271,8 @@ namespace Truck.Unity.Configuration.Data
                 );
             foreach (CommonData t in tempList)
             {
-                // Entries marked Selected stay in the discovered list even when they are offline.
-                if (t.DeviceSourceType != DeviceSourceType.Selected)
+                // Entries marked Manual stay in the discovered list even when they are offline.
+                if (t.DeviceSourceType != DeviceSourceType.Manual)
                 {
                     if (_syncList.Contains(t))
                     {

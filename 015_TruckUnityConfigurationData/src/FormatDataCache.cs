@@ -71,6 +71,10 @@ namespace Truck.Unity.Configuration.Data
         {
             try
             {
+                // The copy shipped beside the program is installed on first use, as
+                // FileUnity.PluginWorkingPath does for StyleConfig.xml.
+                if (!File.Exists(_firstLevelXmlFilePath))
+                    File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "XML", "FirstLevelConfigurationValues.xml"), _firstLevelXmlFilePath);
                 XmlDocument doc = new XmlDocument();
                 doc.Load(_firstLevelXmlFilePath);
 

@@ -29,6 +29,10 @@ namespace Truck.Unity.Configuration.Data
             // Loads at most once; later calls keep the in-memory copy, so edits to the file after
             // the first load are not picked up.
             if (_data != null) return;
+            // The copy shipped beside the program is installed on first use, as
+            // FileUnity.PluginWorkingPath does for StyleConfig.xml.
+            if (!File.Exists(xmlfile))
+                File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Wizard", "TORBETORSoftware.xml"), xmlfile);
             // A missing or unreadable file throws here and leaves _data null, so the next GetData
             // call tries the load again.
             var xmlConfig = File.ReadAllText(xmlfile);

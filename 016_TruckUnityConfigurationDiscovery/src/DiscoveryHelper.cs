@@ -24,7 +24,7 @@ namespace Truck.Unity.Configuration.Discovery
             var device = SoftwareCache.Instance.GetData().Devices.DevicesList.FirstOrDefault(item => item.DeviceFamily.Equals(deviceDto.Host.DeviceFamily));
             if (device == null)
             {
-                deviceType = DeviceType.Unknown.ToString();
+                deviceType = DeviceType.PC.ToString();
                 deviceModel = "Unknown device";
                 deviceFamily = "Computer";
                 SoftwareCache.Instance.AddDevice(deviceModel, deviceType, deviceFamily, "Windows PC", "1.0.0.0");
@@ -350,11 +350,11 @@ namespace Truck.Unity.Configuration.Discovery
             };
 
             UpdateDeviceFamily(deviceDto.Host.DeviceFamily, commonData);
-            // "Mini PC" is forced to LeDrone after the cache lookup, which overrides any type set
+            // "Mini PC" is forced to MPC after the cache lookup, which overrides any type set
             // from the cache.
             if (deviceDto.Host.DeviceFamily == "Mini PC")
             {
-                commonData.CustomDeviceType = DeviceType.LeDrone;
+                commonData.CustomDeviceType = DeviceType.MPC;
             }
             commonData.IsHostNameReadOnly = deviceDto.Host.IsHostNameReadOnly;
             commonData.RebootRequiredForIPConfigChange = deviceDto.Host.RebootRequiredForIPConfigChange;

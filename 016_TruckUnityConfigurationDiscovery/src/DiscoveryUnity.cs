@@ -165,8 +165,7 @@ namespace Truck.Unity.Configuration.Discovery
                 command.DeviceId = guid;
                 command.ExpectNicDtos = nicDtos;
                 command.RefreshAction = dataAction;
-                // The retry action receives the command's NicDtos, not nicDtos, and NicDtos is
-                // never assigned here.
+                command.NicDtos = new List<DiscoveryHostNicDto>(nicDtos);
                 command.RetryAction = ips =>
                 {
                     Logger.Info("TruckManager.log", "re-ChangeClientsIPConfigurations Start");
@@ -201,8 +200,7 @@ namespace Truck.Unity.Configuration.Discovery
                 command.DeviceGuid = guid;
                 command.HostName = hostName;
                 command.RefreshAction = dataAction;
-                // The command never stores macAddress, so what the retry receives depends on the
-                // command's own code.
+                command.MacAddress = macAddress;
                 command.RetryAction = (name, mac)
                     =>
                     {
@@ -334,7 +332,7 @@ namespace Truck.Unity.Configuration.Discovery
             try
             {
                 DiscoveryApi = new Torbetor.Discovery.Server.DiscoveryServer(@"C:\TORBETORLogs\Truck Manager\DiscoveryLib.log",
-            Torbetor.Discovery.Server.LogLevel.Information);
+            Torbetor.Discovery.Server.LogLevel.Standard);
 
                 // When no version is configured, "01.00.17" is used as the minimum compatible
                 // device version.

@@ -65,7 +65,7 @@ namespace Truck.Unity.Configuration.Discovery
                         var data = DiscoveryHelper.ConverData(cacheData.DiscoverySignatureDto, DeviceGuid);
                         // Marked as IP-sourced so the record can be told apart from one found by
                         // hardware-id discovery.
-                        data.DeviceSourceType = DeviceSourceType.IP;
+                        data.DeviceSourceType = DeviceSourceType.Reach;
                         DataCache.Instance.UpdateOneAvailableIP(data);
                         RefreshData(data);
                     }
@@ -86,6 +86,7 @@ namespace Truck.Unity.Configuration.Discovery
             {
                 Logger.Error("KeepAlive.log", "time out! Discover device by ip error!" + DeviceName,
                     exception);
+                RefreshData(null);
                 Dispose();
             }
         }

@@ -80,6 +80,7 @@ namespace Truck.Unity.Configuration.Discovery
             {
                 Logger.Error("KeepAlive.log", "time out! Refresh device for KeepAlive by Mac error!" + DeviceName,
                     exception);
+                RefreshData(null);
                 Dispose();
             }
         }

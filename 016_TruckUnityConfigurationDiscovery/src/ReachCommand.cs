@@ -112,7 +112,7 @@ namespace Truck.Unity.Configuration.Discovery
                 var commonData = DiscoveryHelper.ConverData(deviceDto, guid);
                 // Marks the data as found by IP, which distinguishes it from devices found by
                 // broadcast.
-                commonData.DeviceSourceType = DeviceSourceType.DiscoveryByIp;
+                commonData.DeviceSourceType = DeviceSourceType.Reach;
                 DataCache.Instance.UpdateOneAvailableIP(commonData);
 
                 RefreshData(commonData);

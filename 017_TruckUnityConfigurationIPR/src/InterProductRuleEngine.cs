@@ -267,7 +267,7 @@ namespace Truck.Unity.Configuration.IPR
         {
             // Connection capacity is only checked on System devices. Without one, the demands of
             // the other products are not checked.
-            if (_iprDataList.Count(t => t.Devicetype == DeviceType.System) == 0)
+            if (_iprDataList.Count(t => t.Devicetype == DeviceType.XT) == 0)
             {
                 return true;
             }
@@ -294,7 +294,7 @@ namespace Truck.Unity.Configuration.IPR
             bool res = true;
             // Each System device is checked against the same global totals, scaled by its own
             // input channel count.
-            foreach (var iprData in _iprDataList.Where(t => t.Devicetype == DeviceType.System && t.Plugin != null).Select(t => t).ToList())
+            foreach (var iprData in _iprDataList.Where(t => t.Devicetype == DeviceType.XT && t.Plugin != null).Select(t => t).ToList())
             {
                 // The per-recorder factor is the device's input channel count. A read failure here
                 // is not caught locally. It propagates to CheckAllDeviceConfig, which then returns
@@ -340,7 +340,7 @@ namespace Truck.Unity.Configuration.IPR
             // Three subnets are collected for each System device: GbE 1, GbE 2 and its first host
             // NIC. A device whose first NIC has no valid address or mask is dropped from the
             // comparison entirely.
-            foreach (var item in _iprDataList.Where(t => t.Devicetype == DeviceType.System && t.Plugin != null).Select(t => t).ToList())
+            foreach (var item in _iprDataList.Where(t => t.Devicetype == DeviceType.XT && t.Plugin != null).Select(t => t).ToList())
             {
                 try
                 {
@@ -386,7 +386,7 @@ namespace Truck.Unity.Configuration.IPR
 
             // Each such product is checked against every System device separately and can get one
             // message per System device.
-            foreach (var item in _iprDataList.Where(t => t.Devicetype != DeviceType.System && t.Plugin != null && t.MustAccessAllNetworks).Select(t => t).ToList())
+            foreach (var item in _iprDataList.Where(t => t.Devicetype != DeviceType.XT && t.Plugin != null && t.MustAccessAllNetworks).Select(t => t).ToList())
             {
                 foreach (var networkAdress in networkAdresses)
                 {

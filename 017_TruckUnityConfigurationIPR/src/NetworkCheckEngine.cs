@@ -89,7 +89,7 @@ namespace Truck.Unity.Configuration.IPR
         {
             bool result = true;
             // Only IP receivers are used as reference devices here.
-            List<CommonData> pickedDeviceList = (from oneDevice in dataList where oneDevice.CustomDeviceType == DeviceType.IPReceptor select oneDevice).Select(device => device).ToList();
+            List<CommonData> pickedDeviceList = (from oneDevice in dataList where oneDevice.CustomDeviceType == DeviceType.XT select oneDevice).Select(device => device).ToList();
             foreach (CommonData objectDevice in pickedDeviceList)
             {
                 CommonData mainDevice = objectDevice.ModifyData ?? objectDevice;
@@ -118,7 +118,7 @@ namespace Truck.Unity.Configuration.IPR
                 // Every NIC of a non-receiver device that sits in that subnet must use jumbo
                 // frames. A device reached from two receivers on the same subnet is reported once
                 // per receiver.
-                foreach (var objectDataToPick in dataList.Where(oneDevice => oneDevice.CustomDeviceType != DeviceType.IPReceptor))
+                foreach (var objectDataToPick in dataList.Where(oneDevice => oneDevice.CustomDeviceType != DeviceType.XT))
                 {
                     CommonData dataToPick = objectDataToPick.ModifyData ?? objectDataToPick;
                     if (dataToPick.HostNicDtos == null)
@@ -183,7 +183,7 @@ namespace Truck.Unity.Configuration.IPR
             foreach (CommonData objectDevice in dataList)
             {
                 CommonData mainDevice = objectDevice.ModifyData ?? objectDevice;
-                if (mainDevice.HostNicDtos == null || objectDevice.CustomDeviceType == DeviceType.IPReceptor)
+                if (mainDevice.HostNicDtos == null || objectDevice.CustomDeviceType == DeviceType.XT)
                 {
                     continue;
                 }
@@ -303,7 +303,7 @@ namespace Truck.Unity.Configuration.IPR
             List<Tuple<CommonData, List<string>>> xt = new List<Tuple<CommonData, List<string>>>();
             // Only receivers with at least one product that has a plugin are queried, and only the
             // first product is read.
-            foreach (CommonData device in dataList.Where(t => t.CustomDeviceType == DeviceType.IPReceptor && t.Products != null && t.Products[0].Plugin != null).Select(t => t).ToList())
+            foreach (CommonData device in dataList.Where(t => t.CustomDeviceType == DeviceType.XT && t.Products != null && t.Products[0].Plugin != null).Select(t => t).ToList())
             {
                 List<string> gbes = new List<string>();
                 try

@@ -127,7 +127,7 @@ namespace Truck.Unity.Configuration.IPR.Tests
             var data = new List<CommonData>();
             data.Add(new CommonData
             {
-                CustomDeviceType = DeviceType.Host,
+                CustomDeviceType = DeviceType.XT,
                 HostNicDtos = new SyncListTruck<HostNicDto>
                 {
                     new HostNicDto
@@ -156,7 +156,7 @@ namespace Truck.Unity.Configuration.IPR.Tests
             // check.
             data.Add(new CommonData
             {
-                CustomDeviceType = DeviceType.SMU,
+                CustomDeviceType = DeviceType.PC,
                 HostNicDtos = new SyncListTruck<HostNicDto>
                 {
                     new HostNicDto
@@ -179,7 +179,7 @@ namespace Truck.Unity.Configuration.IPR.Tests
             });
             data.Add(new CommonData
             {
-                CustomDeviceType = DeviceType.SMU,
+                CustomDeviceType = DeviceType.PC,
                 HostNicDtos = new SyncListTruck<HostNicDto>
                 {
                     new HostNicDto
@@ -210,7 +210,7 @@ namespace Truck.Unity.Configuration.IPR.Tests
             var data = new List<CommonData>();
             data.Add(new CommonData
             {
-                CustomDeviceType = DeviceType.Host,
+                CustomDeviceType = DeviceType.XT,
                 HostNicDtos = new SyncListTruck<HostNicDto>
                 {
                     new HostNicDto
@@ -233,7 +233,7 @@ namespace Truck.Unity.Configuration.IPR.Tests
             });
             data.Add(new CommonData
             {
-                CustomDeviceType = DeviceType.SMU,
+                CustomDeviceType = DeviceType.PC,
                 HostNicDtos = new SyncListTruck<HostNicDto>
                 {
                     new HostNicDto
@@ -256,7 +256,7 @@ namespace Truck.Unity.Configuration.IPR.Tests
             });
             data.Add(new CommonData
             {
-                CustomDeviceType = DeviceType.SMU,
+                CustomDeviceType = DeviceType.PC,
                 HostNicDtos = new SyncListTruck<HostNicDto>
                 {
                     new HostNicDto

@@ -8,7 +8,7 @@ namespace Truck.Controls.Common.Widget
     public class WidgetHelper
     {
         /// <summary>
-        /// Builds the tile type from the device type: Tablet gives WidgetTBDevice, and any other
+        /// Builds the tile type from the device type: MPC gives WidgetTBDevice, and any other
         /// value uses its enum name. The lookup ignores case and throws if the type doesn't exist.
         /// Tag carries the data that the sort comparers read.
         /// </summary>
@@ -22,7 +22,7 @@ namespace Truck.Controls.Common.Widget
 
         private static string GetCustomDeviceType(DeviceType deviceType)
         {
-            return deviceType == DeviceType.Tablet ? "TB" : deviceType.ToString();
+            return deviceType == DeviceType.MPC ? "TB" : deviceType.ToString();
         }
     }
 

@@ -15,6 +15,17 @@ namespace Truck.Controls.Common.Widget
     /// </summary>
     public class WidgetViewModelBase : ViewModelBase, IDisposable
     {
+        /// <summary>
+        /// Where a tile is shown. Design (0) gives the vertical layout, the others the horizontal
+        /// one.
+        /// </summary>
+        public enum DataModelType
+        {
+            Design,
+            DisCover,
+            Wizard
+        }
+
         private ImageSource _imageUir;
         private string _deviceName = "";
         private string _deviceIP = "";
@@ -23,7 +34,7 @@ namespace Truck.Controls.Common.Widget
 
         private Visibility _horizontalVisibility;
         private Visibility _verticalVisibility;
-        private int _modelType;
+        private DataModelType _modelType;
         private double _gridOpacity;
         public ImageSource ImageUir
         {
@@ -68,7 +79,7 @@ namespace Truck.Controls.Common.Widget
         /// Hidden keeps the hidden layout's space. No change notification is raised for ModelType
         /// itself.
         /// </summary>
-        public int ModelType
+        public DataModelType ModelType
         {
             get
             {

@@ -195,7 +195,7 @@ namespace Truck.Controls.Configuration.Associate
                     // list.
                     continue;
                 }
-                if (cacheData.DeviceSourceType != DeviceSourceType.Xnet)
+                if (cacheData.DeviceSourceType != DeviceSourceType.Reach)
                 {
                     var comboBoxItem = AddDevice(cacheData);
                     if (comboBoxItem != null && cacheData.SerialNumber.Equals(_oldData.SerialNumber))
@@ -212,7 +212,7 @@ namespace Truck.Controls.Configuration.Associate
 
             // The configured device is probed even when it is not cached, so it can still be
             // listed and reselected.
-            if (_oldData.DeviceSourceType == DeviceSourceType.Xnet)
+            if (_oldData.DeviceSourceType == DeviceSourceType.Reach)
             {
                 Reach(_oldData);
             }
@@ -260,7 +260,7 @@ namespace Truck.Controls.Configuration.Associate
         /// </summary>
         private void Reach(CommonData data)
         {
-            if (data.DeviceSourceType != DeviceSourceType.Xnet)
+            if (data.DeviceSourceType != DeviceSourceType.Reach)
             {
                 return;
             }

@@ -108,7 +108,7 @@ namespace Truck.Controls.Configuration.Controls
                 // throws, the widget stays listed and the error is logged.
                 UserControlsDisCover.Add(widget);
                 var widgetViewModelBase = (WidgetViewModelBase)widget.DataContext;
-                widgetViewModelBase.ModelType = ModelType.DisCover;
+                widgetViewModelBase.ModelType = WidgetViewModelBase.DataModelType.DisCover;
                 widgetViewModelBase.SetData(dataInfo);
             }
             catch (Exception e)

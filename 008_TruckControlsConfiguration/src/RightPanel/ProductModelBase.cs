@@ -657,7 +657,7 @@ namespace Truck.Controls.Configuration.RightPanel
                 {
                     try
                     {
-                        if (this.CommonData.CustomDeviceType == DeviceType.Custom) //对于自定义设备
+                        if (this.CommonData.CustomDeviceType == DeviceType.XT) //对于自定义设备
                         {
                             // For custom devices, the clear-disk request parameter is read from
                             // the first product's plugin. This assumes Products[0] is the one that

@@ -147,7 +147,7 @@ namespace Truck.Controls.Configuration.Widget
             {
                 try
                 {
-                    var view = new DiscoveryDevice(DeviceType.Tablet);
+                    var view = new DiscoveryDevice(DeviceType.TB);
                     view.ShowDialog();
                     var vm = view.DataContext as DiscoveryDeviceViewModel;
                     // Null means the dialog was closed without picking a device.

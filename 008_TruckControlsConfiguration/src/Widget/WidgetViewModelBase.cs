@@ -434,7 +434,7 @@ namespace Truck.Controls.Configuration.Widget
 			{
 				// Devices loaded from a saved configuration have no live plugin session to switch,
 				// so they are left as they are.
-				if (WidgetData.IsLoadConfigData || WidgetData.DeviceSourceType == DeviceSourceType.Loaded)
+				if (WidgetData.IsLoadConfigData || WidgetData.DeviceSourceType == DeviceSourceType.Manual)
 				{
 					return;
 				}
@@ -703,7 +703,7 @@ namespace Truck.Controls.Configuration.Widget
 					Task.Factory.StartNew(AssociateAfterChangeIp);
 				};
 			}
-			WidgetData.InintRightPanelType = InintRightPanelType.DeviceOnline;
+			WidgetData.InintRightPanelType = InintRightPanelType.Association;
 			Dispatcher.CheckBeginInvokeOnUI(() =>
 			{
 				RightPanelViewModel.InitData(WidgetData);

@@ -532,7 +532,7 @@ namespace Truck.Controls.Configuration.Widget
                 {
                     // ShowDialog blocks until the window closes. A null CommonData means no device
                     // was chosen, and nothing changes.
-                    var discoveryWindow = new DiscoveryDevice(DeviceType.XTServer);
+                    var discoveryWindow = new DiscoveryDevice(DeviceType.XT);
                     discoveryWindow.ShowDialog();
 
                     var model = ((DiscoveryDeviceViewModel)discoveryWindow.DataContext).CommonData;

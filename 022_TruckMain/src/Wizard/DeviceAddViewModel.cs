@@ -62,7 +62,7 @@ namespace Truck.Main.Wizard
                 RaisePropertyChanged("SelectedDeviceType");
                 // The software list is shown only for transparent-channel devices; other kinds
                 // always get their first product.
-                IsVisibilitySoftware = this.SelectedDeviceType.DeviceModel.CustomDeviceType.Equals(DeviceType.TransparentChannel)
+                IsVisibilitySoftware = this.SelectedDeviceType.DeviceModel.CustomDeviceType.Equals(DeviceType.PC)
                     ? Visibility.Visible
                     : Visibility.Collapsed;
             }
@@ -250,7 +250,7 @@ namespace Truck.Main.Wizard
                         };
 
                         //增加库搜索软件
-                        if (SelectedDeviceType.DeviceModel.CustomDeviceType.Equals(DeviceType.TransparentChannel))
+                        if (SelectedDeviceType.DeviceModel.CustomDeviceType.Equals(DeviceType.PC))
                         {
                             foreach (var productModel in ProductTypes)
                             {
@@ -272,8 +272,8 @@ namespace Truck.Main.Wizard
                         commonData.HostNicDtos.Add(new HostNicDto());
                         commonData.SourceNicDto = new HostNicDto();
                         commonData.DeviceFtpInfo = new DeviceFtpInfo();
-                        commonData.DeviceSourceType = DeviceSourceType.File;
-                        commonData.InintRightPanelType = InintRightPanelType.DeviceDataInit;
+                        commonData.DeviceSourceType = DeviceSourceType.Manual;
+                        commonData.InintRightPanelType = InintRightPanelType.NewConfiguration;
                         CommonDatas.Add(commonData);
                     }
                     // Called only when no exception occurs, so a failure keeps the dialog open

@@ -89,7 +89,7 @@ namespace Truck.Main.Wizard
                 }
                 else
                 {
-                    if (WizardNum == WizardNum.Num2)
+                    if (WizardNum == WizardNum.New)
                     {
                         _rangeValidator.SetValidStyle();
                         bool isvalided = _rangeValidator.Validate();
@@ -511,7 +511,7 @@ namespace Truck.Main.Wizard
 
                     if (indexModel != null)
                     {
-                        if (WizardNum == WizardNum.Num1)
+                        if (WizardNum == WizardNum.Edit)
                         {
                             if (!string.IsNullOrEmpty(WizardData.AVSettingModel.Video.StandardFormate))
                             {
@@ -523,7 +523,7 @@ namespace Truck.Main.Wizard
                                 }
                             }
                         }
-                        else if (WizardNum == WizardNum.Num2)
+                        else if (WizardNum == WizardNum.New)
                         {
                             if (StandardFormates != null && StandardFormates.Count > 0)
                             {

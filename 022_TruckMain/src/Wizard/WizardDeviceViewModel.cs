@@ -227,7 +227,7 @@ namespace Truck.Main.Wizard
             }
             Dispatcher.CheckBeginInvokeOnUI(() =>
             {
-                CreateViewControl(dataInfo, WizardNum == Truck.Model.Configuration.Wizard.WizardNum.Add);
+                CreateViewControl(dataInfo, WizardNum == Truck.Model.Configuration.Wizard.WizardNum.New);
                 RefreshSelectionCheckboxStatus();
             });
         }
@@ -267,7 +267,7 @@ namespace Truck.Main.Wizard
                 {
                     return;
                 }
-                if (!isAddByIp && dataInfo.DeviceSourceType == DeviceSourceType.Offline)
+                if (!isAddByIp && dataInfo.DeviceSourceType == DeviceSourceType.Manual)
                 {
                     return;
                 }
@@ -299,7 +299,7 @@ namespace Truck.Main.Wizard
                 // Widgets are put into Design mode so they show the device without live
                 // interaction.
                 WidgetViewModelBase deviceWidgetViewModel = (WidgetViewModelBase)wizardDevice.ViewControl.DataContext;
-                deviceWidgetViewModel.ModelType = WidgetModelTypeEnum.Design;
+                deviceWidgetViewModel.ModelType = WidgetViewModelBase.DataModelType.Design;
                 deviceWidgetViewModel.SetData(dataInfo);
 
                 UserControlsDisCover.Add(wizardDevice);
@@ -327,9 +327,9 @@ namespace Truck.Main.Wizard
         /// </summary>
         private bool CheckXTNumber(CommonData device, int offset, bool showMsg = true)
         {
-            if (device.CustomDeviceType == DeviceType.Joystick)
+            if (device.CustomDeviceType == DeviceType.XT)
             {
-                if (UserControlsDisCover.Count(deviceModel => deviceModel.Data.CustomDeviceType == DeviceType.Joystick && deviceModel.IsChecked) >= XSecureUnity.instance.MaxXTNumber + offset)
+                if (UserControlsDisCover.Count(deviceModel => deviceModel.Data.CustomDeviceType == DeviceType.XT && deviceModel.IsChecked) >= XSecureUnity.instance.MaxXTNumber + offset)
                 {
                     string tips = String.Format("The truck manager is limited to {0} XT/XS per setup, please contact the support to upgrade your licence.", XSecureUnity.instance.MaxXTNumber);
                     if (showMsg)
@@ -466,7 +466,7 @@ namespace Truck.Main.Wizard
                                 BusyAction(!obj);
                             RefreshEnable = obj;
                         });
-                    }, true, WizardNum == Truck.Model.Configuration.Wizard.WizardNum.Add);
+                    }, true, WizardNum == Truck.Model.Configuration.Wizard.WizardNum.New);
                 });
             });
 
@@ -579,15 +579,15 @@ namespace Truck.Main.Wizard
             int pedalCount = 0;
             foreach (WizardDeviceModel deviceModel in _userControlsDisCover.Where(wizardDeviceModel => !wizardDeviceModel.Data.IsOnline))
             {
-                if (deviceModel.DeviceType == DeviceType.Joystick.ToString())
+                if (deviceModel.DeviceType == DeviceType.XT.ToString())
                 {
                     joystickCount++;
                 }
-                if (deviceModel.DeviceType == DeviceType.Mouse.ToString())
+                if (deviceModel.DeviceType == DeviceType.PC.ToString())
                 {
                     mouseCount++;
                 }
-                if (deviceModel.DeviceType == DeviceType.Combo.ToString() || deviceModel.DeviceType == DeviceType.Tool.ToString())
+                if (deviceModel.DeviceType == DeviceType.TB.ToString() || deviceModel.DeviceType == DeviceType.MPC.ToString())
                 {
                     pedalCount++;
                 }
@@ -595,12 +595,12 @@ namespace Truck.Main.Wizard
 
             // && binds tighter than ||, so each line is one category's test.
             if (joystickCount >= MaxDeviceCount &&
-                commonData.CustomDeviceType == DeviceType.Joystick ||
+                commonData.CustomDeviceType == DeviceType.XT ||
 
                 mouseCount >= MaxDeviceCount &&
-                commonData.CustomDeviceType == DeviceType.Mouse ||
+                commonData.CustomDeviceType == DeviceType.PC ||
 
-                pedalCount >= MaxDeviceCount && (commonData.CustomDeviceType == DeviceType.Combo || commonData.CustomDeviceType == DeviceType.Tool))
+                pedalCount >= MaxDeviceCount && (commonData.CustomDeviceType == DeviceType.TB || commonData.CustomDeviceType == DeviceType.MPC))
             {
                 return false;
             }
@@ -631,7 +631,7 @@ namespace Truck.Main.Wizard
                     var data = commonData;
                     // In Edit mode the previous selection is restored checked. Offline entries
                     // pass isAddByIp so CreateViewControl does not drop them.
-                    Dispatcher.CheckBeginInvokeOnUI(() => CreateViewControl(data, true, data.DeviceSourceType == DeviceSourceType.Offline));
+                    Dispatcher.CheckBeginInvokeOnUI(() => CreateViewControl(data, true, data.DeviceSourceType == DeviceSourceType.Manual));
                 }
             }
             if (!isRefreshed)

@@ -305,7 +305,7 @@ namespace Truck.Main.Wizard
                 // can be seen by the next.
                 vm.WizardData = WizardData;
                 vm.BusyAction = b => { IsBusy = b; };
-                vm.WizardNum = WizardNum.General;
+                vm.WizardNum = WizardNum.New;
 
                 // The handler is attached only while the event is still null, so revisiting a page
                 // does not add a second handler.

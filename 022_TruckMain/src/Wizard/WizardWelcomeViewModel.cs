@@ -171,7 +171,7 @@ namespace Truck.Main.Wizard
                     {
                         IsExit = false;
                         var helper = new StartHelper();
-                        helper.InitData(() => { _closedAction(); }, InintRightPanelType.Default);
+                        helper.InitData(() => { _closedAction(); }, InintRightPanelType.QuickStart);
                     }
 
                     //Open user directory Help

@@ -98,7 +98,7 @@ namespace Truck.Main.Wizard
                 if (ControlTemplates.Count >= 3) return;
                 // The dialog's owner depends on whether this is the edit wizard or the normal
                 // wizard.
-                var text = new XnetAdd() { Owner = WizardNum == Model.Configuration.Wizard.WizardNum.Wizard ? MainActions.Instance.WizardEditWindow : MainActions.Instance.WizardWindow }.Showx();
+                var text = new XnetAdd() { Owner = WizardNum == Model.Configuration.Wizard.WizardNum.Edit ? MainActions.Instance.WizardEditWindow : MainActions.Instance.WizardWindow }.Showx();
                 // An empty or cancelled name adds nothing.
                 if (string.IsNullOrEmpty(text)) return;
                 var vm = new XnetModel()

@@ -14,6 +14,7 @@ namespace Truck.Unity.Configuration.Lib
     using Truck.Model.Configuration.Wizard;
     using Truck.Unity.Configuration.Data;
     using Product = Truck.Configuration.TruckSetup.Product;
+    using Device = Truck.Configuration.TruckSetup.Device;
 
     /// <summary>
     /// Passed by reference across the remoting boundary to the plugin, so calls from the plugin run
