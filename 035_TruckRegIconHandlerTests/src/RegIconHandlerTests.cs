@@ -1,0 +1,56 @@
+using System;
+using Microsoft.Win32;
+using NUnit.Framework;
+
+namespace Truck.RegIconHandler.Tests
+{
+    /// <summary>
+    /// 012's Main registers Truck.IconHandler.dll from the working folder through SharpShell (the
+    /// stand-in) into Mono's registry, and "unreg" removes it again.
+    /// </summary>
+    [TestFixture]
+    public class RegIconHandlerTests
+    {
+        private readonly RegistryScratch _scratch = new RegistryScratch();
+        private string _oldDirectory;
+
+        [SetUp]
+        public void SetUp()
+        {
+            _oldDirectory = Environment.CurrentDirectory;
+            Environment.CurrentDirectory = TestContext.CurrentContext.TestDirectory;
+            _scratch.Expect(Registry.ClassesRoot, "CLSID");
+            _scratch.Expect(Registry.ClassesRoot, ".cnf");
+            _scratch.Expect(Registry.ClassesRoot, @"cnf_auto_file\ShellEx\IconHandler");
+            _scratch.Expect(Registry.ClassesRoot, @"cnf_auto_file\DefaultIcon");
+        }
+
+        [TearDown]
+        public void TearDown()
+        {
+            RegistryScratch.RunMain("Truck.RegIconHandler", "unreg");
+            _scratch.CleanUp();
+            Environment.CurrentDirectory = _oldDirectory;
+        }
+
+        [Test]
+        public void RegisterThenUnregister()
+        {
+            RegistryScratch.RunMain("Truck.RegIconHandler");
+
+            var className = (string)Registry.GetValue(@"HKEY_CLASSES_ROOT\.cnf", "", null);
+            var clsid = (string)Registry.GetValue(@"HKEY_CLASSES_ROOT\" + className + @"\ShellEx\IconHandler", "", null);
+            Assert.IsNotNull(clsid);
+            Assert.AreEqual("%1", Registry.GetValue(@"HKEY_CLASSES_ROOT\" + className + @"\DefaultIcon", "", null));
+            var server = @"HKEY_CLASSES_ROOT\CLSID\" + clsid + @"\InprocServer32";
+            Assert.AreEqual("Truck.IconHandler.IconHandler", Registry.GetValue(server, "Class", null));
+            StringAssert.EndsWith("/Truck.IconHandler.dll", (string)Registry.GetValue(server, "CodeBase", null));
+
+            RegistryScratch.RunMain("Truck.RegIconHandler", "UNREG");
+
+            Assert.IsNull(Registry.ClassesRoot.OpenSubKey(@"CLSID\" + clsid));
+            Assert.IsNull(Registry.ClassesRoot.OpenSubKey(className + @"\ShellEx\IconHandler"));
+            Assert.IsNull(Registry.ClassesRoot.OpenSubKey(className + @"\DefaultIcon"));
+        }
+    }
+}
