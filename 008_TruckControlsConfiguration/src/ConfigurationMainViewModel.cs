@@ -10,31 +10,26 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Threading;
 using Lib.Base;
+using Lib.Common;
 using Lib.Drag;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Threading;
 using Truck.Controls.Common;
-using Truck.Controls.Common.Messages;
 using Truck.Controls.Common.TextBox;
 using Truck.Controls.Configuration.Associate;
 using Truck.Controls.Configuration.Interfaces;
-using Truck.Controls.Configuration.IPRSelect;
 using Truck.Controls.Configuration.Messages.Business;
-using Truck.Controls.Configuration.MMC;
 using Truck.Controls.Configuration.PopWindow;
 using Truck.Controls.Configuration.RightPanel;
 using Truck.Controls.Configuration.Widget;
-using Truck.Controls.Configuration.Widget.LT4210;
 using Truck.Controls.Configuration.Widget.List;
-using Truck.Controls.Configuration.Widget.MCam;
 using Truck.Controls.Configuration.Window;
 using Truck.Model.Configuration;
 using Truck.Model.Configuration.Wizard;
 using Truck.Unity.Configuration.Lib;
 using Truck.Unity.Configuration.Discovery;
 using Truck.Unity.Configuration.Lib.Exceptions;
-using Truck.Unity.Configuration.Multicast;
 using Truck.Unity.Configuration.IPR;
 using OpenFileDialog = System.Windows.Forms.OpenFileDialog;
 using SaveFileDialog = System.Windows.Forms.SaveFileDialog;
@@ -1742,7 +1737,8 @@ namespace Truck.Controls.Configuration
                         var ipDto = data.HostNicDtos.FirstOrDefault(item => PingUnity.Instance.Ping(item.IPAddress, 1000));
                         if (ipDto != null)
                         {
-                            DiscoveryUnity.KeepAliveReachClient(ipDto.IPAddress, data.DeviceGuid, data.HostName, obj =>
+                            // A probe that cannot start never calls back, so it is counted here.
+                            if (!DiscoveryUnity.KeepAliveReachClient(ipDto.IPAddress, data.DeviceGuid, data.HostName, obj =>
                                 {
                                     count[0]++;
                                     Extension.CheckBeginInvokeOnUI(Dispatcher, new Action(() =>
@@ -1750,7 +1746,10 @@ namespace Truck.Controls.Configuration
                                             RefreshDeviceOnline(data);
                                         }));
 
-                                });
+                                }))
+                            {
+                                count[0]++;
+                            }
                         }
                         else
                         {
@@ -1763,7 +1762,7 @@ namespace Truck.Controls.Configuration
                         }
                         continue;
                     }
-                    DiscoveryUnity.KeepAliveRefreshClient(data.SourceNicDto.MACAddress, data.DeviceGuid, data.HostName, (obj) =>
+                    if (!DiscoveryUnity.KeepAliveRefreshClient(data.SourceNicDto.MACAddress, data.DeviceGuid, data.HostName, (obj) =>
                         {
                             count[0]++;
                             Extension.CheckBeginInvokeOnUI(Dispatcher, new Action(() =>
@@ -1771,7 +1770,10 @@ namespace Truck.Controls.Configuration
                                     RefreshDeviceOnline(data);
                                 }));
 
-                        });
+                        }))
+                    {
+                        count[0]++;
+                    }
                 }
                 // Blocks the timer thread, polling every 2 s, until every device has been counted.
                 // With no devices it skips the wait.
@@ -1920,7 +1922,7 @@ namespace Truck.Controls.Configuration
         {
             try
             {
-                var currentMousePosition = Win32Native.GetMousePosition();
+                var currentMousePosition = Win32Api.Win32GetCursorPos();
                 // The drag only takes effect after the pointer moves more than 20 pixels from the
                 // mouse-down point on either axis. Smaller moves cancel the insertion marker.
                 if (Math.Abs(currentMousePosition.X - mousedownPoint.X) > 20 || Math.Abs(currentMousePosition.Y - mousedownPoint.Y) > 20)
@@ -1965,7 +1967,7 @@ namespace Truck.Controls.Configuration
 
         private void ListBox_ItemPreviewMouseDown()
         {
-            mousedownPoint = Win32Native.GetMousePosition();
+            mousedownPoint = Win32Api.Win32GetCursorPos();
         }
 
         private void dcLeft_Droped(object sender, ConsumerDropedEventArgs<ListBoxItem> e)

@@ -414,6 +414,11 @@ namespace Truck.Controls.Configuration
         /// </summary>
         public bool Zip(string name)
         {
+            // The archive is always written fresh; the callers have confirmed the overwrite.
+            if (File.Exists(name))
+            {
+                File.Delete(name);
+            }
             return DirPath.ZipFile(name);
         }
 
@@ -524,7 +529,7 @@ namespace Truck.Controls.Configuration
                     try
                     {
                         var filePath = device.Path.Remove(0, device.Path.IndexOf(Dir, StringComparison.Ordinal));
-                        filePath = Path.Combine(Path.Combine(Environment.CurrentDirectory, filePath), device.DeviceData);
+                        filePath = Path.Combine(FileUnity.DataRootPath, filePath, device.DeviceData);
                         Logger.Info("TruckManager.log", $"Import file path: {filePath}");
                         CommonData cacheData = File.ReadAllText(filePath).ToObjectInTM<CommonData>();
                         if (cacheData == null) continue;

@@ -7,7 +7,7 @@ namespace Truck.Controls.Configuration.Controls
     /// <summary>
     /// Interaction logic for DiscoveryDevice.xaml
     /// </summary>
-    public partial class DiscoveryDevice : Window
+    public partial class DiscoveryDevice : System.Windows.Window
     {
         private readonly DiscoveryDeviceViewModel viewModel;
         public DiscoveryDevice(DeviceType deviceType)

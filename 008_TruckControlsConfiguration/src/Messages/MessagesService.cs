@@ -1,5 +1,5 @@
 using System;
-using Microsoft.Practices.Unity;
+using Unity;
 using Truck.Controls.Configuration.Interfaces;
 using Truck.Controls.Configuration.Messages.Business;
 

@@ -9,7 +9,7 @@ namespace Truck.Controls.Configuration.Messages
     /// <summary>
     ///     Interaction logic for MessagesView.xaml
     /// </summary>
-    public partial class MessagesView : Window
+    public partial class MessagesView : System.Windows.Window
     {
         
         [UsedImplicitly]

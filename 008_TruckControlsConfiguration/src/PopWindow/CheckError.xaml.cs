@@ -1,19 +1,14 @@
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
 using Truck.Controls.Common;
-using Truck.Service.Device;
 using System.Windows;
 using Truck.Model.Configuration;
 using Truck.Themes;
 using Truck.Unity;
 using Truck.Unity.Configuration.Lib;
-using Truck.Common.Lib.Enum;
 using System.Windows.Threading;
-using Truck.Unity.Configuration.Lib.Interface;
-using Truck.Controls.Configuration.Service;
 using Truck.Controls.Configuration.RightPanel;
 using Truck.Configuration.IPlugin;
-using TORBETOR.Controls.WPF;
 
 namespace Truck.Controls.Configuration.PopWindow
 {

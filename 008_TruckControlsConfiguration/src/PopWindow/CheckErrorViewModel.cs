@@ -11,7 +11,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Threading;
-using Truck.Common.Lib.Enum;
 using Truck.Themes;
 
 namespace Truck.Controls.Configuration.PopWindow

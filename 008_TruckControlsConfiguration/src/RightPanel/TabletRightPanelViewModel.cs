@@ -4,22 +4,12 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Threading;
-using PlugInLib;
 using Truck.Controls.Common;
-using Truck.Controls.Configuration.Services;
-using Truck.Controls.Configuration.Views;
-using Truck.Controls.Configuration.Visit;
 using Truck.Controls.Validator;
-using Truck.Driver.Video.Plugin;
 using Truck.Model.Configuration;
-using Truck.Model.Configuration.Model;
-using Truck.Model.Configuration.Model.ProductCreater;
-using Truck.Model.Configuration.Visit;
 using Truck.Unity;
 using Truck.Unity.Configuration.Data;
 using Truck.Unity.Configuration.Lib;
-using Truck.Unity.PluginProxy;
-using EventManager = Truck.Unity.Configuration.Lib.EventManager;
 
 namespace Truck.Controls.Configuration.RightPanel
 {

@@ -1,7 +1,4 @@
-using TORBETOR.Core.Utility;
-using Truck.Configuration.IPlugin.Event;
 using Microsoft.Practices.ObjectBuilder2;
-using DiscoveryServer.Net.Model;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
 using Lib.Base;
@@ -17,7 +14,6 @@ using Truck.Controls.Configuration.PopWindow;
 using Truck.Controls.Configuration.RightPanel;
 using Truck.Model.Configuration;
 using Truck.Configuration.IPlugin;
-using Truck.Configuration.IPlugin.ToTruck;
 using Truck.Controls.Common;
 using Truck.Themes;
 namespace Truck.Controls.Configuration.Widget

@@ -1,4 +1,4 @@
-using TORBETOR.Core.Utility;
+using Microsoft.Practices.ObjectBuilder2;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
 using System;
@@ -9,7 +9,6 @@ using Truck.Controls.Configuration.RightPanel;
 using Truck.Model.Configuration;
 using Truck.Unity.Configuration.Lib;
 using Truck.Configuration.IPlugin;
-using Truck.Configuration.IPlugin.ToTruck;
 using Truck.Controls.Common;
 using Truck.Controls.Configuration.PopWindow;
 namespace Truck.Controls.Configuration.Widget

@@ -17,7 +17,7 @@ using Truck.Unity;
 using Truck.Unity.Configuration.Data;
 using Truck.Unity.Configuration.Lib;
 using System.Windows.Media;
-using Truck.Unity.Configuration.Lib.ExceptionMessageUnity;
+using static Truck.Unity.Configuration.Lib.ExceptionMessageUnity;
 
 namespace Truck.Controls.Configuration.Widget
 {

@@ -1,4 +1,6 @@
 using System.Windows;
+using System.Windows.Controls;
+using Truck.Controls.Validator;
 
 namespace Truck.Controls.Configuration.Window
 {
@@ -18,6 +20,17 @@ namespace Truck.Controls.Configuration.Window
             Resources.Add("Data", viewModel);
 
             InitializeComponent();
+        }
+
+        /// <summary>
+        /// Hands the address box's validation result to the view model, which enables Deploy.
+        /// </summary>
+        private void IpAddress_OnTextChanged(object sender, TextChangedEventArgs e)
+        {
+            var viewModel = (DeployDiscoveryServiceWindowViewModel)DataContext;
+            var validator = ValidatorService.GetValidator((DependencyObject)sender);
+            viewModel.IpAddressHasNoError = validator != null && validator.Validate();
+            viewModel.IpAddressChangedCommand.Execute(null);
         }
     }
 }

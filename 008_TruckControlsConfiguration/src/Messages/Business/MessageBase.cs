@@ -3,7 +3,6 @@ using System.Globalization;
 using System.Windows;
 using System.Windows.Data;
 using System.Windows.Media;
-using Truck.Controls.Common.Rendering;
 using Truck.Themes;
 
 namespace Truck.Controls.Configuration.Messages.Business

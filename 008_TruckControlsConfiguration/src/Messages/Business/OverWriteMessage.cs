@@ -1,7 +1,6 @@
 using System;
 using System.Windows;
 using GalaSoft.MvvmLight.CommandWpf;
-using Truck.Controls.Common.Rendering;
 using Truck.Controls.Configuration.Messages.MessagesViews;
 
 namespace Truck.Controls.Configuration.Messages.Business

@@ -1,5 +1,4 @@
 using System.Windows;
-using Truck.Controls.Common.Rendering;
 using Truck.Controls.Configuration.Messages.MessagesViews;
 
 namespace Truck.Controls.Configuration.Messages.Business
