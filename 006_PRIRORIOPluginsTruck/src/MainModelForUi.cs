@@ -20,7 +20,8 @@ namespace PRIRORIO.Plugins.Truck
         public bool IsRefresh { get; set; }
 
         /// <summary>
-        /// Copies only the fields the panel edits; ModifyData and IsRefresh stay untouched.
+        /// Copies every setting, so the ones the panel does not edit go back to the device as they
+        /// were loaded; ModifyData and IsRefresh stay untouched.
         /// </summary>
         public void CopyValueFromMainModel(MainModel model)
         {
@@ -32,6 +33,15 @@ namespace PRIRORIO.Plugins.Truck
             AttachRemoteId = model.AttachRemoteId;
             AttachServerIp = model.AttachServerIp;
             AttachServerName = model.AttachServerName;
+            AddKeywordsOnClip = model.AddKeywordsOnClip;
+            AddKeywordsOnMark = model.AddKeywordsOnMark;
+            AutoLoadOnPGM = model.AutoLoadOnPGM;
+            PlaylistDestinationBank = model.PlaylistDestinationBank;
+            AutoClipIsCustom = model.AutoClipIsCustom;
+            AutoClipContent = model.AutoClipContent;
+            Transitions = model.Transitions;
+            TranDurSecond = model.TranDurSecond;
+            TranDurFrame = model.TranDurFrame;
         }
     }   
 }

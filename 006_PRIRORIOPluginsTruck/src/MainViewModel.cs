@@ -9,6 +9,7 @@ using Truck.Configuration.TruckSetup;
 using System.Diagnostics;
 using System.Net;
 using PRIRORIO.Plugins.Truck.Core;
+using Logger = PRIRORIO.Plugins.Truck.Core.Logger;
 using TruckManagerPlugin.Common;
 using TruckManagerPlugin.Common.Model;
 using TruckManagerPlugin.Common.ResourceLoader;
@@ -19,8 +20,18 @@ namespace PRIRORIO.Plugins.Truck
     /// View model for the panel. Model holds the state loaded from the device and Model.ModifyData
     /// holds unsaved edits; each "Changed" property compares the two.
     /// </summary>
-    public class MainViewModel : GalaSoft.MvvmLight.ViewModelBase
+    public class MainViewModel : GalaSoft.MvvmLight.ViewModelBase, System.ComponentModel.INotifyPropertyChanging
     {
+        // MvvmLight's net45 build has no PropertyChanging; the panel's properties raise it here.
+        public event System.ComponentModel.PropertyChangingEventHandler PropertyChanging;
+
+        private void RaisePropertyChanging<T>(System.Linq.Expressions.Expression<Func<T>> propertyExpression)
+        {
+            if (PropertyChanging != null)
+            {
+                PropertyChanging(this, new System.ComponentModel.PropertyChangingEventArgs(GetPropertyName(propertyExpression)));
+            }
+        }
 
         #region 布局相关      
        
@@ -156,7 +167,10 @@ namespace PRIRORIO.Plugins.Truck
             get
             {
                 if (!SelectedOnLineMode)
+                {
+                    PlugInCheckConfigurationError = "";
                     return false;
+                }
                 var res = SelectedServer == null;
                 PlugInCheckConfigurationError = res
                     ? LanguageResourceManager.Instance.LocalizationResource("Minimum_One_Server", "Multireview needs 1 TORBETOR server minimum.", "")
@@ -532,15 +546,15 @@ namespace PRIRORIO.Plugins.Truck
         }
 
         /// <summary>
-        /// Creates the edit copy lazily through a JSON round trip so it is a separate instance from
-        /// Model.
+        /// Creates the edit copy lazily as a separate instance from Model with all its settings (a
+        /// JSON round trip would drop those with protected setters).
         /// </summary>
         private void CheckModifyDataInstance()
         {
             if (Model.ModifyData == null)
             {
-                var temp = Model.ToJson();
-                Model.ModifyData = temp.ToObject<MainModelForUi>();
+                Model.ModifyData = new MainModelForUi();
+                Model.ModifyData.CopyValueFromMainModel(Model);
             }
         }
 

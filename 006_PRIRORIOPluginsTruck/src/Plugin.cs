@@ -1,31 +1,22 @@
 using System.Net;
 using System;
 using PRIRORIO.Plugins.Truck.Core.Logger;
-using PRIRORIO.Plugins.Truck.Core.XTProtocol;
 using Truck.Configuration.Plugin.Events;
 using PRIRORIO.Plugins.Truck.Core;
 
 using Truck.Configuration.IPlugin;
+using InterProductRules = Truck.Configuration.IPlugin.InterProductRules;
 using Truck.Configuration.TruckSetup;
 using System.Windows;
 
 using System.Net.NetworkInformation;
 using GalaSoft.MvvmLight.Threading;
 using PRIRORIO.Plugins.Truck.Core.Config;
-using PRIRORIO.Plugins.Truck.Core.NetUtils;
-using PRIRORIO.Plugins.Truck.Core.NetUtils.SNMP;
-using PRIRORIO.Plugins.Truck.Core.StatusUpdateHandler;
-using PRIRORIO.Plugins.Truck.Core.Xt;
-using PRIRORIO.Plugins.Truck.Core.Xt.Struct;
 using System.Threading;
 using System.Windows.Controls;
 using EmberLib.Glow;
-using PRIRORIO.Plugins.Truck.Core.EmberPlus;
 
 using Newtonsoft.Json;
-using TruckManagerPlugin.Common.Const;
-using TruckManagerPlugin.Common.EmberPlusIP;
-using TruckManagerPlugin.Common.Enum;
 using TruckManagerPlugin.Common.Model;
 using TruckManagerPlugin.Common.ResourceLoader;
 using System.IO;

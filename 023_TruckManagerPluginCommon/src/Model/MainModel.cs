@@ -107,9 +107,10 @@ namespace TruckManagerPlugin.Common.Model
         public bool AddKeywordsOnClip
         {
             get { return _addKeywordsOnClip; }
-            // Private setters such as this one are only written by the constructor and by
-            // ConvertToModel, so these settings change only by loading a new model.
-            private set
+            // Protected setters such as this one are only written by the constructor, by
+            // ConvertToModel and by a subclass copying a loaded model, so these settings change
+            // only by loading a new model.
+            protected set
             {
                 _addKeywordsOnClip = value;
                 RaisePropertyChanged(() => AddKeywordsOnClip);
@@ -122,7 +123,7 @@ namespace TruckManagerPlugin.Common.Model
         public bool AddKeywordsOnMark
         {
             get { return _addKeywordsOnMark; }
-            private set
+            protected set
             {
                 _addKeywordsOnMark = value;
                 RaisePropertyChanged(() => AddKeywordsOnMark);
@@ -136,7 +137,7 @@ namespace TruckManagerPlugin.Common.Model
         public bool AutoLoadOnPGM
         {
             get { return _autoLoadOnPgm; }
-            private set
+            protected set
             {
                 _autoLoadOnPgm = value;
                 RaisePropertyChanged(() => AutoLoadOnPGM);
@@ -188,7 +189,7 @@ namespace TruckManagerPlugin.Common.Model
         public int PlaylistDestinationBank
         {
             get { return _playlistDestinationBank; }
-            private set
+            protected set
             {
                 _playlistDestinationBank = value;
                 RaisePropertyChanged(() => PlaylistDestinationBank);
@@ -237,7 +238,7 @@ namespace TruckManagerPlugin.Common.Model
         public bool AutoClipIsCustom
         {
             get { return _autoClipIsCustom; }
-            private set
+            protected set
             {
                 _autoClipIsCustom = value;
                 RaisePropertyChanged(() => AutoClipIsCustom);
@@ -250,7 +251,7 @@ namespace TruckManagerPlugin.Common.Model
         public string AutoClipContent
         {
             get { return _autoClipContent; }
-            private set
+            protected set
             {
                 _autoClipContent = value;
                 RaisePropertyChanged(() => AutoClipContent);
@@ -263,7 +264,7 @@ namespace TruckManagerPlugin.Common.Model
         public string Transitions
         {
             get { return _transitions; }
-            private set
+            protected set
             {
                 _transitions = value;
                 RaisePropertyChanged(() => Transitions);
@@ -276,7 +277,7 @@ namespace TruckManagerPlugin.Common.Model
         public int TranDurSecond
         {
             get { return _tranDurSecond; }
-            private set
+            protected set
             {
                 _tranDurSecond = value;
                 RaisePropertyChanged(() => TranDurSecond);
@@ -289,7 +290,7 @@ namespace TruckManagerPlugin.Common.Model
         public int TranDurFrame
         {
             get { return _tranDurFrame; }
-            private set
+            protected set
             {
                 _tranDurFrame = value;
                 RaisePropertyChanged(() => TranDurFrame);
