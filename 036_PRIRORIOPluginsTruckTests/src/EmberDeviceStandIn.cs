@@ -56,6 +56,8 @@ namespace PRIRORIO.Plugins.Truck.Tests
 
         public void DropClients()
         {
+            // A client's connect can complete before Accept has taken it in.
+            SpinWait.SpinUntil(() => { lock (_clients) return _clients.Count > 0; }, 5000);
             lock (_clients)
             {
                 _clients.ForEach(client => client.Close());
