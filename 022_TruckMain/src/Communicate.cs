@@ -57,7 +57,15 @@ namespace Truck.Main
 
         public void ShutDown()
         {
-            StartUpHelper.Dispose(true);
+            // Application.Shutdown must run on the UI thread, not on the remoting thread.
+            DispatcherHelper.UIDispatcher.BeginInvoke(new Action(() => StartUpHelper.Dispose(true)));
+        }
+
+        // Served for the whole session: without this the remoting lease ends the object after
+        // five minutes and later calls from a second instance fail.
+        public override object InitializeLifetimeService()
+        {
+            return null;
         }
 
         public bool CheckIsSaved()

@@ -2,7 +2,7 @@ using TORBETOR.Controls;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
 using Lib.Base;
-using Microsoft.Practices.Unity;
+using Unity;
 using System;
 using System.ComponentModel;
 using System.IO;

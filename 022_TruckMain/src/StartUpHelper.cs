@@ -1,4 +1,5 @@
-using Microsoft.Practices.Unity;
+using Unity;
+using Unity.Lifetime;
 using System;
 using System.Diagnostics;
 using System.Runtime.Remoting;
@@ -150,7 +151,7 @@ namespace Truck.Main
                         Message = exception.Message,
                     });
                 }
-                else if (TruckErrorMessageUnity.Instance.Check(ErrorMessageScene.ApplyAll))
+                else if (TruckErrorMessageUnity.Instance.Check(ErrorMessageScene.ApplyAllError))
                 {
                     Logger.Error("TruckManager.log", "Apply All Error:", exception);
                 }

@@ -46,7 +46,9 @@ namespace Truck.Host
                     return;
                 }
                 var serverProvider = new BinaryServerFormatterSinkProvider { TypeFilterLevel = TypeFilterLevel.Full };
-                var properties = new Hashtable { { "portName", "TruckHost_" + Process.GetCurrentProcess().Id } };
+                // Named after its port, so that it doesn't take the default name "ipc" from other channels.
+                var portName = "TruckHost_" + Process.GetCurrentProcess().Id;
+                var properties = new Hashtable { { "portName", portName }, { "name", portName } };
                 _channel = new IpcChannel(properties, new BinaryClientFormatterSinkProvider(), serverProvider);
                 ChannelServices.RegisterChannel(_channel, false);
             }

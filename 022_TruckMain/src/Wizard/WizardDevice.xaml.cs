@@ -1,7 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using Truck.Controls.Common.Datas;
-using Truck.Controls.Common.Mediator;
 
 namespace Truck.Main.Wizard
 {

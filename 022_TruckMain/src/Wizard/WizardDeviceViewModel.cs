@@ -251,7 +251,7 @@ namespace Truck.Main.Wizard
                 }
                 catch (Exception ex)
                 {
-                    Logger.Error("UnInitData error", ex);
+                    Logger.Error("TruckManager.log", "UnInitData error", ex);
                 }
             });
         }
@@ -313,7 +313,7 @@ namespace Truck.Main.Wizard
             }
             catch (Exception ex)
             {
-                Logger.Error("refresh data error", ex);
+                Logger.Error("TruckManager.log", "refresh data error", ex);
             }
             // Runs even when the add failed or was skipped, so the count and validity notification
             // stay current.
@@ -365,7 +365,7 @@ namespace Truck.Main.Wizard
                 }
                 catch (Exception e)
                 {
-                    Logger.Error("Input ip error", e);
+                    Logger.Error("TruckManager.log", "Input ip error", e);
                     return;
                 }
 
@@ -427,7 +427,7 @@ namespace Truck.Main.Wizard
                 }
                 catch (Exception ex)
                 {
-                    Logger.Error("Add Device error", ex);
+                    Logger.Error("TruckManager.log", "Add Device error", ex);
                     if (BusyAction != null)
                         BusyAction(false);
                 }

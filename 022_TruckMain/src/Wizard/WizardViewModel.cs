@@ -82,6 +82,11 @@ namespace Truck.Main.Wizard
         /// </summary>
         private TabItem _selectItem;
 
+        /// <summary>
+        /// New or Edit, handed to every page
+        /// </summary>
+        private readonly WizardNum _wizardNum = WizardNum.New;
+
         #endregion Property and Action, Command
 
         #region -- Constructive function --
@@ -91,10 +96,10 @@ namespace Truck.Main.Wizard
         /// </summary>
         public WizardViewModel(Action closedAction)
         {
-            // The wizard has four pages, indexes 0 to 3; the Finish button appears only on index
-            // 3.
+            // The wizard has five pages (devices, A/V, Ethernet, Xnet, summary), indexes 0 to 4;
+            // the Finish button appears only on index 4.
             _minIndex = 0;
-            _maxIndex = 3;
+            _maxIndex = 4;
             // Assigning through the property runs SetButton, but IsNotError is still false here,
             // so the first page starts with Next and Previous hidden until a page reports its
             // state.
@@ -106,6 +111,16 @@ namespace Truck.Main.Wizard
             // the wizard was not finished.
             if (ConfigurationActions.NotifyTimerAction != null)
                 ConfigurationActions.NotifyTimerAction(false);
+        }
+
+        /// <summary>
+        /// Edit wizard: the pages start from the given data (a copy of the session's) in Edit mode.
+        /// </summary>
+        public WizardViewModel(Action closedAction, WizardData wizardData) : this(closedAction)
+        {
+            WizardData = wizardData;
+            _wizardNum = WizardNum.Edit;
+            IsFromMainFrame = true;
         }
 
         #endregion -- Constructive function --
@@ -305,7 +320,7 @@ namespace Truck.Main.Wizard
                 // can be seen by the next.
                 vm.WizardData = WizardData;
                 vm.BusyAction = b => { IsBusy = b; };
-                vm.WizardNum = WizardNum.New;
+                vm.WizardNum = _wizardNum;
 
                 // The handler is attached only while the event is still null, so revisiting a page
                 // does not add a second handler.
@@ -433,7 +448,7 @@ namespace Truck.Main.Wizard
                 {
                     if (IsNotError)
                     {
-                        TruckErrorMessageUnity.Instance.StartReceiveMsg(ErrorMessageScene.Wizard);
+                        TruckErrorMessageUnity.Instance.StartReceiveMsg(ErrorMessageScene.NewConfigurationError);
                         // This must be set before the window closes, so that ClosedCommand does
                         // not restore the name engines or reopen the welcome window.
                         _isFinish = true;

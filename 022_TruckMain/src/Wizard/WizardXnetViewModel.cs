@@ -179,7 +179,7 @@ namespace Truck.Main.Wizard
 
                 if (!item.IsRightReg)
                 {
-                    var dpRight = new DataProviderBase<ListBox, ListBoxItem>("dataRight" + item.KeyName, withoutElements: new List<string> { "btnDel" });
+                    var dpRight = new DataProviderBase<ListBox, ListBoxItem>("dataRight" + item.KeyName, exceptNames: new List<string> { "btnDel" });
                     DragDropLib.Reg(item.RightListBox, null, dpRight);
                     item.DpRightProvider = dpRight;
                     var dcLeft = new DataConsumerBase<ListBoxItem>("dataRight" + item.KeyName);
@@ -340,9 +340,9 @@ namespace Truck.Main.Wizard
         /// </summary>
         public override void Dispose()
         {
-            // If no right list was ever registered, nothing is unhooked, and the collections and
-            // references below are left as they are.
-            if (DragDropModel.DragDropRights.Count <= 0) return;
+            // If no right list was ever registered (or the page was never shown), nothing is
+            // unhooked, and the collections and references below are left as they are.
+            if (DragDropModel == null || DragDropModel.DragDropRights.Count <= 0) return;
             if (DragDropModel.IsLeftReg)
             {
                 // The left provider was registered only once in Reg, so it is unhooked only once

@@ -1,0 +1,20 @@
+using System.Windows.Controls;
+
+namespace Truck.Main.Wizard
+{
+    /// <summary>
+    /// WizardAv.xaml 的交互逻辑
+    /// </summary>
+    public partial class WizardAv : UserControl
+    {
+        public WizardAv()
+        {
+            // Added as the "Data" resource before InitializeComponent so the XAML can resolve it
+            // while loading.
+            var viewModel = new WizardAvViewModel();
+            Resources.Add("Data", viewModel);
+            DataContext = viewModel;
+            InitializeComponent();
+        }
+    }
+}
