@@ -1,8 +1,8 @@
 using System;
 using System.IO;
-using System.Threading;
 using System.Windows.Forms;
 using Truck.Controls.Configuration;
+using Truck.Main.Wizard;
 using Truck.Model.Configuration;
 using Truck.Model.Configuration.Wizard;
 using Truck.Unity;
@@ -92,35 +92,9 @@ namespace Truck.Main
         {
             var wizardData = WizardData;
             TruckErrorMessageUnity.Instance.StartReceiveMsg(ErrorMessageScene.NewConfigurationError);
-            WizardDataCache.Instance.SetWizardData(wizardData);
-            FirstLevelUnity.SetFirstlevelSettingToPlugin(wizardData);
             // The welcome window closes only after a load went ahead.
             MainActions.Instance.IsCanLoadedFile = true;
-            MainActions.Instance.ShowMainElementAction(true);
-            ConfigurationActions.NotifyMainBusyAction(true);
-            new Thread(() =>
-            {
-                try
-                {
-                    NameEnginesUnity.Clear();
-                    DataCacheEvent.Instance.Dispose();
-                    DataCache.Instance.ClearSelectCache();
-                    DataModifyCache.Instance.ClearModifyDeviceList();
-                    wizardData.DeviceSelectList.ForEach(item =>
-                    {
-                        DataCache.Instance.AddSelectCacheData(item);
-                        NameEnginesUnity.Confirm(item.DeviceFamily, item.HostName);
-                    });
-                    NameEnginesUnity.Confirm();
-                    ConfigurationActions.NotifyMainBusyAction(false);
-                    WizardDataCache.Instance.UpdateWizardDataToOtherModule();
-                    DataCache.Instance.ClearCacheList();
-                }
-                catch (Exception e)
-                {
-                    Logger.Error("TruckManager.log", "FinishData error", e);
-                }
-            }) { Priority = ThreadPriority.Highest }.Start();
+            WizardViewModel.ShowWizardData(wizardData, null);
             onDone?.Invoke();
         }
     }

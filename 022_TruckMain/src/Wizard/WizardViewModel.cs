@@ -456,46 +456,10 @@ namespace Truck.Main.Wizard
                         var path = FileUnity.ConfigurationPath;
                         WizardData.SaveJsonToFileInTM(path, "wizardData.dat");
 
-                        WizardDataCache.Instance.SetWizardData(WizardData);
-                        FirstLevelUnity.SetFirstlevelSettingToPlugin(WizardData);
                         //If manually clicking OK,Clear the Json to load last time
                         ConfigHistoryUnity.LoadDataPath = string.Empty;
-                        //Open the main interface
-                        MainActions.Instance.ShowMainElementAction(true);
-                        ConfigurationActions.NotifyMainBusyAction(true);
-                        // Device registration runs off the UI thread while the main window shows
-                        // busy; the busy flag is cleared inside the thread once every device is
-                        // confirmed.
-                        var tk = new Thread(() =>
-                        {
-                            try
-                            {
-                                NameEnginesUnity.Clear();
-                                DataCacheEvent.Instance.Dispose();
-                                DataCache.Instance.ClearSelectCache();
-                                DataModifyCache.Instance.ClearModifyDeviceList();
-                                // Each selected device is added to the select cache and confirmed
-                                // by family and host name, then one general Confirm runs after the
-                                // loop.
-                                WizardData.DeviceSelectList.ForEach(item =>
-                                {
-                                    DataCache.Instance.AddSelectCacheData(item);
-                                    NameEnginesUnity.Confirm(item.DeviceFamily, item.HostName);
-                                });
-                                NameEnginesUnity.Confirm();
-                                ConfigurationActions.NotifyMainBusyAction(false);
-                                WizardDataCache.Instance.UpdateWizardDataToOtherModule();
-                                DataCache.Instance.ClearCacheList();
-                            }
-                            catch (Exception e)
-                            {
-                                Logger.Error("TruckManager.log", "Task.Factory.StartNew method error", e);
-                            }
-                            // This runs whether or not the block above threw, so WizardData is
-                            // dropped after every attempt.
-                            WizardData = null;
-                        }) {Priority = ThreadPriority.Highest};
-                        tk.Start();
+                        // WizardData is dropped after every attempt, whether or not the load threw.
+                        ShowWizardData(WizardData, () => WizardData = null);
                         //Turn off the Wizard interface
                         if (_thisclosedAction != null)
                             _thisclosedAction();
@@ -506,6 +470,48 @@ namespace Truck.Main.Wizard
                     Logger.Error("TruckManager.log", "Finish of edit error", ex);
                 }
             });
+        }
+
+        /// <summary>
+        /// Makes wizardData the session's data and opens the main interface. Device registration
+        /// runs off the UI thread while the main window shows busy; the busy flag is cleared inside
+        /// the thread once every device is confirmed, and loaded runs at the thread's end.
+        /// </summary>
+        internal static void ShowWizardData(WizardData wizardData, Action loaded)
+        {
+            WizardDataCache.Instance.SetWizardData(wizardData);
+            FirstLevelUnity.SetFirstlevelSettingToPlugin(wizardData);
+            //Open the main interface
+            MainActions.Instance.ShowMainElementAction(true);
+            ConfigurationActions.NotifyMainBusyAction(true);
+            var tk = new Thread(() =>
+            {
+                try
+                {
+                    NameEnginesUnity.Clear();
+                    DataCacheEvent.Instance.Dispose();
+                    DataCache.Instance.ClearSelectCache();
+                    DataModifyCache.Instance.ClearModifyDeviceList();
+                    // Each selected device is added to the select cache and confirmed
+                    // by family and host name, then one general Confirm runs after the
+                    // loop.
+                    wizardData.DeviceSelectList.ForEach(item =>
+                    {
+                        DataCache.Instance.AddSelectCacheData(item);
+                        NameEnginesUnity.Confirm(item.DeviceFamily, item.HostName);
+                    });
+                    NameEnginesUnity.Confirm();
+                    ConfigurationActions.NotifyMainBusyAction(false);
+                    WizardDataCache.Instance.UpdateWizardDataToOtherModule();
+                    DataCache.Instance.ClearCacheList();
+                }
+                catch (Exception e)
+                {
+                    Logger.Error("TruckManager.log", "Task.Factory.StartNew method error", e);
+                }
+                loaded?.Invoke();
+            }) {Priority = ThreadPriority.Highest};
+            tk.Start();
         }
 
         #endregion private function
