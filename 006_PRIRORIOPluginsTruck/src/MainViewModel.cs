@@ -546,8 +546,7 @@ namespace PRIRORIO.Plugins.Truck
         }
 
         /// <summary>
-        /// Creates the edit copy lazily as a separate instance from Model with all its settings (a
-        /// JSON round trip would drop those with protected setters).
+        /// Creates the edit copy lazily as a separate instance from Model with all its settings.
         /// </summary>
         private void CheckModifyDataInstance()
         {

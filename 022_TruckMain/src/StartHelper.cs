@@ -72,13 +72,11 @@ namespace Truck.Main
         }
 
         /// <summary>
-        /// Quick start: a new, empty configuration whose devices open their right panel as given.
+        /// Quick start: a new, empty configuration (no devices yet, so panelType has none to set).
         /// </summary>
         public void InitData(Action onDone, InintRightPanelType panelType)
         {
-            if (WizardData == null)
-                WizardData = new WizardData();
-            WizardData.DeviceSelectList.ForEach(item => item.InintRightPanelType = panelType);
+            WizardData = new WizardData();
             ConfigHistoryUnity.LoadDataPath = string.Empty;
             FinishData(onDone);
         }

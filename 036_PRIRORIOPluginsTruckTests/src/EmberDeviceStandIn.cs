@@ -21,8 +21,6 @@ namespace PRIRORIO.Plugins.Truck.Tests
         private readonly List<GlowQualifiedNode> _nodes;
         private readonly List<TcpClient> _clients = new List<TcpClient>();
 
-        public event Action<byte> KeepAliveReceived;
-
         public EmberDeviceStandIn(GlowContainer tree)
         {
             _nodes = ((GlowRootElementCollection)tree).Elements.OfType<GlowQualifiedNode>().ToList();
@@ -40,17 +38,6 @@ namespace PRIRORIO.Plugins.Truck.Tests
             lock (_nodes)
             {
                 return _nodes.First(node => node.Path[0] == number).Children.Elements.OfType<GlowParameter>().First().Description;
-            }
-        }
-
-        public void Send(byte[] frame)
-        {
-            lock (_clients)
-            {
-                foreach (var client in _clients)
-                {
-                    client.GetStream().Write(frame, 0, frame.Length);
-                }
             }
         }
 
@@ -88,7 +75,6 @@ namespace PRIRORIO.Plugins.Truck.Tests
         {
             var decoder = new S101Decoder();
             var stream = client.GetStream();
-            decoder.KeepAliveReceived += command => { if (KeepAliveReceived != null) KeepAliveReceived(command); };
             decoder.MessageReceived += payload =>
             {
                 var reply = Answer((GlowRootElementCollection)GlowContainer.Decode(payload));

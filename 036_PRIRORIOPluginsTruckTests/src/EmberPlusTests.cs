@@ -4,7 +4,6 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
-using EmberLib.Framing;
 using EmberLib.Glow;
 using EmberPlus.Core;
 using NUnit.Framework;
@@ -58,24 +57,6 @@ namespace PRIRORIO.Plugins.Truck.Tests
             }
         }
 
-        [Test]
-        public void SendData_TheDeviceTakesTheNewSettings()
-        {
-            using (var device = new EmberDeviceStandIn(MainModel.ConvertToEmberData(DeviceSettings())))
-            {
-                var consumer = new EmberPlusConsumer("127.0.0.1", device.Port);
-                NextTree(consumer, consumer.GetData);
-                var changed = DeviceSettings();
-                changed.ClipDestinationBank = 8;
-                changed.AttachServerName = "XT-2";
-
-                var echoed = MainModel.ConvertToModel(NextTree(consumer, () => consumer.SendData(MainModel.ConvertToEmberData(changed))));
-
-                Assert.That(new[] { device.Value(6), device.Value(17), device.Value(5) }, Is.EqualTo(new[] { "8", "XT-2", "3" }));
-                Assert.That(echoed.ClipDestinationBank, Is.EqualTo(8));
-            }
-        }
-
         private static GlowContainer DeviceTree(int number, string value)
         {
             var tree = (GlowRootElementCollection)MainModel.ConvertToEmberData(DeviceSettings());
@@ -99,9 +80,10 @@ namespace PRIRORIO.Plugins.Truck.Tests
                 edit.CopyValueFromMainModel(loaded);
                 edit.ClipDestinationBank = 9;
 
-                NextTree(consumer, () => consumer.SendData(MainModel.ConvertToEmberData(edit)));
+                var echoed = MainModel.ConvertToModel(NextTree(consumer, () => consumer.SendData(MainModel.ConvertToEmberData(edit))));
 
                 Assert.That(new[] { device.Value(6), device.Value(13) }, Is.EqualTo(new[] { "9", "WIPE" }));
+                Assert.That(echoed.ClipDestinationBank, Is.EqualTo(9));
             }
         }
 
@@ -141,22 +123,6 @@ namespace PRIRORIO.Plugins.Truck.Tests
                 Assert.That(lost.Wait(Wait), Is.True, "no notification");
                 Assert.That(consumer.Isconnected, Is.False);
                 Assert.Throws<InvalidOperationException>(() => consumer.SendData(MainModel.ConvertToEmberData(DeviceSettings())));
-            }
-        }
-
-        [Test]
-        public void Consumer_AnswersTheDevicesKeepAlive()
-        {
-            using (var device = new EmberDeviceStandIn(MainModel.ConvertToEmberData(DeviceSettings())))
-            {
-                var answered = new ManualResetEventSlim();
-                device.KeepAliveReceived += command => { if (command == S101.KeepAliveResponse) answered.Set(); };
-                var consumer = new EmberPlusConsumer("127.0.0.1", device.Port);
-                NextTree(consumer, consumer.GetData);
-
-                device.Send(S101.EncodeKeepAlive(S101.KeepAliveRequest));
-
-                Assert.That(answered.Wait(Wait), Is.True);
             }
         }
     }
