@@ -11,38 +11,33 @@ namespace Lib.Base
     {
         private readonly Dictionary<TKey, TValue> _dictionary = new Dictionary<TKey, TValue>();
 
-        public object SyncRoot { get; } = new object();
+        private readonly object _syncRoot = new object();
 
         public TValue this[TKey key]
         {
-            get { lock (SyncRoot) return _dictionary[key]; }
-            set { lock (SyncRoot) _dictionary[key] = value; }
-        }
-
-        public int Count
-        {
-            get { lock (SyncRoot) return _dictionary.Count; }
+            get { lock (_syncRoot) return _dictionary[key]; }
+            set { lock (_syncRoot) _dictionary[key] = value; }
         }
 
         public void Add(TKey key, TValue value)
         {
-            lock (SyncRoot) _dictionary.Add(key, value);
+            lock (_syncRoot) _dictionary.Add(key, value);
         }
 
         public bool ContainsKey(TKey key)
         {
-            lock (SyncRoot) return _dictionary.ContainsKey(key);
+            lock (_syncRoot) return _dictionary.ContainsKey(key);
         }
 
         public void Clear()
         {
-            lock (SyncRoot) _dictionary.Clear();
+            lock (_syncRoot) _dictionary.Clear();
         }
 
         public IEnumerator<KeyValuePair<TKey, TValue>> GetEnumerator()
         {
             List<KeyValuePair<TKey, TValue>> copy;
-            lock (SyncRoot) copy = new List<KeyValuePair<TKey, TValue>>(_dictionary);
+            lock (_syncRoot) copy = new List<KeyValuePair<TKey, TValue>>(_dictionary);
             return copy.GetEnumerator();
         }
 

@@ -25,7 +25,7 @@ static pthread_mutex_t lock = PTHREAD_MUTEX_INITIALIZER;
 static pthread_cond_t idle = PTHREAD_COND_INITIALIZER;
 static int initialized, started, pending;
 static event_cb on_signature, on_hello, on_bye;
-static char **devices, *min_version;
+static char **devices;
 static int device_count;
 
 static void clear(void)
@@ -209,8 +209,6 @@ int Terminate(void)
     while (pending > 0)
         pthread_cond_wait(&idle, &lock);
     clear();
-    free(min_version);
-    min_version = NULL;
     on_signature = on_hello = on_bye = NULL;
     initialized = started = 0;
     pthread_mutex_unlock(&lock);
@@ -271,10 +269,6 @@ int SetMinCompatibleVersion(const char *version)
         return E_ARG;
     pthread_mutex_lock(&lock);
     int status = initialized ? OK : E_NOT_INIT;
-    if (status == OK) {
-        free(min_version);
-        min_version = strdup(version);
-    }
     pthread_mutex_unlock(&lock);
     return status;
 }
