@@ -230,9 +230,9 @@ namespace Truck.Controls.Configuration
                     });
                 }
                 // Manual association is offered while any device is offline. Auto association also
-                // requires an offline device that did not come from discovery.
+                // requires an offline device that was not added by hand.
                 ManualAssociateButtonVisibility = DataCache.Instance.GetSelectsCacheData().Any(item => !item.IsOnline) ? Visibility.Visible : Visibility.Collapsed;
-                AutoAssociateButtonVisibility = DataCache.Instance.GetSelectsCacheData().Any(item => !item.IsOnline && item.DeviceSourceType != DeviceSourceType.Discovery) ? Visibility.Visible : Visibility.Collapsed;
+                AutoAssociateButtonVisibility = DataCache.Instance.GetSelectsCacheData().Any(item => !item.IsOnline && item.DeviceSourceType != DeviceSourceType.Manual) ? Visibility.Visible : Visibility.Collapsed;
             };
 
 
@@ -824,7 +824,7 @@ namespace Truck.Controls.Configuration
                  {
                      GetWidgetViewModelBase(offlineData).Associate(onlineData);
                      ManualAssociateButtonVisibility = DataCache.Instance.GetSelectsCacheData().Any(item => !item.IsOnline) ? Visibility.Visible : Visibility.Collapsed;
-                     AutoAssociateButtonVisibility = DataCache.Instance.GetSelectsCacheData().Any(item => !item.IsOnline && item.DeviceSourceType != DeviceSourceType.Discovery) ? Visibility.Visible : Visibility.Collapsed;
+                     AutoAssociateButtonVisibility = DataCache.Instance.GetSelectsCacheData().Any(item => !item.IsOnline && item.DeviceSourceType != DeviceSourceType.Manual) ? Visibility.Visible : Visibility.Collapsed;
                  }
                  catch (Exception e)
                  {
@@ -848,7 +848,7 @@ namespace Truck.Controls.Configuration
                         GetWidgetViewModelBase(item.OfflineData).Associate(item.OnlineData, () =>
                         {
                             ManualAssociateButtonVisibility = DataCache.Instance.GetSelectsCacheData().Any(d => !d.IsOnline) ? Visibility.Visible : Visibility.Collapsed;
-                            AutoAssociateButtonVisibility = DataCache.Instance.GetSelectsCacheData().Any(d => !d.IsOnline && d.DeviceSourceType != DeviceSourceType.Discovery) ? Visibility.Visible : Visibility.Collapsed;
+                            AutoAssociateButtonVisibility = DataCache.Instance.GetSelectsCacheData().Any(d => !d.IsOnline && d.DeviceSourceType != DeviceSourceType.Manual) ? Visibility.Visible : Visibility.Collapsed;
                         });
                     }
                     catch (Exception ex)
@@ -965,7 +965,7 @@ namespace Truck.Controls.Configuration
                     {
                         IsBusy = isBusy;
                         ManualAssociateButtonVisibility = DataCache.Instance.GetSelectsCacheData().Any(item => !item.IsOnline) ? Visibility.Visible : Visibility.Collapsed;
-                        AutoAssociateButtonVisibility = DataCache.Instance.GetSelectsCacheData().Any(item => !item.IsOnline && item.DeviceSourceType != DeviceSourceType.Discovery) ? Visibility.Visible : Visibility.Collapsed;
+                        AutoAssociateButtonVisibility = DataCache.Instance.GetSelectsCacheData().Any(item => !item.IsOnline && item.DeviceSourceType != DeviceSourceType.Manual) ? Visibility.Visible : Visibility.Collapsed;
                         if (!IsBusy)
                         {
                             TruckErrorMessageUnity.Instance.StopReceiveMsg(10000);
@@ -1722,14 +1722,14 @@ namespace Truck.Controls.Configuration
                     // Probes are spaced 200 ms apart per device, so ten devices take at least two
                     // seconds before the wait begins.
                     Thread.Sleep(200);
-                    // Entries loaded from a config file, and entries that already came from
-                    // discovery, are only counted here. Their state is not probed in this branch.
-                    if (data.IsLoadConfigData || data.DeviceSourceType == DeviceSourceType.Discovery)
+                    // Entries loaded from a config file, and entries added by hand,
+                    // are only counted here. Their state is not probed in this branch.
+                    if (data.IsLoadConfigData || data.DeviceSourceType == DeviceSourceType.Manual)
                     {
                         count[0]++;
                         continue;
                     }
-                    if (data.DeviceSourceType == DeviceSourceType.Manual)
+                    if (data.DeviceSourceType == DeviceSourceType.Reach)
                     {
                         // The first host NIC that answers a ping within 1000 ms is used. If none
                         // answers, the device is counted at once and refreshed, which marks it
@@ -1814,7 +1814,7 @@ namespace Truck.Controls.Configuration
                 }
 
                 ManualAssociateButtonVisibility = DataCache.Instance.GetSelectsCacheData().Any(item => !item.IsOnline) ? Visibility.Visible : Visibility.Collapsed;
-                AutoAssociateButtonVisibility = DataCache.Instance.GetSelectsCacheData().Any(item => !item.IsOnline && item.DeviceSourceType != DeviceSourceType.Discovery) ? Visibility.Visible : Visibility.Collapsed;
+                AutoAssociateButtonVisibility = DataCache.Instance.GetSelectsCacheData().Any(item => !item.IsOnline && item.DeviceSourceType != DeviceSourceType.Manual) ? Visibility.Visible : Visibility.Collapsed;
                 DataModifyCache.Instance.RefreshModifyData(dataInfo);
                 Logger.Info("KeepAlive.log", "[MonitorDevice]end RefreshDeviceOnline." + dataInfo.HostName);
             }
@@ -1864,7 +1864,7 @@ namespace Truck.Controls.Configuration
                         // guid.
                         userControl.Tag = data;
                         ManualAssociateButtonVisibility = DataCache.Instance.GetSelectsCacheData().Any(item => !item.IsOnline) ? Visibility.Visible : Visibility.Collapsed;
-                        AutoAssociateButtonVisibility = DataCache.Instance.GetSelectsCacheData().Any(item => !item.IsOnline && item.DeviceSourceType != DeviceSourceType.Discovery) ? Visibility.Visible : Visibility.Collapsed;
+                        AutoAssociateButtonVisibility = DataCache.Instance.GetSelectsCacheData().Any(item => !item.IsOnline && item.DeviceSourceType != DeviceSourceType.Manual) ? Visibility.Visible : Visibility.Collapsed;
                     };
                     // Each widget reports error changes here; the handler feeds the Apply All
                     // enabled state.

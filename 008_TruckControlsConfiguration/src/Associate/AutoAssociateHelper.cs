@@ -25,7 +25,8 @@ namespace Truck.Controls.Configuration.Associate
         public void Associate()
         {
             _busyAction(true);
-            if (!DiscoveryUnity.DisCoverToData(found => AssociateDiscovered(), false, false))
+            DataCache.Instance.ClearCacheList();
+            if (!DiscoveryUnity.DisCoverToData(found => AssociateDiscovered(), false, true))
             {
                 _busyAction(false);
             }

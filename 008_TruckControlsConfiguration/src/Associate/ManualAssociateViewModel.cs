@@ -14,6 +14,7 @@ using Truck.Controls.Common.Widget;
 using Truck.Controls.Validator;
 using Truck.Model.Configuration;
 using Truck.Unity.Configuration.Data;
+using Truck.Unity.Configuration.Discovery;
 
 namespace Truck.Controls.Configuration.Associate
 {
@@ -49,10 +50,12 @@ namespace Truck.Controls.Configuration.Associate
             {
                 Rows.Add(CreateRow(offlineData));
             }
-            // Filled once every box exists, so that the boxes see each other's picks.
-            foreach (var row in Rows)
+            // Filled once every box exists, so that the boxes see each other's picks, from a new
+            // discovery: finishing a setup empties the cache.
+            DataCache.Instance.ClearCacheList();
+            if (!DiscoveryUnity.DisCoverToData(found => _dispatcher.BeginInvoke(new Action(FillRows)), false, true))
             {
-                row.ViewModel.AddDevice();
+                FillRows();
             }
 
             OkCommand = new RelayCommand(() =>
@@ -74,6 +77,14 @@ namespace Truck.Controls.Configuration.Associate
         public ICommand OkCommand { get; set; }
 
         public ICommand CancelCommand { get; set; }
+
+        private void FillRows()
+        {
+            foreach (var row in Rows)
+            {
+                row.ViewModel.AddDevice();
+            }
+        }
 
         private void Close()
         {

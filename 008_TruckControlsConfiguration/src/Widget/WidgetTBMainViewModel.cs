@@ -146,7 +146,7 @@ namespace Truck.Controls.Configuration.Widget
             {
                 try
                 {
-                    var view = new DiscoveryDevice(DeviceType.TB);
+                    var view = new DiscoveryDevice(WidgetData.CustomDeviceType);
                     view.ShowDialog();
                     var vm = view.DataContext as DiscoveryDeviceViewModel;
                     // Null means the dialog was closed without picking a device.

@@ -1,3 +1,4 @@
+using System.Windows;
 using System.Windows.Controls;
 
 namespace Truck.Main.Wizard
@@ -15,6 +16,9 @@ namespace Truck.Main.Wizard
             Resources.Add("Data", viewModel);
             DataContext = viewModel;
             InitializeComponent();
+            // The wizard sets the page up when it selects it, before the bitrate box is loaded, so
+            // the box's validator is handed over now and Loaded only validates again.
+            viewModel.LoadCommand.Execute(new RoutedEventArgs(LoadedEvent, BitrateBox));
         }
     }
 }

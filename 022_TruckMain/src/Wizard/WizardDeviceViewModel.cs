@@ -256,8 +256,8 @@ namespace Truck.Main.Wizard
             });
         }
         /// <summary>
-        /// Adds one device widget unless its DeviceGuid is already listed. Offline devices are
-        /// accepted only when isAddByIp is set, so discovery never adds them.
+        /// Adds one device widget unless its DeviceGuid is already listed. Devices reached by IP
+        /// are accepted only when isAddByIp is set, so discovery never adds them.
         /// </summary>
         private void CreateViewControl(CommonData dataInfo, bool autoCheck = false, bool isAddByIp = false)
         {
@@ -267,7 +267,7 @@ namespace Truck.Main.Wizard
                 {
                     return;
                 }
-                if (!isAddByIp && dataInfo.DeviceSourceType == DeviceSourceType.Manual)
+                if (!isAddByIp && dataInfo.DeviceSourceType == DeviceSourceType.Reach)
                 {
                     return;
                 }
@@ -629,9 +629,9 @@ namespace Truck.Main.Wizard
                 foreach (var commonData in WizardData.DeviceSelectList)
                 {
                     var data = commonData;
-                    // In Edit mode the previous selection is restored checked. Offline entries
+                    // In Edit mode the previous selection is restored checked. Entries reached by IP
                     // pass isAddByIp so CreateViewControl does not drop them.
-                    Dispatcher.CheckBeginInvokeOnUI(() => CreateViewControl(data, true, data.DeviceSourceType == DeviceSourceType.Manual));
+                    Dispatcher.CheckBeginInvokeOnUI(() => CreateViewControl(data, true, data.DeviceSourceType == DeviceSourceType.Reach));
                 }
             }
             if (!isRefreshed)
