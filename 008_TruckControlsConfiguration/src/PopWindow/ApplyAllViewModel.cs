@@ -55,8 +55,8 @@ namespace Truck.Controls.Configuration.PopWindow
     }
 
     /// <summary>
-    /// Applies the configuration of every modified online device, one device after the other,
-    /// each product through its plugin.
+    /// Applies the configuration of every modified online device, one device after the other:
+    /// its host name and card edits, then each product through its plugin.
     /// </summary>
     public class ApplyAllViewModel : ViewModelBase
     {
@@ -122,6 +122,15 @@ namespace Truck.Controls.Configuration.PopWindow
         private void ApplyDevice(ApplyAllModel item)
         {
             item.State = ApplyState.Applying;
+            // The host name and card edits kept by the device's right panel go to the device too.
+            Dispatcher.Invoke(new Action(() =>
+            {
+                var panel = item.Data.ViewPanel == null ? null : item.Data.ViewPanel.DataContext as RightPanelViewModelBase;
+                if (panel != null)
+                {
+                    panel.ApplyInfrastructure();
+                }
+            }));
             var failures = 0;
             var products = item.Data.Products.Where(p => p.Plugin != null && p.Plugin.RemotePlugin != null).ToList();
             foreach (var product in products)

@@ -55,14 +55,17 @@ namespace Truck.Controls.Configuration.RightPanel
     {
         private readonly HostNicDto _nic;
 
-        public NicModel(HostNicDto nic)
+        /// <summary>
+        /// The card as the device reports it, showing the edited values.
+        /// </summary>
+        public NicModel(HostNicDto nic, HostNicDto edited)
         {
             _nic = nic;
             EthernetSelected = new EthernetModel
             {
-                IPAddress = new ModifyItem(nic.IPAddress),
-                SubnetMask = new ModifyItem(nic.SubNetMask),
-                GatewayMask = new ModifyItem(nic.DefaultGateway)
+                IPAddress = new ModifyItem(nic.IPAddress) { Value = edited.IPAddress },
+                SubnetMask = new ModifyItem(nic.SubNetMask) { Value = edited.SubNetMask },
+                GatewayMask = new ModifyItem(nic.DefaultGateway) { Value = edited.DefaultGateway }
             };
         }
 
@@ -72,6 +75,11 @@ namespace Truck.Controls.Configuration.RightPanel
         }
 
         public EthernetModel EthernetSelected { get; private set; }
+
+        public bool IsModify
+        {
+            get { return EthernetSelected.IPAddress.IsModify || EthernetSelected.SubnetMask.IsModify || EthernetSelected.GatewayMask.IsModify; }
+        }
 
         /// <summary>
         /// The cards as the panel shows them now: each card's other fields as loaded, with the

@@ -9,9 +9,11 @@ using System.Windows.Threading;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
 using Lib.Common;
+using Torbetor.Discovery;
 using Truck.Controls.Configuration.RightPanel.Model;
 using Truck.Model.Configuration;
 using Truck.Unity;
+using Truck.Unity.Configuration.Discovery;
 using Truck.Unity.Configuration.Lib;
 
 namespace Truck.Controls.Configuration.RightPanel
@@ -32,6 +34,7 @@ namespace Truck.Controls.Configuration.RightPanel
         private Visibility _isWindowsPC = Visibility.Collapsed;
         private ModifyItem _hostName = new ModifyItem(string.Empty);
         private List<NicModel> _nicList = new List<NicModel>();
+        private bool _pluginChanged;
 
         #endregion
 
@@ -49,9 +52,10 @@ namespace Truck.Controls.Configuration.RightPanel
             GridSplitDragStarted = () => SetPluginPanelsVisibility(Visibility.Hidden);
             GridSplitDragCompleted = () => SetPluginPanelsVisibility(Visibility.Visible);
             RightPanelCommand = new RelayCommand(() => ResizeWindowUnity.ToggleRightPanel());
+            ApplyCommand = new RelayCommand(ApplyInfrastructure);
             CommonData = dataInfo;
-            // The derived panel builds its products for the device at once.
-            InitData(dataInfo);
+            // The derived panel builds its products once the tile has set its callbacks.
+            Dispatcher.BeginInvoke(new Action(() => InitData(dataInfo)));
         }
 
         #endregion
@@ -149,6 +153,11 @@ namespace Truck.Controls.Configuration.RightPanel
 
         public ICommand RightPanelCommand { get; set; }
 
+        /// <summary>
+        /// Sends the host name and card edits to the device.
+        /// </summary>
+        public ICommand ApplyCommand { get; set; }
+
         public Action GridSplitDragStarted { get; set; }
 
         public Action GridSplitDragCompleted { get; set; }
@@ -194,13 +203,82 @@ namespace Truck.Controls.Configuration.RightPanel
         }
 
         /// <summary>
-        /// Host name and cards as last edited (ModifyData), else as the device reports them.
+        /// Host name and cards as the device reports them, showing the last edits (ModifyData).
+        /// Each edit is kept in ModifyData and marks the device as modified.
         /// </summary>
         public void InitRight()
         {
             var data = CommonData.ModifyData ?? CommonData;
-            HostName = new ModifyItem(data.HostName);
-            NicList = data.HostNicDtos.Select(nic => new NicModel(nic)).ToList();
+            HostName = new ModifyItem(CommonData.HostName) { Value = data.HostName };
+            NicList = CommonData.HostNicDtos.Select((nic, i) => new NicModel(nic, i < data.HostNicDtos.Count ? data.HostNicDtos[i] : nic)).ToList();
+            foreach (var item in NicList.SelectMany(nic => new[] { nic.EthernetSelected.IPAddress, nic.EthernetSelected.SubnetMask, nic.EthernetSelected.GatewayMask }).Concat(new[] { HostName }))
+            {
+                item.PropertyChanged += (sender, e) =>
+                {
+                    if (e.PropertyName != "Value")
+                    {
+                        return;
+                    }
+                    var modifyData = CommonData.ModifyData ?? (CommonData.ModifyData = CommonData.Clone(false));
+                    modifyData.HostName = HostName.Value;
+                    modifyData.HostNicDtos = NicModel.ConvertToHostNicDtosList(NicList);
+                    UpdateIconHandler(this, _pluginChanged);
+                };
+            }
+        }
+
+        /// <summary>
+        /// An online device gets the edited host name and cards; its next report refreshes the
+        /// panel and the tile, and resumes an association waiting for the change. An offline
+        /// device keeps the edits in ModifyData until it is associated.
+        /// </summary>
+        public void ApplyInfrastructure()
+        {
+            if (!CommonData.IsOnline)
+            {
+                return;
+            }
+            if (HostName.IsModify)
+            {
+                DiscoveryUnity.ChangeClientHostName(HostName.Value, CommonData.SourceNicDto.MACAddress, CommonData.DeviceGuid, InfrastructureChanged, true);
+            }
+            var nics = NicModel.ConvertToHostNicDtosList(NicList).Where((nic, i) => NicList[i].IsModify).Select(nic => new DiscoveryHostNicDto
+            {
+                FriendlyName = nic.FriendlyName,
+                MACAddress = nic.MACAddress,
+                IPAddress = nic.IPAddress,
+                SubNetMask = nic.SubNetMask,
+                DefaultGateway = nic.DefaultGateway,
+                MTU = nic.MTU
+            }).ToList();
+            if (nics.Count > 0)
+            {
+                DiscoveryUnity.ChangeClientsIPConfigurations(nics, CommonData.DeviceGuid, InfrastructureChanged, true);
+            }
+        }
+
+        /// <summary>
+        /// Null data means the device did not report the change in time; the edits stay.
+        /// </summary>
+        private void InfrastructureChanged(CommonData data, bool isRoot)
+        {
+            if (data == null)
+            {
+                return;
+            }
+            Extension.CheckBeginInvokeOnUI(Dispatcher, () =>
+            {
+                InitRight();
+                UpdateIconHandler(this, _pluginChanged);
+                if (CallBackEventHandler != null)
+                {
+                    CallBackEventHandler(this, CommonData);
+                }
+                if (AssociateHandle != null)
+                {
+                    AssociateHandle(this, EventArgs.Empty);
+                }
+            });
         }
 
         /// <summary>
@@ -247,16 +325,17 @@ namespace Truck.Controls.Configuration.RightPanel
         }
 
         /// <summary>
-        /// A product reports whether its configuration changed; the tile shows it with the host
-        /// name and card edits.
+        /// A product reports whether its configuration changed; the tile and the save prompt count
+        /// it with the host name and card edits.
         /// </summary>
         public void UpdateIconHandler(object sender, bool isChanged)
         {
-            var infrastructureChanged = HostName.IsModify || NicList.Any(nic =>
-                nic.EthernetSelected.IPAddress.IsModify || nic.EthernetSelected.SubnetMask.IsModify || nic.EthernetSelected.GatewayMask.IsModify);
+            _pluginChanged = isChanged;
+            var changed = isChanged || HostName.IsModify || NicList.Any(nic => nic.IsModify);
+            SaveConfigUnity.Instance.UpdateDeviceModificationStatus(CommonData.DeviceGuid, changed);
             if (UpdateIcon != null)
             {
-                UpdateIcon(this, new DataState(isChanged || infrastructureChanged, string.Empty));
+                UpdateIcon(this, new DataState(changed, string.Empty));
             }
         }
 
