@@ -513,8 +513,7 @@ namespace Truck.Controls.Configuration
         }
 
         /// <summary>
-        /// Same as Import, but only the given product is version-checked and loaded. The data path
-        /// here is rebased onto the current working directory, not DataRootPath.
+        /// Same as Import, but only the given product is version-checked and loaded.
         /// </summary>
         public void ImportSingle(CommonData data, Product product)
         {

@@ -16,6 +16,7 @@ using Truck.Main.Interfaces;
 using Truck.Unity;
 using Truck.Unity.Configuration.Data;
 using Truck.Unity.Configuration.Lib;
+using Truck.Unity.Configuration.Lib.Updates.Interfaces;
 using MouseHook = Truck.Controls.Configuration.MouseHook;
 using MessageBox = TORBETOR.Controls.MessageBox;
 using System.Windows.Forms;
@@ -161,6 +162,8 @@ namespace Truck.Main
             {
                 return;
             }
+            // The installer that Check for updates downloaded runs as TruckManager closes.
+            _container.Resolve<IUpdateHelper>().RunApplicationPackage();
             Dispose();
         }
 

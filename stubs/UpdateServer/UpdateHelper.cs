@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using Truck.Unity.Configuration.Lib.Updates.Interfaces;
@@ -10,7 +11,8 @@ namespace Truck.Unity.Configuration.Lib.Updates.Business
     /// updates window. The maker's update server is not known, so the folder "Updates" beside the
     /// program stands in for it: plug-in packages are Plugins_&lt;version&gt;.zip, TruckManager installers TruckManager_&lt;version&gt;.exe. Installing
     /// copies the newest package: plug-ins into the plug-in folder (the window unpacks them
-    /// there), the installer into the program's data folder.
+    /// there), the installer into the program's data folder, from where it runs as TruckManager
+    /// closes.
     /// </summary>
     public class UpdateHelper : IUpdateHelper
     {
@@ -36,6 +38,15 @@ namespace Truck.Unity.Configuration.Lib.Updates.Business
         public void InstallLatestApplicationPackage(Action<DownloadStatus, int> progress, ref bool cancelled)
         {
             Copy(GetLatest(ApplicationPackage, ".exe"), FileUnity.DataRootPath, progress, ref cancelled);
+        }
+
+        public void RunApplicationPackage()
+        {
+            var latest = GetLatest(ApplicationPackage, ".exe");
+            if (latest != null)
+            {
+                Process.Start(Path.Combine(FileUnity.DataRootPath, Path.GetFileName(latest.Item2)));
+            }
         }
 
         private static Version Newer(Tuple<Version, string> latest, Version currentVersion)

@@ -799,6 +799,8 @@ namespace Truck.Controls.Configuration.RightPanel
                             }
                             else
                             {
+                                // The dialog has confirmed overwriting an existing file.
+                                File.Delete(saveFileSysDialog.FileName);
                                 Extension.ZipFile(tempPath, saveFileSysDialog.FileName);
                             }
                             Directory.Delete(tempPath, true);

@@ -59,14 +59,16 @@ namespace PRIRORIO.Plugins.Truck.Core.Logger
         }
 
         /// <summary>
-        /// Without arguments the text is taken as it is, so braces in it need no escaping.
+        /// Without arguments the text is taken as it is, so braces in it need no escaping; a text
+        /// with no place for its arguments gets them appended.
         /// </summary>
         private static string Format(string format, object[] args)
         {
             if (args == null || args.Length == 0) return format;
             try
             {
-                return string.Format(format, args);
+                var text = string.Format(format, args);
+                return format.Contains("{0") ? text : text + " " + string.Join(" ", args);
             }
             catch (FormatException)
             {

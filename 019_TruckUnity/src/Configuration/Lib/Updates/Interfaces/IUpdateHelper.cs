@@ -27,6 +27,11 @@ namespace Truck.Unity.Configuration.Lib.Updates.Interfaces
         /// Downloads the newest TruckManager installer, as InstallLatestPluginPackage.
         /// </summary>
         void InstallLatestApplicationPackage(Action<DownloadStatus, int> progress, ref bool cancelled);
+
+        /// <summary>
+        /// Starts the TruckManager installer that InstallLatestApplicationPackage downloaded.
+        /// </summary>
+        void RunApplicationPackage();
     }
 
     /// <summary>
