@@ -10,6 +10,9 @@ namespace Lib.Drag
 {
     public partial class DragMoveItems<TSourceObject, TDataContext> where TSourceObject : ContentControl
     {
+        /// <summary>
+        /// Not changed by the code shown here.
+        /// </summary>
         private bool _isShow = false;
         private double _oldOpacity;
         private int _oldZIndex;

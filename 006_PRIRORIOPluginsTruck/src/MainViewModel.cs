@@ -20,17 +20,12 @@ namespace PRIRORIO.Plugins.Truck
     /// View model for the panel. Model holds the state loaded from the device and Model.ModifyData
     /// holds unsaved edits; each "Changed" property compares the two.
     /// </summary>
-    public class MainViewModel : GalaSoft.MvvmLight.ViewModelBase, System.ComponentModel.INotifyPropertyChanging
+    public class MainViewModel : GalaSoft.MvvmLight.ViewModelBase
     {
-        // MvvmLight's net45 build has no PropertyChanging; the panel's properties raise it here.
-        public event System.ComponentModel.PropertyChangingEventHandler PropertyChanging;
-
+        // MvvmLight's net45 build has no RaisePropertyChanging, and nothing listens for a change
+        // before it happens.
         private void RaisePropertyChanging<T>(System.Linq.Expressions.Expression<Func<T>> propertyExpression)
         {
-            if (PropertyChanging != null)
-            {
-                PropertyChanging(this, new System.ComponentModel.PropertyChangingEventArgs(GetPropertyName(propertyExpression)));
-            }
         }
 
         #region 布局相关      

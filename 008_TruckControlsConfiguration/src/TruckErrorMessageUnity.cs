@@ -18,8 +18,6 @@ namespace Truck.Controls.Configuration
 
         private readonly object _lock = new object();
         private ErrorMessageScene _scene = ErrorMessageScene.Nothing;
-        // Counts the scenes started, so that a delayed stop does not end a later scene.
-        private int _session;
         private TruckErrorMessageViewModel _viewModel;
 
         private TruckErrorMessageUnity()
@@ -54,7 +52,6 @@ namespace Truck.Controls.Configuration
             lock (_lock)
             {
                 _scene = scene;
-                _session++;
             }
             Logger.Info("ErrorManageUnit.log", "Error Manager start: " + scene);
         }
@@ -65,20 +62,11 @@ namespace Truck.Controls.Configuration
         /// </summary>
         public void StopReceiveMsg(int milliseconds)
         {
-            int session;
-            lock (_lock)
-            {
-                session = _session;
-            }
-            Task.Delay(Math.Max(milliseconds, 0)).ContinueWith(task =>
+            Task.Delay(milliseconds).ContinueWith(task =>
             {
                 TruckErrorMessageViewModel viewModel;
                 lock (_lock)
                 {
-                    if (session != _session)
-                    {
-                        return;
-                    }
                     _scene = ErrorMessageScene.Nothing;
                     viewModel = _viewModel;
                 }
@@ -109,13 +97,7 @@ namespace Truck.Controls.Configuration
             viewModel.NotifyANewMsg(message);
             if (isNew)
             {
-                var dispatcher = Application.Current == null ? null : Application.Current.Dispatcher;
-                if (dispatcher == null)
-                {
-                    Logger.Error("ErrorManageUnit.log", "No UI to show the error: " + message.Message);
-                    return;
-                }
-                Extension.CheckBeginInvokeOnUI(dispatcher, () => ShowWindow(viewModel));
+                Extension.CheckBeginInvokeOnUI(Application.Current.Dispatcher, () => ShowWindow(viewModel));
             }
         }
 

@@ -13,16 +13,6 @@ namespace Truck.Unity.Configuration.Lib.Tests
             return new ConfigFileInfo { ConfigName = name, ConfigPath = "/tmp/" + name };
         }
 
-        [Test]
-        public void UpdateThenList()
-        {
-            var info = NewInfo();
-            ConfigHistoryUnity.UpdateOneConfigHistory(info);
-
-            Assert.AreSame(info, ConfigHistoryUnity.GetConfigHistoryList()[0]);
-            Assert.AreEqual(info.ConfigPath, ConfigHistoryUnity.LoadDataPath);
-        }
-
         /// <summary>
         /// A reused entry moves to the top instead of being listed twice, and only the five newest
         /// are kept.
@@ -41,6 +31,7 @@ namespace Truck.Unity.Configuration.Lib.Tests
             var list = ConfigHistoryUnity.GetConfigHistoryList();
             Assert.AreEqual(first.ConfigName, list[0].ConfigName);
             Assert.AreEqual(1, list.Count(x => x.ConfigName == first.ConfigName));
+            Assert.AreEqual(first.ConfigPath, ConfigHistoryUnity.LoadDataPath);
 
             for (var i = 0; i < 6; i++)
             {

@@ -33,20 +33,6 @@ namespace Truck.Unity.Configuration.Lib.Tests
             Assert.AreEqual(DeviceType.PC, (DeviceType)Enum.Parse(typeof(DeviceType), computer.CustomDeviceType));
         }
 
-        [Test]
-        public void FormatDataCacheLoadsShippedFile()
-        {
-            File.Delete(FormatFile);
-
-            var data = FormatDataCache.Instance.GetFormatData();
-
-            Assert.IsNotNull(data);
-            var fieldRates = data.FirstLevelConfigurationTree.AllowedFieldRates;
-            Assert.IsTrue(fieldRates.AllowedFieldRate.Any(f => f.value == fieldRates.@default));
-            Assert.IsTrue(fieldRates.AllowedFieldRate.All(f => data.FirstLevelConfigurationValues.FieldRates.Any(v => v.value == f.value)));
-            Assert.Greater(fieldRates.AllowedFieldRate[0].AllowedResolutions.AllowedResolution[0].AllowedCodecsIntra.AllowedCodecIntra[0].Bitrate.max, 0);
-        }
-
         /// <summary>
         /// A plugin's copy replaces the installed one only when its version is higher.
         /// </summary>

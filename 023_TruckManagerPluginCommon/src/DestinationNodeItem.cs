@@ -15,15 +15,12 @@ namespace TruckManagerPlugin.Common
         {
             SequnceId = sequnceId;
             DestinationNodeType = destinationNodeType;
-            DestinationTypes = destinationTypes;
             ItemsSource = new ObservableCollection<DestinationNodeItem>();
         }
 
         public int SequnceId { get; private set; }
 
         public DestinationNodeType DestinationNodeType { get; private set; }
-
-        public DestinationTypes DestinationTypes { get; private set; }
 
         public DestinationNodeItem ParentNodeId { get; set; }
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
-using System.Text;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
@@ -21,26 +20,17 @@ namespace TruckManagerPlugin.Controls.Primitives
         public static readonly DependencyProperty ValueProperty = DependencyProperty.Register("Value", typeof(DateTime), typeof(MaskedTextBox),
             new FrameworkPropertyMetadata(DateTime.Today, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, (d, e) => ((MaskedTextBox)d).ShowText()));
 
-        public static readonly DependencyProperty MaskProperty = DependencyProperty.Register("Mask", typeof(string), typeof(MaskedTextBox),
-            new FrameworkPropertyMetadata(CultureInfo.CurrentCulture.DateTimeFormat.ShortDatePattern, (d, e) => ((MaskedTextBox)d).BuildItems()));
-
         /// <summary>
-        /// The mask split into runs: a run has an item when it can be edited.
+        /// The mask split into runs of one letter; a run has an item when it can be edited.
         /// </summary>
         private readonly List<KeyValuePair<string, DateTimeMaskNonReadOnlyItem>> _runs = new List<KeyValuePair<string, DateTimeMaskNonReadOnlyItem>>();
         private ExtendedTextBox _textBox;
         private int _current = -1;
         private IDateTimeMaskItemEditorBase _editor;
-        private bool _showing;
 
         static MaskedTextBox()
         {
             DefaultStyleKeyProperty.OverrideMetadata(typeof(MaskedTextBox), new FrameworkPropertyMetadata(typeof(MaskedTextBox)));
-        }
-
-        public MaskedTextBox()
-        {
-            BuildItems();
         }
 
         public DateTime Value
@@ -49,15 +39,24 @@ namespace TruckManagerPlugin.Controls.Primitives
             set { SetValue(ValueProperty, value); }
         }
 
-        public string Mask
-        {
-            get { return (string)GetValue(MaskProperty); }
-            set { SetValue(MaskProperty, value); }
-        }
+        public string Mask { get; set; } = CultureInfo.CurrentCulture.DateTimeFormat.ShortDatePattern;
 
         public override void OnApplyTemplate()
         {
             base.OnApplyTemplate();
+            var format = DateTimeFormatInfo.CurrentInfo;
+            var context = new DateTimeFormatType { Day = Mask.Contains('d'), Month = Mask.Contains('M'), Year = Mask.Contains('y') };
+            _runs.Clear();
+            for (int i = 0, end; i < Mask.Length; i = end)
+            {
+                for (end = i; end < Mask.Length && Mask[end] == Mask[i]; end++)
+                {
+                }
+                var run = Mask.Substring(i, end - i);
+                var item = Mask[i] == 'd' ? new DateTimeMaskDayItem(run, format, context)
+                    : Mask[i] == 'M' ? new DateTimeMaskMonthItem(run, format, context) : (DateTimeMaskNonReadOnlyItem)null;
+                _runs.Add(new KeyValuePair<string, DateTimeMaskNonReadOnlyItem>(run, item));
+            }
             _textBox = GetTemplateChild("PART_TextBox") as ExtendedTextBox;
             if (_textBox != null)
             {
@@ -66,63 +65,31 @@ namespace TruckManagerPlugin.Controls.Primitives
             }
         }
 
-        private void BuildItems()
-        {
-            _runs.Clear();
-            var format = DateTimeFormatInfo.CurrentInfo;
-            var mask = Mask ?? string.Empty;
-            var context = new DateTimeFormatType { Day = mask.Contains('d'), Month = mask.Contains('M'), Year = mask.Contains('y') };
-            for (int i = 0; i < mask.Length;)
-            {
-                int end = i;
-                while (end < mask.Length && mask[end] == mask[i]) end++;
-                var run = mask.Substring(i, end - i);
-                DateTimeMaskNonReadOnlyItem item = null;
-                if (mask[i] == 'd') item = new DateTimeMaskDayItem(run, format, context);
-                if (mask[i] == 'M') item = new DateTimeMaskMonthItem(run, format, context);
-                _runs.Add(new KeyValuePair<string, DateTimeMaskNonReadOnlyItem>(run, item));
-                i = end;
-            }
-            _current = -1;
-            _editor = null;
-            ShowText();
-        }
-
         private string RunText(int index)
         {
-            var run = _runs[index];
+            var run = _runs[index].Key;
             if (index == _current && _editor != null) return _editor.Text;
-            if (!char.IsLetter(run.Key[0])) return run.Key;
-            return Value.ToString(run.Key.Length == 1 ? "%" + run.Key : run.Key, DateTimeFormatInfo.CurrentInfo);
+            if (!char.IsLetter(run[0])) return run;
+            return Value.ToString(run.Length == 1 ? "%" + run : run, DateTimeFormatInfo.CurrentInfo);
         }
 
+        /// <summary>
+        /// Shows the date with the current part selected. Setting the same text again raises no
+        /// TextChanged, so TextBox_TextChanged does not loop.
+        /// </summary>
         private void ShowText()
         {
             if (_textBox == null) return;
-            var text = new StringBuilder();
-            int start = 0, length = 0;
-            for (int i = 0; i < _runs.Count; i++)
-            {
-                var runText = RunText(i);
-                if (i == _current)
-                {
-                    start = text.Length;
-                    length = runText.Length;
-                }
-                text.Append(runText);
-            }
-            _showing = true;
-            _textBox.Text = text.ToString();
-            _showing = false;
+            var texts = Enumerable.Range(0, _runs.Count).Select(RunText).ToList();
+            _textBox.Text = string.Concat(texts);
             if (_current >= 0 && _textBox.IsKeyboardFocused)
             {
-                _textBox.Select(start, length);
+                _textBox.Select(texts.Take(_current).Sum(text => text.Length), texts[_current].Length);
             }
         }
 
         private void Select(int index)
         {
-            if (index < 0 || index >= _runs.Count || _runs[index].Value == null) return;
             _current = index;
             _editor = _runs[index].Value.SetAssociatedEditor(Value);
             ShowText();
@@ -168,11 +135,10 @@ namespace TruckManagerPlugin.Controls.Primitives
 
         public void TextBox_MouseLeftButtonDown()
         {
-            int caret = _textBox.CaretIndex, position = 0;
-            for (int i = 0; i < _runs.Count; i++)
+            for (int i = 0, position = 0; i < _runs.Count; i++)
             {
                 position += RunText(i).Length;
-                if (caret <= position && _runs[i].Value != null)
+                if (_textBox.CaretIndex <= position && _runs[i].Value != null)
                 {
                     Select(i);
                     return;
@@ -192,7 +158,7 @@ namespace TruckManagerPlugin.Controls.Primitives
         /// </summary>
         public void TextBox_TextChanged()
         {
-            if (!_showing) ShowText();
+            ShowText();
         }
 
         public void TextBox_KeyDown(KeyEventArgs e)

@@ -10,15 +10,6 @@ namespace Truck.Configuration.IPlugin
     [Serializable]
     public class ApplicationRestartRequiredException : Exception
     {
-        public ApplicationRestartRequiredException()
-        {
-        }
-
-        public ApplicationRestartRequiredException(string message)
-            : base(message)
-        {
-        }
-
         /// <summary>
         /// Needed to carry the exception from the plugin process to the host.
         /// </summary>

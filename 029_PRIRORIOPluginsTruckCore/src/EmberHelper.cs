@@ -12,13 +12,13 @@ namespace PRIRORIO.Plugins.Truck.Core
         public const int DefaultPort = 9000;
 
         /// <summary>
-        /// The device's Ember+ port from appSettings "EmberPlusPort"; missing or not a port number
-        /// gives DefaultPort.
+        /// The device's Ember+ port from appSettings "EmberPlusPort"; missing or not a number gives
+        /// DefaultPort.
         /// </summary>
         public int ReadPortByConfigure()
         {
             int port;
-            if (int.TryParse(RegistorHelper.ReadSetting("EmberPlusPort"), out port) && port > 0 && port <= 65535)
+            if (int.TryParse(RegistorHelper.ReadSetting("EmberPlusPort"), out port))
             {
                 return port;
             }

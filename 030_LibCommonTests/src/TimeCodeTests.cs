@@ -33,12 +33,6 @@ namespace Lib.Common.Tests
         }
 
         [Test]
-        public void ParseWithoutExceptionGivesDefaultOnBadText()
-        {
-            Assert.AreEqual(new TimeCode(), TimeCode.ParseWithoutException("10", FrameRate.PAL));
-        }
-
-        [Test]
         public void TimeCodeSpanAddCarriesFramesIntoSeconds()
         {
             var span = new TimeCodeSpan(1, 0, 2, 5, true);

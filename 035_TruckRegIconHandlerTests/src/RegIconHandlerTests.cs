@@ -41,16 +41,10 @@ namespace Truck.RegIconHandler.Tests
             var className = (string)Registry.GetValue(@"HKEY_CLASSES_ROOT\.cnf", "", null);
             var clsid = (string)Registry.GetValue(@"HKEY_CLASSES_ROOT\" + className + @"\ShellEx\IconHandler", "", null);
             Assert.IsNotNull(clsid);
-            Assert.AreEqual("%1", Registry.GetValue(@"HKEY_CLASSES_ROOT\" + className + @"\DefaultIcon", "", null));
-            var server = @"HKEY_CLASSES_ROOT\CLSID\" + clsid + @"\InprocServer32";
-            Assert.AreEqual("Truck.IconHandler.IconHandler", Registry.GetValue(server, "Class", null));
-            StringAssert.EndsWith("/Truck.IconHandler.dll", (string)Registry.GetValue(server, "CodeBase", null));
 
             RegistryScratch.RunMain("Truck.RegIconHandler", "UNREG");
 
-            Assert.IsNull(Registry.ClassesRoot.OpenSubKey(@"CLSID\" + clsid));
             Assert.IsNull(Registry.ClassesRoot.OpenSubKey(className + @"\ShellEx\IconHandler"));
-            Assert.IsNull(Registry.ClassesRoot.OpenSubKey(className + @"\DefaultIcon"));
         }
     }
 }

@@ -41,17 +41,6 @@ namespace PRIRORIO.Plugins.Truck.Tests
             }
         }
 
-        public void DropClients()
-        {
-            // A client's connect can complete before Accept has taken it in.
-            SpinWait.SpinUntil(() => { lock (_clients) return _clients.Count > 0; }, 5000);
-            lock (_clients)
-            {
-                _clients.ForEach(client => client.Close());
-                _clients.Clear();
-            }
-        }
-
         private void Accept()
         {
             try
@@ -126,7 +115,11 @@ namespace PRIRORIO.Plugins.Truck.Tests
         public void Dispose()
         {
             _listener.Stop();
-            DropClients();
+            lock (_clients)
+            {
+                _clients.ForEach(client => client.Close());
+                _clients.Clear();
+            }
         }
     }
 }

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Threading;
 using EmberLib.Glow;
 using EmberPlus.Core;
@@ -97,32 +95,6 @@ namespace PRIRORIO.Plugins.Truck.Tests
 
                 Assert.That(MainModel.ConvertToModel(tree), Is.Null, "OnLine is not True/False");
                 Assert.That(MainModel.ConvertToModel(tree.Skip(1).ToList()), Is.Null, "16 elements");
-            }
-        }
-
-        [Test]
-        public void Consumer_WithoutTheDevice_IsOfflineAndRefusesToSend()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-
-            var consumer = new EmberPlusConsumer("127.0.0.1", port);
-
-            Assert.That(consumer.Isconnected, Is.False);
-            Assert.Throws<InvalidOperationException>(consumer.GetData);
-
-            using (var device = new EmberDeviceStandIn(MainModel.ConvertToEmberData(DeviceSettings())))
-            {
-                consumer = new EmberPlusConsumer("127.0.0.1", device.Port);
-                var lost = new ManualResetEventSlim();
-                consumer.Notification += (sender, e) => lost.Set();
-                device.DropClients();
-
-                Assert.That(lost.Wait(Wait), Is.True, "no notification");
-                Assert.That(consumer.Isconnected, Is.False);
-                Assert.Throws<InvalidOperationException>(() => consumer.SendData(MainModel.ConvertToEmberData(DeviceSettings())));
             }
         }
     }

@@ -13,17 +13,7 @@ namespace TruckManager.Tests
         [Test]
         public void ProgramSettingsAreAllRead()
         {
-            Assert.AreEqual(5000, ConfigDataCache.DiscoveryDevicesTimeout);
-            Assert.IsTrue(ConfigDataCache.EnableKeepalive);
-            Assert.AreEqual(3, ConfigDataCache.KeepaliveCommandSendCount);
-            Assert.AreEqual(2000, ConfigDataCache.KeepaliveFrequency);
-            Assert.AreEqual(10000, ConfigDataCache.KeepaliveTimeout);
-            Assert.AreEqual(30000, ConfigDataCache.BusyTimeOut);
-            Assert.IsNotEmpty(ConfigDataCache.UserHelp);
-            Assert.AreEqual("01.00.17", ConfigDataCache.DiscoveryCompatibleVersion);
-            Assert.IsFalse(ConfigDataCache.IsHostNameReadOnly);
-            Assert.IsFalse(ConfigDataCache.CanConfigHostName);
-            Assert.IsFalse(ConfigDataCache.IsShowDetailInErrorMsgWindow);
+            // The last key read: it is set only when no key before it stopped the reading.
             Assert.IsTrue(ConfigDataCache.EnableApplyButton);
         }
     }

@@ -1,5 +1,3 @@
-using System;
-
 namespace Truck.Configuration.TruckSetup
 {
     /// <summary>
@@ -9,24 +7,9 @@ namespace Truck.Configuration.TruckSetup
     public interface ITruckSetupGateway
     {
         /// <summary>
-        /// Version of the plugin API (Truck.Configuration.IPlugin) the host was built with.
-        /// </summary>
-        Version TruckManagerPluginApiVersion { get; }
-
-        /// <summary>
-        /// Names the plugin the gateway was made for (host name and product).
-        /// </summary>
-        string PluginName { get; }
-
-        /// <summary>
         /// The whole truck setup as written by TruckSetup.Serialize; read it with
         /// TruckSetup.Deserialize.
         /// </summary>
         string GetSetup();
-
-        /// <summary>
-        /// A parameter value of another product, found by the product's guid.
-        /// </summary>
-        string GetProductParameterValue(string productGuid, string parameterId);
     }
 }

@@ -26,8 +26,6 @@ namespace EmberPlus.Core
 
         public int Number { get; private set; }
 
-        public string Identifier { get; private set; }
-
         public string Description { get; private set; }
 
         public IEnumerable<Element> Children
@@ -46,9 +44,8 @@ namespace EmberPlus.Core
             return child;
         }
 
-        private void Update(string identifier, string description)
+        private void Update(string description)
         {
-            if (identifier != null) Identifier = identifier;
             if (description != null) Description = description;
         }
 
@@ -77,7 +74,7 @@ namespace EmberPlus.Core
             {
                 element = element.Child(number);
             }
-            element.Update(glow.Identifier, glow.Description);
+            element.Update(glow.Description);
             if (glow.Children != null)
             {
                 glow.Children.Accept(element, state);
@@ -87,7 +84,7 @@ namespace EmberPlus.Core
 
         public bool Visit(GlowParameter glow, object state)
         {
-            Child(glow.Number).Update(glow.Identifier, glow.Description);
+            Child(glow.Number).Update(glow.Description);
             return true;
         }
 

@@ -73,14 +73,10 @@ namespace EmberPlus.Core
         }
 
         /// <summary>
-        /// Sends the container to the device; throws when not connected or when the write fails.
+        /// Sends the container to the device; throws when the write fails.
         /// </summary>
         public void SendData(GlowContainer container)
         {
-            if (!Isconnected)
-            {
-                throw new InvalidOperationException("Not connected to the Ember+ provider.");
-            }
             Write(S101.EncodeMessage(container.Encode()));
         }
 

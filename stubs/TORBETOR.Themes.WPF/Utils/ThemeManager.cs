@@ -15,8 +15,7 @@ namespace TORBETOR.Themes.WPF.Utils
         /// </summary>
         public enum ThemeType
         {
-            Dark,
-            Light
+            Dark
         }
 
         private const string ThemeUriPrefix = "/TORBETOR.Themes.WPF;component/Themes/";

@@ -27,8 +27,7 @@ namespace Truck.Unity.Configuration.Lib
 
         private const string ApplicationName = "Truck Manager";
 
-        // Application and module numbers of this program in the XSECURE manager. The sources do
-        // not give them; the licence library refuses numbers it holds no key for.
+        // Application and module numbers of this program in the XSECURE manager.
         private const int ApplicationId = 0;
         private const int ModuleId = 0;
         private const int DllVersion = 0;

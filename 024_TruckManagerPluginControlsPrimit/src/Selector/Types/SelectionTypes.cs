@@ -1,21 +1,21 @@
 namespace TruckManagerPlugin.Controls.Primitives.Selector.Types
 {
     /// <summary>
-    /// The items a selection behavior chooses (ISelectionBehavior); no member is used yet.
+    /// The items a selection behavior chooses (ISelectionBehavior).
     /// </summary>
     public class SelectionState
     {
     }
 
     /// <summary>
-    /// The keyboard modifiers a selection behavior reads; no member is used yet.
+    /// The keyboard modifiers a selection behavior reads.
     /// </summary>
     public class KeyboardModifiersState
     {
     }
 
     /// <summary>
-    /// Selection helper an ISelectorItem carries; no member is used yet.
+    /// Selection helper an ISelectorItem carries.
     /// </summary>
     public class SelectionHelper
     {
