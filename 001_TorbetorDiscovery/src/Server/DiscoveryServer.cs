@@ -42,8 +42,7 @@ namespace Torbetor.Discovery.Server
 
         public DiscoveryServer(string logFilePath, LogLevel logLevel)
         {
-            // The lock is per instance, so it does not serialize two constructors racing on the
-            // static check.
+            // The lock is static, so it serializes two constructors racing on the static check.
             lock (_threadSafeLock)
             {
                 if (_instance != null)
@@ -437,33 +436,33 @@ namespace Torbetor.Discovery.Server
         }
 
         /// <summary>
-        /// Called from native code with one JSON string; invoking the handler throws
-        /// NullReferenceException when none was set.
+        /// Called from native code with one JSON string; the event is dropped when no handler is
+        /// set.
         /// </summary>
         internal void OnClientSignatureReceived(string jsonData)
         {
             DiscoverySignatureDto host = JsonConvert.DeserializeObject<DiscoverySignatureDto>(jsonData);
-            _signatureReceivedCallBack.Invoke(host);
+            _signatureReceivedCallBack?.Invoke(host);
         }
 
         /// <summary>
-        /// As with signatures, a handler must be set before hello events arrive.
+        /// As with signatures, hello events are dropped when no handler is set.
         /// </summary>
         internal void OnHelloMessageReceived(string jsonData)
         {
             DiscoverySignatureDto host = JsonConvert.DeserializeObject<DiscoverySignatureDto>(jsonData);
-            _helloMessageReceivedCallBack.Invoke(host);
+            _helloMessageReceivedCallBack?.Invoke(host);
         }
 
         /// <summary>
-        /// As with signatures, a handler must be set before bye events arrive.
+        /// As with signatures, bye events are dropped when no handler is set.
         /// </summary>
         internal void OnByeMessageReceived(string jsonData)
         {
             DiscoverySignatureDto host = JsonConvert.DeserializeObject<DiscoverySignatureDto>(jsonData);
-            _byeMessageReceivedCallBack.Invoke(host);
+            _byeMessageReceivedCallBack?.Invoke(host);
         }
 
-        private object _threadSafeLock = new object();
+        private static readonly object _threadSafeLock = new object();
     }
 }
