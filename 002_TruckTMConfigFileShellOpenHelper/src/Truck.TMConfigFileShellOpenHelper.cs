@@ -12,7 +12,7 @@ namespace Truck.TMConfigFileShellOpenHelper
             Registry.SetValue(@"HKEY_CLASSES_ROOT\.tm", "", "Truck.Main.exe");
 
             string str = Path.Combine(
-                Directory.GetCurrentDirectory(), "TruckManager.exe");  
+                System.AppDomain.CurrentDomain.BaseDirectory, "TruckManager.exe");  
             // 为什么要加个双引号？ 因为有可能指定的目录里有空格
             str = '"' + str + '"';
             // Quoting %1 keeps a double-clicked file path containing spaces as one argument.

@@ -39,9 +39,9 @@ namespace Truck.RegIconHandler
         {
             try
             {
-                // A relative path is resolved against the current working directory, not the
-                // folder of this executable, so the tool must be run from the library's folder.
-                var catalog = new AssemblyCatalog(Path.GetFullPath(path));
+                // The library is looked up in this executable's folder, whatever the working
+                // directory.
+                var catalog = new AssemblyCatalog(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, path));
                 var container = new CompositionContainer(catalog);
 
                 var server = container.GetExport<ISharpShellServer>();
@@ -81,7 +81,7 @@ namespace Truck.RegIconHandler
         {
             // These lines are outside the try block, so a missing library ends the tool with an
             // unhandled exception.
-            var catalog = new AssemblyCatalog(Path.GetFullPath(path));
+            var catalog = new AssemblyCatalog(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, path));
             var container = new CompositionContainer(catalog);
 
             var server = container.GetExport<ISharpShellServer>();

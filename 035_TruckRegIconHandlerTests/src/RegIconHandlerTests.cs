@@ -1,11 +1,12 @@
 using System;
+using System.IO;
 using Microsoft.Win32;
 using NUnit.Framework;
 
 namespace Truck.RegIconHandler.Tests
 {
     /// <summary>
-    /// 012's Main registers Truck.IconHandler.dll from the working folder through SharpShell (the
+    /// 012's Main registers Truck.IconHandler.dll from its own folder through SharpShell (the
     /// stand-in) into Mono's registry, and "unreg" removes it again.
     /// </summary>
     [TestFixture]
@@ -18,7 +19,7 @@ namespace Truck.RegIconHandler.Tests
         public void SetUp()
         {
             _oldDirectory = Environment.CurrentDirectory;
-            Environment.CurrentDirectory = TestContext.CurrentContext.TestDirectory;
+            Environment.CurrentDirectory = Path.GetTempPath();
             _scratch.Expect(Registry.ClassesRoot, "CLSID");
             _scratch.Expect(Registry.ClassesRoot, ".cnf");
             _scratch.Expect(Registry.ClassesRoot, @"cnf_auto_file\ShellEx\IconHandler");

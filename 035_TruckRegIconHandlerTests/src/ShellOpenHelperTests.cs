@@ -6,7 +6,7 @@ using NUnit.Framework;
 namespace Truck.RegIconHandler.Tests
 {
     /// <summary>
-    /// 002's Main maps .tm files to TruckManager.exe in the working folder.
+    /// 002's Main maps .tm files to TruckManager.exe in its own folder.
     /// </summary>
     [TestFixture]
     public class ShellOpenHelperTests
@@ -19,7 +19,7 @@ namespace Truck.RegIconHandler.Tests
         public void SetUp()
         {
             _oldDirectory = Environment.CurrentDirectory;
-            Environment.CurrentDirectory = TestContext.CurrentContext.TestDirectory;
+            Environment.CurrentDirectory = Path.GetTempPath();
             _scratch.Expect(Registry.ClassesRoot, ".tm");
             _scratch.Expect(Registry.ClassesRoot, @"Applications\Truck.Main.exe\shell\open\command");
             _scratch.Expect(Registry.CurrentUser, UserChoice);
