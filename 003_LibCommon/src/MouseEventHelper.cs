@@ -115,6 +115,7 @@ namespace Lib.Common
             FrameworkElement ele = obj as FrameworkElement;
             if (ele != null)
             {
+                ele.MouseLeftButtonDown -= new MouseButtonEventHandler(ElementMouseLeftButtonDown);
                 ele.MouseLeftButtonDown += new MouseButtonEventHandler(ElementMouseLeftButtonDown);
             }
         }
