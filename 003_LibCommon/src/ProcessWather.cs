@@ -100,6 +100,8 @@ namespace Lib.Common
 
         public void ShutDown()
         {
+            if (_process != null)
+                _process.Exited -= process_Exited;
             Kill(_process);
         }
 
@@ -131,7 +133,7 @@ namespace Lib.Common
 
         /// <summary>
         /// This runs on a worker thread; it blocks that thread for 2 s before restarting. It
-        /// restarts on every exit, including one caused by ShutDown's kill.
+        /// restarts on every exit except one caused by ShutDown's kill.
         /// </summary>
         private void process_Exited(object sender, EventArgs e)
         {
