@@ -28,12 +28,11 @@ namespace Lib.Common {
     /// <returns>每秒最大的帧数</returns>
     public static int GetMaxFrameOneSecond(VideoStandard videoStandard) {
       // Returns the highest frame index within one second, counting from 0. PAL has 1000/40 = 25
-      // frames, so 24. NTSC has about 29.97 frames, so 29. NTSCJ throws here, even though
-      // GetOneKeyFrameMS accepts it.
+      // frames, so 24. NTSC and NTSCJ have about 29.97 frames, so 29.
       if (videoStandard == VideoStandard.PAL) {
         return 24;
       }
-      else if (videoStandard == VideoStandard.NTSC) {
+      else if (videoStandard == VideoStandard.NTSC || videoStandard == VideoStandard.NTSCJ) {
         return 29;
       }
       else {
@@ -145,7 +144,7 @@ namespace Lib.Common {
       string frame = fullTimeCode.Substring(fullTimeCode.LastIndexOf(':') + 1, 2);
 
       DateTime dt;
-      // Uses FrameToMs, so NTSC adds 1 ms and NTSCJ throws.
+      // Uses FrameToMs, so NTSC and NTSCJ add 1 ms.
       return DateTime.TryParse(date, out dt) ? dt.AddMilliseconds(FrameToMs(double.Parse(frame), videoStandard)) : DateTime.MinValue;
     }
 
@@ -334,9 +333,8 @@ namespace Lib.Common {
     /// <param name="videoStandard">视频标准</param>
     /// <returns>格式化后的时间差数值</returns>
     private static long FormatMs(double ms, VideoStandard videoStandard) {
-      // NTSC truncates and then always adds 1, even for whole values: frame 0 gives 1 ms. NTSCJ
-      // reaches the throw.
-      if (videoStandard == VideoStandard.NTSC) {
+      // NTSC and NTSCJ truncate and then always add 1, even for whole values: frame 0 gives 1 ms.
+      if (videoStandard == VideoStandard.NTSC || videoStandard == VideoStandard.NTSCJ) {
         //兼容956协议，serialDevice/Convert会对值进行四舍五入计算，导致基本头和MXF测量值相差2帧。
         return ((long)ms) + 1;
       }

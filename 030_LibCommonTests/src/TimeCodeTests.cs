@@ -67,12 +67,14 @@ namespace Lib.Common.Tests
         }
 
         /// <summary>
-        /// NTSC milliseconds are cut and then raised by 1, and BNM back to frames undoes it.
+        /// NTSC and NTSCJ milliseconds are cut and then raised by 1, and BNM back to frames undoes
+        /// it.
         /// </summary>
         [Test]
         public void TimeCodeHelperNtscFrameToMsAddsOne()
         {
             Assert.AreEqual(334, TimeCodeHelper.FrameToMs(10, VideoStandard.NTSC));
+            Assert.AreEqual(334, TimeCodeHelper.FrameToMs(10, VideoStandard.NTSCJ));
             Assert.AreEqual(10, TimeCodeHelper.BnmToFrame(TimeCodeHelper.FrameToBnm(10, VideoStandard.NTSC), VideoStandard.NTSC));
         }
     }
