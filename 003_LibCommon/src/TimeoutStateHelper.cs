@@ -17,7 +17,7 @@ namespace Lib.Common {
     /// </summary>
     private static readonly Timer TimeOutTimer = new Timer();
 
-    private static bool _isRaiseEventDisconnected;
+    private bool _isRaiseEventDisconnected;
 
     /// <summary>
     /// Ticker and TimeOutTimer are static, so every instance shares them. Each construction resets
