@@ -108,9 +108,9 @@ namespace Lib.Drag
                 if (i.IsSupportedContainerAndObject(true, sender, e.Source, e.OriginalSource, DragSource))
                 {
                     _currDataProvider = i;
-                    // Start point is taken relative to the sender so that MouseMove can measure
+                    // Start point is taken relative to the drag source so that MouseMove can measure
                     // the drag distance in the same coordinates.
-                    _dragSourceStartPosition = e.GetPosition(sender as IInputElement);
+                    _dragSourceStartPosition = e.GetPosition(DragSource);
                     // The provider's own start point is measured inside the nearest ancestor, or
                     // the element itself, of the source object's type.
                     var item = UIHelper.FindParentControlIncludingMe((DependencyObject)e.OriginalSource, _currDataProvider.SourceObject.GetType());
