@@ -408,6 +408,15 @@ namespace PRIRORIO.Plugins.Truck
                         SelectedServer = XtServers.FirstOrDefault(x => x.Ip == tempSelected.Ip);
                         Logger.LogWritter.Info("Set Selected Server {0} {1}.", tempSelected.Ip, tempSelected.NetName);
                     }
+                    else
+                    {
+                        var data = Model.ModifyData ?? Model;
+                        var loaded = XtServers.FirstOrDefault(x => x.Ip == data.AttachServerIp);
+                        if (loaded != null)
+                        {
+                            SelectedServer = loaded;
+                        }
+                    }
                 }
 
             }
