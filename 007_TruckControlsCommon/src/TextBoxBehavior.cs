@@ -165,8 +165,8 @@ namespace Truck.Controls.Common
             {
                 var iPValidator = new RegexValidator { IsTrim = true };
 
-                // IsRequired is read once, when this runs. A later IsRequired change does not
-                // update this validator.
+                // IsRequired is read once, when this runs. A later change of IsRequired to false
+                // does not update this validator.
                 if (this.IsRequired)
                 {
                     iPValidator.IsRequired = true;
@@ -256,7 +256,16 @@ namespace Truck.Controls.Common
                         MinLength = 0
                     };
 
-                ValidatorService.SetValidator(this, lengthValidator);
+                var regexValidator = ValidatorService.GetValidator(this) as RegexValidator;
+
+                if ((this.IsIP || this.IsMask) && regexValidator != null)
+                {
+                    regexValidator.IsRequired = true;
+                }
+                else
+                {
+                    ValidatorService.SetValidator(this, lengthValidator);
+                }
             }
 
             this.OnTextChanged(new DependencyPropertyChangedEventArgs(), true);
