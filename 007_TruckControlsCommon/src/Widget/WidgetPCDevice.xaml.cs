@@ -67,7 +67,7 @@ namespace Truck.Controls.Common.Widget
             // itself.
             DeviceName = (computer.ModifyData ?? computer).HostName;
             // With no NIC, DeviceIP keeps its previous value, which starts as an empty string.
-            if (computer.SourceNicDto != null)
+            if ((computer.ModifyData ?? computer).SourceNicDto != null)
             {
                 DeviceIP = (computer.ModifyData ?? computer).SourceNicDto.IPAddress;
             }
