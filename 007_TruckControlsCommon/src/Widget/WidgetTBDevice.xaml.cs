@@ -42,7 +42,7 @@ namespace Truck.Controls.Common.Widget
 
             DeviceName = (tablet.ModifyData ?? tablet).HostName;
             // The address stays unchanged when the device has no NIC.
-            if (tablet.SourceNicDto != null)
+            if ((tablet.ModifyData ?? tablet).SourceNicDto != null)
             {
                 DeviceIP = (tablet.ModifyData ?? tablet).SourceNicDto.IPAddress;
             }
