@@ -124,7 +124,8 @@ namespace Truck.Controls.Configuration.Associate
             ComboBoxItem item = (ComboBoxItem) _comBox.SelectedItem;
             if (item.Tag != null && item.Tag.ToString().Equals("IP"))
             {
-                _comBox.SelectedItem = e.RemovedItems[0];
+                if (e.RemovedItems.Count > 0)
+                    _comBox.SelectedItem = e.RemovedItems[0];
                 return;
             }
 
@@ -264,6 +265,7 @@ namespace Truck.Controls.Configuration.Associate
             {
                 return;
             }
+            string hostIp = null;
             if (PingUnity.Instance.Ping(data.SourceNicDto.IPAddress, 200))
             {
                 DiscoveryUnity.ReachClient(data.SourceNicDto.IPAddress.ToStringIP(), (item) =>
@@ -285,9 +287,15 @@ namespace Truck.Controls.Configuration.Associate
                     }
                 });
             }
-            else if (data.HostNicDtos.Any(hostNicDto => PingUnity.Instance.Ping(hostNicDto.IPAddress, 200)))
+            else if (data.HostNicDtos.Any(hostNicDto =>
             {
-                DiscoveryUnity.ReachClient(data.SourceNicDto.IPAddress.ToStringIP(), (item) =>
+                if (!PingUnity.Instance.Ping(hostNicDto.IPAddress, 200))
+                    return false;
+                hostIp = hostNicDto.IPAddress.ToStringIP();
+                return true;
+            }))
+            {
+                DiscoveryUnity.ReachClient(hostIp, (item) =>
                 {
                     if (item != null)
                     {
