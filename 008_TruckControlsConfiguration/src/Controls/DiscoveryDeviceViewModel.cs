@@ -334,9 +334,8 @@ namespace Truck.Controls.Configuration.Controls
                 {
                     return;
                 }
-                // This is set before any check, so even a failed add counts as a button close for
-                // ClosedCommand.
-                isClickButton = true;
+                // The flag is set in CloseDispose, so only an add that closes the dialog counts as
+                // a button close for ClosedCommand.
                 if (IsAddDeviceByIP)
                 {
                     if (string.IsNullOrEmpty(OnlineIP))
@@ -392,6 +391,7 @@ namespace Truck.Controls.Configuration.Controls
                     // The result arrives in a callback. The dialog closes after a timeout or a
                     // type mismatch too, with CommonData left unset. It stays open only when the
                     // device is already assigned.
+                    CommonData = null;
                     DiscoveryUnity.ReachClient(ipaddr, (data) => {
                         if (data == null)
                         {
@@ -431,6 +431,7 @@ namespace Truck.Controls.Configuration.Controls
         {
             // The cache is cleared before the owner is notified, so each close leaves an empty
             // discovery cache.
+            isClickButton = true;
             DataCache.Instance.ClearCacheList();
             _actionHandle.Invoke();
         }
