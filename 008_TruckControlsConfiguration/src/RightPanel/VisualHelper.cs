@@ -87,7 +87,7 @@ namespace Truck.Controls.Configuration.RightPanel
                     }
                 }
 
-                childList.AddRange(GetChildObjects<T>(child, ""));
+                childList.AddRange(GetChildObjects<T>(child, name));
             }
 
             return childList;
@@ -115,7 +115,7 @@ namespace Truck.Controls.Configuration.RightPanel
                     resultCollection.Add((T)child);
                 }
 
-                resultCollection.AddRange(FindInVisualTree<T>(child, null, depth + 1));
+                resultCollection.AddRange(FindInVisualTree<T>(child, predicate, depth + 1));
             }
 
             return resultCollection;
