@@ -308,9 +308,6 @@ namespace Truck.Controls.Configuration.Window
                 StatusBarVisibility = Visibility.Visible;
                 DeployButtonEnabled = false;
                 IpAddressEnabled = false;
-                // Forces integrated authentication on every deploy, so the typed user name is
-                // ignored: later steps see the box checked and skip impersonation.
-                IntegratedAuthenticationChecked = true;
                 CheckBoxEnabled = false;
                 StatusMessage = "Deployment in progress";
                 InstallDiscoveryServiceClient(passwordBox);
@@ -355,8 +352,11 @@ namespace Truck.Controls.Configuration.Window
                     userName, password);
                 if (string.IsNullOrWhiteSpace(path))
                 {
-                    // An empty path means the admin share was not reachable; the status message is
-                    // left at "Deployment in progress" and the controls stay disabled.
+                    // An empty path means the admin share was not reachable.
+                    StatusMessage = $"Unable to access the admin share on {ipAddressServer}";
+                    DeployButtonEnabled = true;
+                    IpAddressEnabled = true;
+                    CheckBoxEnabled = true;
                     return;
                 }
             }
@@ -451,8 +451,12 @@ namespace Truck.Controls.Configuration.Window
             var inParameters = processClass.GetMethodParameters("Create");
             inParameters["CommandLine"] = Combine(path, _batName);
             // Win32_Process.Create starts the batch file on the target and returns without waiting
-            // for it to finish; the result is not inspected.
+            // for it to finish; the return value reports whether the process was created.
             var outParameters = processClass.InvokeMethod("Create", inParameters, null);
+            var returnValue = Convert.ToUInt32(outParameters["ReturnValue"]);
+            StatusMessage = returnValue == 0
+                ? "Deployment completed"
+                : $"Remote process creation failed with code {returnValue}";
         }
 
         /// <summary>
