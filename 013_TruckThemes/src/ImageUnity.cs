@@ -269,9 +269,9 @@ namespace Truck.Themes
                     return null;
                 }
 
-                var image = Image.FromFile(iconPath);
                 var bitmapImage = new BitmapImage();
 
+                using (var image = Image.FromFile(iconPath))
                 using (var stream = new MemoryStream())
                 {
                     // Re-encoding to a memory stream with OnLoad caching decodes all pixels before
