@@ -285,9 +285,15 @@ namespace Truck.Unity
                 {
                     // GetFiles already returns full paths, so Combine returns fileName unchanged.
                     string zipFileName = Path.Combine(directory, fileName);
-                    // The result is not checked, so the zip is deleted even when extraction fails.
-                    UnZipFile(zipFileName, directory);
+                    // The zip is deleted either way, so a failed archive does not stop later
+                    // passes, and the failure is reported.
+                    var unzipped = UnZipFile(zipFileName, directory);
                     File.Delete(zipFileName);
+                    if (!unzipped)
+                    {
+                        errorMessage = $"[{zipFileName},{directory}]. unzip files failed";
+                        return false;
+                    }
                 }
                 // Recursion stops only when a pass finds no zip files left.
                 return RecursiveUnZipFile(directory, out errorMessage);

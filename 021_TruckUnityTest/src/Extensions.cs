@@ -1,3 +1,4 @@
+using System.IO;
 using Truck.Unity;
 using NUnit.Framework;
 
@@ -49,6 +50,34 @@ namespace Truck.Unity.Test
 		public void IsValidIpAddressSuccessWithCheckZeroTest(string ipAddress)
 		{
 			Assert.IsTrue (ipAddress.IsValidIpAddress (true));
+		}
+
+		/// <summary>
+		/// A plug-in archive that can't be unpacked over the files already there is reported as
+		/// failed, and removed so that the next pass doesn't stop at it again.
+		/// </summary>
+		[Test]
+		public void RecursiveUnZipFileReportsAFailedArchive()
+		{
+			string root = Path.Combine (Path.GetTempPath (), Path.GetRandomFileName ());
+			string plugins = Path.Combine (root, "Plugins");
+			string source = Path.Combine (root, "source");
+			Directory.CreateDirectory (plugins);
+			Directory.CreateDirectory (source);
+			try
+			{
+				File.WriteAllText (Path.Combine (source, "plugin.dll"), "new");
+				File.WriteAllText (Path.Combine (plugins, "plugin.dll"), "installed");
+				string zip = Path.Combine (plugins, "update.zip");
+				Assert.IsTrue (source.ZipFile (zip));
+
+				Assert.IsFalse (Extension.RecursiveUnZipFile (plugins, out string message));
+				Assert.IsFalse (File.Exists (zip));
+			}
+			finally
+			{
+				Directory.Delete (root, true);
+			}
 		}
 	}
 }
