@@ -236,10 +236,10 @@ namespace Truck.Unity.Configuration.Discovery
             for (int i = 0; i < commonData.Products.Count; i++)
             {
                 Product localProduct = commonData.Products[i];
-                // This pass drops local products whose ProductType the device no longer reports.
-                // Each plugin is disposed and its reference cleared before the product is removed,
-                // so nothing keeps a disposed plugin.
-                if (!deviceDto.Host.Products.Exists(item => item.ProductType.Equals(localProduct.ProductType)))
+                // This pass drops local products whose trimmed ProductType and ProductVersion pair the
+                // device no longer reports. Each plugin is disposed and its reference cleared before
+                // the product is removed, so nothing keeps a disposed plugin.
+                if (!deviceDto.Host.Products.Exists(item => item.ProductType.Trim().Equals(localProduct.ProductType.Trim()) && item.ProductVersion.Trim().Equals(localProduct.ProductVersion.Trim())))
                 {
                     if (localProduct.Plugin != null)
                     {
@@ -253,7 +253,7 @@ namespace Truck.Unity.Configuration.Discovery
                         // Setting i to -1 makes the loop's i++ bring it back to 0, so the scan
                         // restarts from the first product after every removal. Without the reset,
                         // the item that shifted into slot i would be skipped. A product is only
-                        // removed when the device no longer reports its ProductType.
+                        // removed when the device no longer reports its ProductType and version.
                         i = -1;
                     }
                 }
@@ -262,8 +262,8 @@ namespace Truck.Unity.Configuration.Discovery
             foreach (DiscoveryHostProductDto discoveryHostProduct in deviceDto.Host.Products)
             {
                 // Existing products are matched on trimmed type and version. The untrimmed values
-                // from the reply are then stored. If only the version changed, this adds a second
-                // product rather than updating the old one.
+                // from the reply are then stored. If only the version changed, the old product was
+                // removed above and a new one is added here.
                 Product localProduct = commonData.Products.FirstOrDefault(item => item.ProductType.Trim().Equals(discoveryHostProduct.ProductType.Trim()) && item.ProductVersion.Trim().Equals(discoveryHostProduct.ProductVersion.Trim()));
                 if (localProduct != null)
                 {
