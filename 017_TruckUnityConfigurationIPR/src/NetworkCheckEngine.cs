@@ -53,7 +53,7 @@ namespace Truck.Unity.Configuration.IPR
             {
                 // Only NICs with both an address and a gateway are checked. Pending ModifyData
                 // values take precedence over stored ones.
-                var pairIfNetNpGtw = (device.ModifyData ?? device).HostNicDtos.Where(h => !string.IsNullOrWhiteSpace(h.IPAddress) && !string.IsNullOrWhiteSpace(h.DefaultGateway)).Select(n => new { Ip1 = n.IPAddress, Ip2 = n.DefaultGateway });
+                var pairIfNetNpGtw = ((device.ModifyData ?? device).HostNicDtos ?? new List<HostNicDto>()).Where(h => !string.IsNullOrWhiteSpace(h.IPAddress) && !string.IsNullOrWhiteSpace(h.DefaultGateway)).Select(n => new { Ip1 = n.IPAddress, Ip2 = n.DefaultGateway });
                 foreach (var nw in pairIfNetNpGtw)
                 {
                     if (EqualsIps(nw.Ip1, nw.Ip2))
@@ -96,6 +96,11 @@ namespace Truck.Unity.Configuration.IPR
                 // Only the first NIC of a receiver defines the subnet that the other devices are
                 // compared against. A receiver whose first address or mask is invalid is skipped
                 // silently.
+                if (mainDevice.HostNicDtos == null || mainDevice.HostNicDtos.Count == 0)
+                {
+                    continue;
+                }
+
                 if (!NetworkValidators.IsValidIpAddress(mainDevice.HostNicDtos[0].IPAddress, false))
                 {
                     continue;
@@ -287,7 +292,7 @@ namespace Truck.Unity.Configuration.IPR
                         }
                     }
 
-                    if (dataList.Any(device => !device.DeviceGuid.Equals(commonDataToCheck.DeviceGuid) && (device.ModifyData ?? device).HostNicDtos.Any(nic => NetworkValidators.IsValidIpAddress(nicInfo.IPAddress, true) && NetworkValidators.IsValidIpAddress(nic.IPAddress, true) && nic.IPAddress.Equals(nicInfo.IPAddress) && !nic.IPAddress.Equals("0.0.0.0"))))
+                    if (dataList.Any(device => !device.DeviceGuid.Equals(commonDataToCheck.DeviceGuid) && (device.ModifyData ?? device).HostNicDtos != null && (device.ModifyData ?? device).HostNicDtos.Any(nic => NetworkValidators.IsValidIpAddress(nicInfo.IPAddress, true) && NetworkValidators.IsValidIpAddress(nic.IPAddress, true) && nic.IPAddress.Equals(nicInfo.IPAddress) && !nic.IPAddress.Equals("0.0.0.0"))))
                     {
                         success = false;
                         ConfigCheckUnity.Instance.AddCheckList(new CommonMessageModel
