@@ -55,6 +55,7 @@ namespace Truck.Unity.Configuration.Lib
         public bool DownloadPlugin(CommonData dataInfo)
         {
             var isDownload = false;
+            var allDownloaded = true;
             try
             {
                 // Download all products (plugins) not onto the device/headend
@@ -68,6 +69,7 @@ namespace Truck.Unity.Configuration.Lib
                             if (!SetSourceNIC(dataInfo))
                             {
                                 Logger.Error("FTPLib.log", string.Format("[{0},{1}]download error, there is no available ip address", item.ProductType, dataInfo.HostName));
+                                allDownloaded = false;
                                 return;
                             }
 
@@ -84,6 +86,7 @@ namespace Truck.Unity.Configuration.Lib
                             dataInfo.DeviceFtpInfo.FtpPort,
                             dataInfo.DeviceFtpInfo.FtpLogin,
                             dataInfo.DeviceFtpInfo.FtpPassword);
+                            allDownloaded &= isDownload;
 
                         }
                         else
@@ -97,7 +100,7 @@ namespace Truck.Unity.Configuration.Lib
             {
                 Logger.Error("FTPLib.log", "download error", ex);
             }
-            return isDownload;
+            return isDownload && allDownloaded;
         }
 
         public bool DownloadPlugin(string remotePath, string pluginName, string pluginType, string ftpIp, string port,
@@ -129,7 +132,7 @@ namespace Truck.Unity.Configuration.Lib
                 }
 
                 // Waiting loop if someone already downloading and the plugin hasn't been downloaded yet
-                if (isProgress)
+                while (isProgress)
                 {
                     while (_keys[pluginName].Equals(FileDownloadStatus.InProgress))
                     {
@@ -144,6 +147,7 @@ namespace Truck.Unity.Configuration.Lib
 
                         if (!_keys[pluginName].Equals(FileDownloadStatus.InProgress))
                         {
+                            isProgress = false;
                             if (_keys[pluginName].Equals(FileDownloadStatus.Failed))
                                 _keys[pluginName] = FileDownloadStatus.InProgress; // Try to download again
                             if (_keys[pluginName].Equals(FileDownloadStatus.Succeed))
