@@ -54,7 +54,7 @@ namespace Truck.Unity.Configuration.Lib
                 }
 
                 var version = new Version(item.ProductVersion);
-                return version.Revision > 0 ? version : new Version(version.Major, version.Minor, version.Build, 0);
+                return version.Revision > 0 ? version : new Version(version.Major, version.Minor, Math.Max(version.Build, 0), 0);
             }
             catch (Exception ex)
             {
