@@ -61,7 +61,7 @@ namespace Truck.Main.Wizard
                 ProductTypes = _selectedDeviceType.ProductTypes;
                 RaisePropertyChanged("SelectedDeviceType");
                 // The software list is shown only for transparent-channel devices; other kinds
-                // always get their first product.
+                // get their first product, if they have one.
                 IsVisibilitySoftware = this.SelectedDeviceType.DeviceModel.CustomDeviceType.Equals(DeviceType.PC)
                     ? Visibility.Visible
                     : Visibility.Collapsed;
@@ -262,7 +262,7 @@ namespace Truck.Main.Wizard
                                 }
                             }
                         }
-                        else
+                        else if (ProductTypes.Count > 0)
                         {
                             //默认添加第一个
                             commonData.Products.Add(ProductTypes[0].Clone().Product);
