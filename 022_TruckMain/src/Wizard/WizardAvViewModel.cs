@@ -59,6 +59,8 @@ namespace Truck.Main.Wizard
 
         private Video _selectVideo;
 
+        private bool _isSettingDefault;
+
         private ObservableCollection<Video> _videos = new ObservableCollection<Video>();
 
         private ObservableCollection<StandardFormate> _wizardAVModels = new ObservableCollection<StandardFormate>();
@@ -259,8 +261,13 @@ namespace Truck.Main.Wizard
                         // tree is rebuilt from the format data.
                         if (itemIndex == null)
                         {
-                            SetDefault();
-                            return;
+                            if (!_isSettingDefault)
+                            {
+                                _isSettingDefault = true;
+                                try { SetDefault(); } finally { _isSettingDefault = false; }
+                                return;
+                            }
+                            itemIndex = Videos[0];
                         }
 
                         if (itemFromWizardData == null)
@@ -347,8 +354,13 @@ namespace Truck.Main.Wizard
 
                         if (itemIndex == null)
                         {
-                            SetDefault();
-                            return;
+                            if (!_isSettingDefault)
+                            {
+                                _isSettingDefault = true;
+                                try { SetDefault(); } finally { _isSettingDefault = false; }
+                                return;
+                            }
+                            itemIndex = CodecIntras[0];
                         }
 
                         if (itemFromWizardData == null)
