@@ -442,8 +442,20 @@ namespace Truck.Main.Wizard
                     UserControlsDisCover.ForEach(item =>
                     {
                         item.IsChecked = (bool)_deviceSelectionStatus;
+                        if (_listBox != null)
+                        {
+                            if (!item.IsChecked)
+                            {
+                                _listBox.SelectedItems.Remove(item);
+                            }
+                            else if (!_listBox.SelectedItems.Contains(item))
+                            {
+                                _listBox.SelectedItems.Add(item);
+                            }
+                        }
                     });
                 }
+                this.OnErrorNotifyEvent(_userControlsDisCover.Any(item => item.IsChecked), 0);
                 RefreshSelectionCheckboxStatus();
             });
 
