@@ -163,6 +163,8 @@ namespace Truck.Main.Wizard
                             ConfigurationActions.ShowWizardQuestionAction(fileName);
                             if (MainActions.Instance.IsCanLoadedFile)
                                 _closedAction();
+                            else
+                                IsExit = true;
                         }
                     }
 
@@ -213,6 +215,8 @@ namespace Truck.Main.Wizard
                             ConfigurationActions.ShowWizardQuestionAction(obj);
                             if (MainActions.Instance.IsCanLoadedFile)
                                 _closedAction();
+                            else
+                                IsExit = true;
                         }
                         else
                         {
