@@ -81,9 +81,9 @@ namespace Truck.Main.Wizard
             if (e.Key == Key.Return)
             {
                 BtnAdd.Focus();
-                // Return adds the name even when BtnAdd is disabled, because the IsEnabled check
-                // is bypassed.
-                ButtonBase_OnClick_Add(null, null);
+                // Return adds the name only when BtnAdd is enabled.
+                if (BtnAdd.IsEnabled)
+                    ButtonBase_OnClick_Add(null, null);
             }
         }
     }
