@@ -34,6 +34,7 @@ namespace TruckManagerPlugin.Controls.Primitives
         {
             if (MaskedTextBox == null)
             {
+                base.OnLostFocus(e);
                 return;
             }
             MaskedTextBox.TextBox_LostFocus();
