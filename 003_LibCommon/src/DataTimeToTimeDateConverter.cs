@@ -25,8 +25,7 @@ namespace Lib.Common
         {
             // Unboxing throws if the value is null or not a TimeDate.
             var td = (TimeDate)value;
-            var dt = new DateTime?(new DateTime(td.Year, td.Month, td.Day));
-            return dt;
+            return new DateTime(td.Year, td.Month, td.Day);
         }
     }
 }

@@ -116,8 +116,8 @@ namespace Lib.Common
             info += "Cpu:                  " + infos[0].Properties[0].Value;
             info += "\r\n";
             // Bytes to GiB, one decimal. For example, 17179869184 / 1024 / 1024 / 1024 = 16.0.
-            double t = System.Math.Round(double.Parse(infos[1].Properties[1].Value.ToString()) / 1024 / 1024 / 1024,1);
-            info += "TotalPhysicalMemory:  " + t + " G";
+            double totalMemoryGb = System.Math.Round(double.Parse(infos[1].Properties[1].Value.ToString()) / 1024 / 1024 / 1024,1);
+            info += "TotalPhysicalMemory:  " + totalMemoryGb + " G";
             info += "\r\n";
             info += "DisplayCard:          " + infos[3].Properties[0].Value;
             info += "\r\n";
@@ -163,18 +163,18 @@ namespace Lib.Common
                 {
                     if (property.IsArray)
                     {
-                        var set = "";
-                        var can = false;
+                        var joined = "";
+                        var hasItems = false;
                         // Array items are joined with ", ". The trailing separator is cut only
                         // when at least one item was added, so an empty array gives an empty line.
                         foreach (var item in (Array)property.Value)
                         {
-                            set += item + ", ";
-                            can = true;
+                            joined += item + ", ";
+                            hasItems = true;
                         }
-                        if (can)
-                            set = set.Substring(0, set.Length - 2);
-                        strBuilder.AppendLine(set);
+                        if (hasItems)
+                            joined = joined.Substring(0, joined.Length - 2);
+                        strBuilder.AppendLine(joined);
                     }
                     else
                     {

@@ -9,11 +9,9 @@ namespace Lib.Common
         public static void SendMail(string smtpServer, string password, 
             string from, string subject, string body, params string[] tos)
         {
-            var password1 = password;
-            
             var client = new SmtpClient(smtpServer);
             // The sender address doubles as the SMTP user name, and SSL is always on.
-            client.Credentials = new System.Net.NetworkCredential(from, password1);
+            client.Credentials = new System.Net.NetworkCredential(from, password);
             client.EnableSsl = true;
 
             MailMessage message = new MailMessage();

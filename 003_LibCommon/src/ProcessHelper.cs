@@ -11,9 +11,7 @@ namespace Lib.Common
             var currProcess = Process.GetCurrentProcess();
             // Private bytes are shown in KB and TC is the thread count. For example, 52428800 /
             // 1024 = 51200 KB.
-            var mem = string.Format("Mem: {0} KB, TC: {1} ", currProcess.PrivateMemorySize64 / 1024, currProcess.Threads.Count);
-
-            return mem;
+            return string.Format("Mem: {0} KB, TC: {1} ", currProcess.PrivateMemorySize64 / 1024, currProcess.Threads.Count);
         }
     }
 }

@@ -11,8 +11,7 @@ namespace Lib.Common
             // process ends. This returns the assembly version, not the file version.
             Assembly MyAssembly = Assembly.LoadFile(fileFullPath);
             AssemblyName MyAssemblyName = MyAssembly.GetName();
-            Version MyVersion = MyAssemblyName.Version;
-            return MyVersion;
+            return MyAssemblyName.Version;
         }
     }
 }

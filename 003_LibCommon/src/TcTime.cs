@@ -53,8 +53,7 @@ namespace Lib.Common {
 
     public long ToTotalFields() {
       // Counts from DateTime.MinValue's date, so only the time of day contributes.
-      long totalFields = TimeCodeAssistant.GetTotalFiledsForTimeCode(DateTime.MinValue.Year, DateTime.MinValue.Month, DateTime.MinValue.Day, Hour, Minute, Second, Frame, Parity, _frameRate);
-      return totalFields;
+      return TimeCodeAssistant.GetTotalFiledsForTimeCode(DateTime.MinValue.Year, DateTime.MinValue.Month, DateTime.MinValue.Day, Hour, Minute, Second, Frame, Parity, _frameRate);
     }
 
     public bool Equals(TcTime other) {
@@ -109,8 +108,7 @@ namespace Lib.Common {
       int frm = int.Parse(frame);
       bool parity = s.LastIndexOf('.') != -1;
 
-      var tc = new TcTime(frameRate, dt.Hour, dt.Minute, dt.Second, frm, parity);
-      return tc;
+      return new TcTime(frameRate, dt.Hour, dt.Minute, dt.Second, frm, parity);
     }
 
     private static readonly LogWraper _log = new LogWraper("TcTime", true);
@@ -142,11 +140,11 @@ namespace Lib.Common {
     }
 
     private string ToString(bool hasParity) {
-      string postFix;
+      string format;
       // NTSCDrop uses ';' so that Parse detects it again.
-      if (_frameRate == FrameRate.NTSCDrop) postFix = "{0}:{1}:{2};{3}";
-      else postFix = "{0}:{1}:{2}:{3}";
-      string result = string.Format(postFix,
+      if (_frameRate == FrameRate.NTSCDrop) format = "{0}:{1}:{2};{3}";
+      else format = "{0}:{1}:{2}:{3}";
+      string result = string.Format(format,
        Hour.ToString("D2", NumberFormatInfo.InvariantInfo),
         Minute.ToString("D2", NumberFormatInfo.InvariantInfo),
         Second.ToString("D2", NumberFormatInfo.InvariantInfo),

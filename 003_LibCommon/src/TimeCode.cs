@@ -104,8 +104,7 @@ namespace Lib.Common
 
         public long ToTotalFields()
         {
-            var totalFields = TimeCodeAssistant.GetTotalFiledsForTimeCode(Year, Month, Day, Hour, Minute, Second, Frame, Parity, _frameRate);
-            return totalFields;
+            return TimeCodeAssistant.GetTotalFiledsForTimeCode(Year, Month, Day, Hour, Minute, Second, Frame, Parity, _frameRate);
         }
 
         /// <summary>
@@ -195,19 +194,18 @@ namespace Lib.Common
 
             // The part before the last separator must be a string DateTime.Parse accepts, under
             // the current culture.
-            string sCut1 = s.Substring(0, s.LastIndexOf(splitter));
+            string dateTimeText = s.Substring(0, s.LastIndexOf(splitter));
             // This always takes two characters after the separator, so a one-digit frame at the
             // end throws.
-            string sCut2 = s.Substring(s.LastIndexOf(splitter) + 1, 2);
+            string frameText = s.Substring(s.LastIndexOf(splitter) + 1, 2);
 
-            var dt = DateTime.Parse(sCut1);
-            var frame = int.Parse(sCut2);
+            var dt = DateTime.Parse(dateTimeText);
+            var frame = int.Parse(frameText);
 
             // Any '.' in the text counts, including one inside the date part.
             bool parity = (s.LastIndexOf('.') != -1);
 
-            var timecode = new TimeCode(frameRate, dt.Year, dt.Month, dt.Day, dt.Hour, dt.Minute, dt.Second, frame, parity);
-            return timecode;
+            return new TimeCode(frameRate, dt.Year, dt.Month, dt.Day, dt.Hour, dt.Minute, dt.Second, frame, parity);
         }
 
         public static TimeCode ParseWithoutException(string s, FrameRate frameRate)

@@ -104,8 +104,7 @@ namespace Lib.Common
             var seconds = GetTotalSeconds(totalFileds, frameRate);
             // The double is truncated to whole seconds, so the frame within the second is dropped
             // here and read back through GetFrame.
-            var dt = new DateTime((long)seconds * 10000000);//Ticks
-            return dt;
+            return new DateTime((long)seconds * 10000000);//Ticks
         }
 
         public static TimeSpan GetTimeSpanAccurateToSecond(long totalFileds, FrameRate frameRate)

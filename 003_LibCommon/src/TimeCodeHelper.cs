@@ -205,8 +205,7 @@ namespace Lib.Common {
     public static string MsToFullTimeCodeWithoutDateMax24Hour(double ms, VideoStandard videoStandard = VideoStandard.PAL) {
       // Substring(11) drops "yyyy-MM-dd ", so days fall into the date and the hour stays within 0
       // to 23.
-      string fulltime = MsToFullTimeCode(ms, videoStandard);
-      return fulltime.Substring(11);
+      return MsToFullTimeCode(ms, videoStandard).Substring(11);
     }
 
     /// <summary>
@@ -230,8 +229,7 @@ namespace Lib.Common {
     /// <returns>毫秒数</returns>
     public static long DateTimeToMs(DateTime dt) {
       // Milliseconds since DateTime.MinValue, the scale MsToFullTimeCode expects.
-      long ms = dt.Ticks / 10000;
-      return ms;
+      return dt.Ticks / 10000;
     }
 
     /// <summary>
@@ -285,8 +283,7 @@ namespace Lib.Common {
       long fullTimeMS = FullTimeCodeToMs(inPositionFullTime, videoStandard);
       long inPositionMS = fullTimeMS + FieldToMs(shortIn, videoStandard);
       long outPositionMS = fullTimeMS + FieldToMs(shortOut, videoStandard);
-      long duration = outPositionMS - inPositionMS;
-      return duration;
+      return outPositionMS - inPositionMS;
     }
 
     /// <summary>
@@ -322,8 +319,7 @@ namespace Lib.Common {
     /// <param name="videoStandard">视频类型</param>
     /// <returns></returns>
     public static DateTime GetPositionDateTime(DateTime inPosition, uint fieldOffset, VideoStandard videoStandard = VideoStandard.PAL) {
-      DateTime position = inPosition.AddMilliseconds(FieldToMs(fieldOffset, videoStandard));
-      return position;
+      return inPosition.AddMilliseconds(FieldToMs(fieldOffset, videoStandard));
     }
 
     /// <summary>
@@ -369,8 +365,7 @@ namespace Lib.Common {
     /// <returns></returns>
     public static DateTime ConvertToLTc(DateTime srcUserTc, DateTime refUserTc, DateTime refLTc) {
       // Inverse of ConvertToUserTc using the same reference pair.
-      DateTime srcLtc = refLTc.Subtract(refUserTc - srcUserTc);
-      return srcLtc;
+      return refLTc.Subtract(refUserTc - srcUserTc);
     }
   }
 }

@@ -175,13 +175,13 @@ namespace Lib.Common
 
         public string ToString(bool hasParity)
         {
-            string str1 = FrameRate == FrameRate.NTSCDrop ? ";" : ":";
+            string frameSeparator = FrameRate == FrameRate.NTSCDrop ? ";" : ":";
 
             var str = string.Format("{0}:{1}:{2}{3}{4}",
                                     Hours.ToString("D2", NumberFormatInfo.InvariantInfo),
                                     Minutes.ToString("D2", NumberFormatInfo.InvariantInfo),
                                     Seconds.ToString("D2", NumberFormatInfo.InvariantInfo),
-                                    str1,
+                                    frameSeparator,
                                     Frames.ToString("D2", NumberFormatInfo.InvariantInfo));
             if (Parity && hasParity)
                 str += ".";

@@ -137,8 +137,7 @@ namespace Lib.Common
         /// </summary>
         public static TimeSpan operator -(TimeDate t1, TimeDate t2)
         {
-            TimeSpan ts = t1.ToDateTimeBegin() - t2.ToDateTimeBegin();
-            return ts;
+            return t1.ToDateTimeBegin() - t2.ToDateTimeBegin();
         }
 
         public static bool operator ==(TimeDate t1, TimeDate t2)

@@ -8,8 +8,8 @@ namespace Lib.Common {
       Version version = Assembly.GetCallingAssembly().GetName().Version;
       string verMajor = version.Major.ToString("D2", NumberFormatInfo.InvariantInfo);
       string verMinor = version.Minor.ToString("D2", NumberFormatInfo.InvariantInfo);
-      string verBase = version.Build.ToString("D2", NumberFormatInfo.InvariantInfo);
-      return String.Format("{0}.{1}.{2}", verMajor, verMinor, verBase);
+      string verBuild = version.Build.ToString("D2", NumberFormatInfo.InvariantInfo);
+      return String.Format("{0}.{1}.{2}", verMajor, verMinor, verBuild);
     }
   }
 }

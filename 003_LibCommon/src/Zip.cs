@@ -33,7 +33,7 @@ namespace Lib.Common {
 
       if (srcFilePaths != null) {
         foreach (string srcFilePath in srcFilePaths) {
-          // The folder path is passed as staticFile, so names are cut after its trailing '\'.
+          // The folder path is passed as basePath, so names are cut after its trailing '\'.
           // Example: C:\a\ with C:\a\b\c.txt gives "b\c.txt".
           CreateZipFiles(srcFilePath, crc, zipStream, srcFilePath);
         }
@@ -57,33 +57,33 @@ namespace Lib.Common {
       if (srcFilePaths == null)
         return null;
 
-      var returnStr = new List<string>();
+      var formattedPaths = new List<string>();
 
       foreach (var item in srcFilePaths) {
         if (string.IsNullOrEmpty(item))
           continue;
         if (item[item.Length - 1] != Path.DirectorySeparatorChar)
-          returnStr.Add(item + Path.DirectorySeparatorChar);  //添加‘/’
+          formattedPaths.Add(item + Path.DirectorySeparatorChar);  //添加‘/’
         else
-          returnStr.Add(item);
+          formattedPaths.Add(item);
       }
-      return returnStr;
+      return formattedPaths;
     }
 
-    private static void CreateZipFiles(string sourceFilePath, Crc32 crc, ZipOutputStream zipStream, string staticFile) {
+    private static void CreateZipFiles(string sourceFilePath, Crc32 crc, ZipOutputStream zipStream, string basePath) {
 
-      // Returns files and subfolders. Recursion keeps the top-level staticFile so names stay
+      // Returns files and subfolders. Recursion keeps the top-level basePath so names stay
       // relative to it. Empty subfolders add no entries.
       string[] filesArray = Directory.GetFileSystemEntries(sourceFilePath);
 
       foreach (string file in filesArray) {
         if (Directory.Exists(file))     //如果当前是文件夹，递归
         {
-          CreateZipFiles(file, crc, zipStream, staticFile);
+          CreateZipFiles(file, crc, zipStream, basePath);
         }
         else                            //如果是文件，开始压缩
         {
-          CreateZipFile(file, crc, zipStream, staticFile);
+          CreateZipFile(file, crc, zipStream, basePath);
         }
       }
     }
@@ -91,16 +91,16 @@ namespace Lib.Common {
 
     //压缩单个文件
 
-    private static void CreateZipFile(string file, Crc32 crc, ZipOutputStream zipStream, string staticFile) {
+    private static void CreateZipFile(string file, Crc32 crc, ZipOutputStream zipStream, string basePath) {
       // The whole file is read into memory because Size and Crc must be set on the entry before
       // PutNextEntry. The shared Crc32 is reset for each file.
       FileStream fileStream = File.OpenRead(file);
 
       var buffer = new byte[fileStream.Length];
       fileStream.Read(buffer, 0, buffer.Length);
-      string tempFile = file.Substring(staticFile.LastIndexOf(Path.DirectorySeparatorChar) + 1);
+      string entryName = file.Substring(basePath.LastIndexOf(Path.DirectorySeparatorChar) + 1);
 
-      var entry = new ZipEntry(tempFile);
+      var entry = new ZipEntry(entryName);
       // Stamped with the time of zipping, not the file's own time.
       entry.DateTime = System.DateTime.Now;
       entry.Size = fileStream.Length;
