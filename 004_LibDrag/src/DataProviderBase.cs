@@ -395,7 +395,7 @@ namespace Lib.Drag
             {
                 // With no parents set, the main window's content is used. That content must be a
                 // UIElement.
-                AddAdorner((UIElement)((Window)Application.Current.MainWindow).Content, dragNo);
+                AddAdorner((UIElement)Application.Current.MainWindow.Content, dragNo);
             }
             else
             {

@@ -33,7 +33,7 @@ namespace Lib.Drag
 		   params IDataProvider[] dataProviders)
 		{
 			// Null providers are dropped; with none left, a manager is still created or found.
-			var providers = dataProviders.Where(dragDropConsumer => dragDropConsumer != null).ToList();
+			var providers = dataProviders.Where(provider => provider != null).ToList();
 
 			// One DragManager per source. A repeat Reg adds providers to it, and rootWindow is
 			// then ignored.
@@ -105,7 +105,7 @@ namespace Lib.Drag
 		public static DragManager UnReg(FrameworkElement dragSource,
 										   params IDataProvider[] dataProviders)
 		{
-			var list = dataProviders.Where(dragDropConsumer => dragDropConsumer != null).ToList();
+			var list = dataProviders.Where(provider => provider != null).ToList();
 
 			var dm = GetAliveDragManager(dragSource);
 			if (dm != null)
@@ -143,20 +143,14 @@ namespace Lib.Drag
 		private static DropManager GetAliveDropManager(FrameworkElement dropTarget, bool isPreviewDropEvent)
 		{
 			_dropManagers.ClearDead();
-			var dm = _dropManagers.Find(i => i.DropTarget == dropTarget && i.IsPreviewDropEvent == isPreviewDropEvent);
-			if (dm != null)
-				return dm;
-			return null;
+			return _dropManagers.Find(i => i.DropTarget == dropTarget && i.IsPreviewDropEvent == isPreviewDropEvent);
 		}
 
 		[MethodImpl(MethodImplOptions.Synchronized)]
 		private static DragManager GetAliveDragManager(FrameworkElement dragSource)
 		{
 			_dragManagers.ClearDead();
-			var dm = _dragManagers.Find(i => i.DragSource == dragSource);
-			if (dm != null)
-				return dm;
-			return null;
+			return _dragManagers.Find(i => i.DragSource == dragSource);
 		}
 
 	}

@@ -138,9 +138,7 @@ namespace Lib.Drag
             MoveItem<TSourceObject, TDataContext> firstItem = FristMoveItem;
             MoveItem<TSourceObject, TDataContext> lastItem = LastMoveItem;
             double actualHeight = lastItem.Top - firstItem.Top + lastItem.ActualHeight;
-            double moveItemsMiddle = firstItem.Top + (actualHeight / 2);
-
-            return moveItemsMiddle;
+            return firstItem.Top + (actualHeight / 2);
         }
     }
 }

@@ -14,7 +14,7 @@ namespace Lib.Drag
 		/// </summary>
 		public override void DropTarget_DragOver(object sender, System.Windows.DragEventArgs e)
 		{
-			if (GetData(e) is string Consumer)
+			if (GetData(e) is string text)
 			{
 				e.Effects = System.Windows.DragDropEffects.Move;
 				e.Handled = true;
@@ -23,8 +23,8 @@ namespace Lib.Drag
 		}
 		public override void DropTarget_Drop(object sender, System.Windows.DragEventArgs e)
 		{
-			if (GetData(e) is string Consumer)
-				OnDroped(sender, new ConsumerDropedEventArgs<string>(Consumer, null, null, e));
+			if (GetData(e) is string text)
+				OnDroped(sender, new ConsumerDropedEventArgs<string>(text, null, null, e));
 		}
 
 	}

@@ -58,9 +58,9 @@ namespace Lib.Drag
 
             Point currPoint = Win32Api.Win32GetCursorPos();
 
-            double offsetY = currPoint.DistanceFromPoint(StartPoint.Value);
+            double distance = currPoint.DistanceFromPoint(StartPoint.Value);
 
-            if (offsetY >= StartDragDistance)
+            if (distance >= StartDragDistance)
                 return true;
 
             return false;
@@ -75,9 +75,7 @@ namespace Lib.Drag
             if (StartPoint != null)
                 return;
 
-            Point currPoint = Win32Api.Win32GetCursorPos();
-
-            StartPoint = currPoint;
+            StartPoint = Win32Api.Win32GetCursorPos();
         }
     }
 }
