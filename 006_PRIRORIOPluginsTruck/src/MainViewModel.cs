@@ -349,7 +349,7 @@ namespace PRIRORIO.Plugins.Truck
         /// Adds pages numbered 1..pageNumber, each with banks 1..banckNumber pointing back to the
         /// page; pageNumber 9 and banckNumber 0 give nine childless pages.
         /// </summary>
-        private void IniteItemsSource(ObservableCollection<DestinationNodeItem> playListDestinationSource, int pageNumber, int banckNumber, DestinationNodeType bankPl, DestinationTypes nodeType)
+        private void IniteItemsSource(ObservableCollection<DestinationNodeItem> destinationSource, int pageNumber, int banckNumber, DestinationNodeType childNodeType, DestinationTypes nodeType)
         {
             var pageId = 0;
             while ((pageId = pageId + 1) < (pageNumber + 1))
@@ -358,9 +358,9 @@ namespace PRIRORIO.Plugins.Truck
                 var bankId = 0;               
                 while ((bankId = bankId + 1) < (banckNumber + 1))
                 {
-                    page.ItemsSource.Add(new DestinationNodeItem(bankId, bankPl, nodeType) { ParentNodeId = page });
+                    page.ItemsSource.Add(new DestinationNodeItem(bankId, childNodeType, nodeType) { ParentNodeId = page });
                 }             
-                playListDestinationSource.Add(page);                
+                destinationSource.Add(page);                
             }
         }
 
@@ -446,11 +446,11 @@ namespace PRIRORIO.Plugins.Truck
                 {
                     EmberAdapter = new EmberPlusConsumer(TargetIP.ToString(), EmberHelper.instance.ReadPortByConfigure());
                     EmberAdapter.EmberDataEvent += AdapterEmberDataEvent;
-                    EmberAdapter.Notification += (e, es) =>
+                    EmberAdapter.Notification += (sender, args) =>
                     {
                         if (Notification != null)
                         {
-                            Notification(e, es.Message);
+                            Notification(sender, args.Message);
                         }
                     };
                     EmberAdapter.GetData();

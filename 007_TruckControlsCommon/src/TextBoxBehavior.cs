@@ -201,16 +201,16 @@ namespace Truck.Controls.Common
         {
             if (e.NewValue.ToBoolean())
             {
-                var iPValidator = new RegexValidator { IsTrim = true };
+                var maskValidator = new RegexValidator { IsTrim = true };
 
                 if (this.IsRequired)
                 {
-                    iPValidator.IsRequired = true;
+                    maskValidator.IsRequired = true;
                 }
 
-                iPValidator.Expression = Truck.Unity.NetworkValidators.SubnetMaskPattern;
-                iPValidator.ErrorMessage = this.ErrorMessage;
-                ValidatorService.SetValidator(this, iPValidator);
+                maskValidator.Expression = Truck.Unity.NetworkValidators.SubnetMaskPattern;
+                maskValidator.ErrorMessage = this.ErrorMessage;
+                ValidatorService.SetValidator(this, maskValidator);
             }
 
             this.OnTextChanged(new DependencyPropertyChangedEventArgs(), true);

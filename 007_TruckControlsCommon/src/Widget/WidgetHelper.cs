@@ -14,8 +14,8 @@ namespace Truck.Controls.Common.Widget
         /// </summary>
         public static UserControl GetWidget(CommonData dataInfo)
         {
-            var widgetInstance = $"Truck.Controls.Common.Widget.Widget{GetCustomDeviceType(dataInfo.CustomDeviceType)}Device";
-            UserControl uc = (UserControl)Activator.CreateInstance(Assembly.Load(new AssemblyName("Truck.Controls.Common")).GetType(widgetInstance, true, true));
+            var widgetTypeName = $"Truck.Controls.Common.Widget.Widget{GetCustomDeviceType(dataInfo.CustomDeviceType)}Device";
+            UserControl uc = (UserControl)Activator.CreateInstance(Assembly.Load(new AssemblyName("Truck.Controls.Common")).GetType(widgetTypeName, true, true));
             uc.Tag = dataInfo;
             return uc;
         }
