@@ -918,9 +918,9 @@ namespace Truck.Controls.Configuration
                             CollectionUserControls.Select(GetRightViewModelBase).ForEach(item =>
                                 {
                                     item.GridLength = RightGridLenth;
-                                    item.Products.ForEach(ss =>
+                                    item.Products.ForEach(product =>
                                         {
-                                            ss.TempBasicGridLength = RightGridLenth;
+                                            product.TempBasicGridLength = RightGridLenth;
                                         });
                                 });
                         }
@@ -1296,23 +1296,23 @@ namespace Truck.Controls.Configuration
                     }
 
                     var itemRemove = new List<MenuItem>();
-                    foreach (MenuItem item1 in menuItem.Items.OfType<MenuItem>())
+                    foreach (MenuItem productMenuItem in menuItem.Items.OfType<MenuItem>())
                     {
                         // Product submenus added at runtime carry a Tag. Such a submenu is removed
                         // when no selected device has that product, and enabled only if one of
                         // those devices is online. Header matching ignores case.
-                        var v = selectedDevices.Where(device => device.Products.Any(product => product.ProductType.Equals(item1.Header.ToString(), StringComparison.CurrentCultureIgnoreCase))).ToList();
+                        var devicesWithProduct = selectedDevices.Where(device => device.Products.Any(product => product.ProductType.Equals(productMenuItem.Header.ToString(), StringComparison.CurrentCultureIgnoreCase))).ToList();
 
                         //Initial state
-                        if (item1.Tag != null)
+                        if (productMenuItem.Tag != null)
                         {
-                            if (!v.Any())
+                            if (!devicesWithProduct.Any())
                             {
-                                itemRemove.Add(item1);
+                                itemRemove.Add(productMenuItem);
                             }
                             else
                             {
-                                item1.IsEnabled = v.Any(device => device.IsOnline);
+                                productMenuItem.IsEnabled = devicesWithProduct.Any(device => device.IsOnline);
                             }
                         }
                     }
@@ -1497,14 +1497,14 @@ namespace Truck.Controls.Configuration
 
             try
             {
-                var list1 = menuItem.Items.OfType<MenuItem>().Where(
+                var existingProductMenus = menuItem.Items.OfType<MenuItem>().Where(
                     obj => obj.Header.ToString().Equals(product.ProductType));
 
                 var item = new MenuItem { Header = setupCustomCommand.ProductTypeName, Tag = product.ProductType };
                 setupCustomCommand.MenuList.ForEach(x =>
                 {
                     var childItem = new MenuItem { Header = x.Text, Command = ExecuteCustomCommand, CommandParameter = x };
-                    if (!list1.Any())
+                    if (!existingProductMenus.Any())
                     {
                         item.Items.Add(childItem);
                     }
@@ -1517,8 +1517,8 @@ namespace Truck.Controls.Configuration
                             {
                                 // A child command is added to an existing product submenu only if
                                 // no child with the same text is already there.
-                                var any = m.Items.OfType<MenuItem>().All(item2 => !item2.Header.ToString().Equals(x.Text));
-                                if (!any)
+                                var isNewCommand = m.Items.OfType<MenuItem>().All(existingChild => !existingChild.Header.ToString().Equals(x.Text));
+                                if (!isNewCommand)
                                 {
                                     break;
                                 }
@@ -1531,7 +1531,7 @@ namespace Truck.Controls.Configuration
                 });
 
                 //add product
-                if (!list1.Any())
+                if (!existingProductMenus.Any())
                 {
                     menuItem.Items.Add(item);
                 }

@@ -637,8 +637,7 @@ namespace Truck.Controls.Configuration
 
         public bool ZipOne(string name)
         {
-            var path = _dirPathOne;
-            return path.ZipFile(name);
+            return _dirPathOne.ZipFile(name);
         }
 
         private void ResetAllDeviceModificationStatus()

@@ -64,8 +64,8 @@ namespace Truck.Controls.Configuration.Associate
                 _selectDevice = value; RaisePropertyChanged("SelectDevice");
                 // Maps the chosen item back to its device data; an item with no model, such as the
                 // IP entry, leaves SelectData null.
-                var m = DeviceControls.FirstOrDefault(item => item.DeviceControl.Equals(_selectDevice));
-                SelectData = m?.UserData;
+                var deviceComboxModel = DeviceControls.FirstOrDefault(item => item.DeviceControl.Equals(_selectDevice));
+                SelectData = deviceComboxModel?.UserData;
                 // Picking from the list ends any add-by-IP mode, so IPAddCommand does nothing
                 // until the IP box gets focus again.
                 IsAddDeviceByIP = false;
@@ -108,8 +108,8 @@ namespace Truck.Controls.Configuration.Associate
                 Guid = guid,
                 Action = (obj) =>
                 {
-                    var m = DeviceControls.FirstOrDefault(item => item.DeviceControl.Equals(SelectDevice));
-                    if (m != null && m.UserData.DeviceGuid.Equals(obj.DeviceGuid))
+                    var deviceComboxModel = DeviceControls.FirstOrDefault(item => item.DeviceControl.Equals(SelectDevice));
+                    if (deviceComboxModel != null && deviceComboxModel.UserData.DeviceGuid.Equals(obj.DeviceGuid))
                     {
                         _comBox.SelectedIndex = 0;
                     }
@@ -240,9 +240,9 @@ namespace Truck.Controls.Configuration.Associate
             }
             var widget = WidgetHelper.GetWidget(data);
             widget.Width = 320;
-            var item1 = (WidgetViewModelBase)widget.DataContext;
-            item1.ModelType = 0;
-            item1.SetData(data);
+            var widgetViewModel = (WidgetViewModelBase)widget.DataContext;
+            widgetViewModel.ModelType = 0;
+            widgetViewModel.SetData(data);
             var comboBoxItem = new ComboBoxItem() { Content = widget, HorizontalAlignment = System.Windows.HorizontalAlignment.Left };
             Dispatcher.Invoke(new Action(() =>
             {
@@ -250,8 +250,7 @@ namespace Truck.Controls.Configuration.Associate
                 // the end.
                 _comBox.Items.Insert(_comBox.Items.Count - 1, comboBoxItem);
             }));
-            var m = new DeviceComboxModel() { DeviceControl = comboBoxItem, UserData = data };
-            DeviceControls.Add(m);
+            DeviceControls.Add(new DeviceComboxModel() { DeviceControl = comboBoxItem, UserData = data });
             return comboBoxItem;
         }
 
@@ -351,8 +350,7 @@ namespace Truck.Controls.Configuration.Associate
                     if (validator == null)
                         validator = ValidatorService.GetValidator(box);
 
-                    bool result = validator.Validate();
-                    CanAdd = result;
+                    CanAdd = validator.Validate();
                 }
                 catch (Exception ex)
                 {

@@ -293,8 +293,7 @@ namespace Truck.Controls.Configuration.Controls
                     {
                         validator = ValidatorService.GetValidator(sender);
                     }
-                    var validate = validator.Validate();
-                    CanAdd = validate;
+                    CanAdd = validator.Validate();
                 }
                 catch (Exception ex)
                 {

@@ -48,7 +48,7 @@ namespace Truck.Controls.Configuration.RightPanel
         private Image _pluginPanelIcon = new Image { Visibility = Visibility.Collapsed };
         internal EventHandler<MessageArgs> Message;
         internal EventHandler<MessageType> ClearMessages;
-        private bool flag;
+        private bool _submenuOpenedBefore;
         private Visibility _reloadVisibility;
 
         #endregion Fields
@@ -757,11 +757,11 @@ namespace Truck.Controls.Configuration.RightPanel
 
                 try
                 {
-                    var productDir = ProductType;
+                    var productType = ProductType;
                     // The default name is the host name, or the product type, followed by a dash
                     // and the product type with spaces turned into underscores. For example, host
                     // "dev1" and type "Video Box" give "dev1-Video_Box.cnf".
-                    var fileName = "-" + productDir.Replace(" ", "_") + ".cnf";
+                    var fileName = "-" + productType.Replace(" ", "_") + ".cnf";
                     if (string.IsNullOrEmpty(ConfigHistoryUnity.ExportDataPath))
                     {
                         ConfigHistoryUnity.ExportDataPath = "C:\\";
@@ -769,8 +769,8 @@ namespace Truck.Controls.Configuration.RightPanel
                     var saveFileSysDialog = new SaveFileDialog
                     {
                         InitialDirectory = ConfigHistoryUnity.ExportDataPath,
-                        Filter = string.Format("{0} Config Files|*.cnf", string.IsNullOrEmpty(productDir) ? "TM Product" : productDir),
-                        FileName = (CommonData.HostName.IsNullOrEmpty() ? productDir : CommonData.HostName) + fileName
+                        Filter = string.Format("{0} Config Files|*.cnf", string.IsNullOrEmpty(productType) ? "TM Product" : productType),
+                        FileName = (CommonData.HostName.IsNullOrEmpty() ? productType : CommonData.HostName) + fileName
                     };
                     if (saveFileSysDialog.ShowDialog() == true)
                     {
@@ -843,8 +843,8 @@ namespace Truck.Controls.Configuration.RightPanel
                             var tempPath = GetTempDir();
                             // 解压选定的文件到plugin临时文件夹中
                             Extension.UnZipFile(openFileDialog.FileName, tempPath);
-                            var dir = new DirectoryInfo(tempPath).GetFiles();
-                            if (!dir.Any())
+                            var files = new DirectoryInfo(tempPath).GetFiles();
+                            if (!files.Any())
                             {
                                 MessageBoxManager.ShowError("Import failed: Invalid product config file, the content are empty!", MessageBoxButton.OK);
                             }
@@ -853,7 +853,7 @@ namespace Truck.Controls.Configuration.RightPanel
                                 var configFileName = string.Empty;
                                 // Only the first .dat file in the archive is imported; any others
                                 // are ignored.
-                                foreach (var info in dir)
+                                foreach (var info in files)
                                 {
                                     if (info.Extension == ProductConfigFileSuffix)
                                     {
@@ -960,10 +960,10 @@ namespace Truck.Controls.Configuration.RightPanel
                     Parent.SubmenuIsOpen = true;
                     // The first submenu open does not allow the parent to close the open menu;
                     // every later open does. The flag is never reset.
-                    if (!flag)
+                    if (!_submenuOpenedBefore)
                     {
                         Parent.CanCloseMenuItem = false;
-                        flag = true;
+                        _submenuOpenedBefore = true;
                     }
                     else
                         Parent.CanCloseMenuItem = true;

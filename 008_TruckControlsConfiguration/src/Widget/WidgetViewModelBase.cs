@@ -61,7 +61,7 @@ namespace Truck.Controls.Configuration.Widget
 				bool hasError = !string.IsNullOrWhiteSpace(state.ErrorMessage);
 				ShowModifiedIcon = (state.DataChanged && !hasError) ? Visibility.Visible : Visibility.Hidden;
 				ShowErrorIcon = hasError ? Visibility.Visible : Visibility.Hidden;
-				ToolTipErrorMessage = hasError ? string.Format("The configuration check has detected errors in the infrastructure settings for this device : \n{0}\nThis(these) issue(s) prevent(s) the configuration to be applied.", state.ErrorMessage.ToString()) : string.Empty;
+				ToolTipErrorMessage = hasError ? string.Format("The configuration check has detected errors in the infrastructure settings for this device : \n{0}\nThis(these) issue(s) prevent(s) the configuration to be applied.", state.ErrorMessage) : string.Empty;
 
 				if (ErrorStateChanged != null)
 				{
@@ -418,7 +418,7 @@ namespace Truck.Controls.Configuration.Widget
 		{
 		}
 
-		string _tempData;
+		string _tempDir;
 
 		public virtual void rightPanel_NotifyBusy(object sender, bool e)
 		{
@@ -581,7 +581,7 @@ namespace Truck.Controls.Configuration.Widget
 			}
 
 			// 2) enventualy get config data from client
-			_tempData = GetTempDir(WidgetData);
+			_tempDir = GetTempDir(WidgetData);
 			string oldGuid = WidgetData.DeviceGuid;
 			onlineData.UniqueGuid = WidgetData.UniqueGuid;
 			// The selected-device guid follows the tile to the discovered entry, so a panel
@@ -600,7 +600,7 @@ namespace Truck.Controls.Configuration.Widget
 				// Because of the devicesource may be different, isSameversion may be not correct.
 				if (!onlineData.Products.Any(item => item.ProductType.Equals(product.ProductType) && item.ProductVersion.Equals(product.ProductVersion)))
 				{
-					ExportPluginData(product, _tempData, WidgetData.HostName);
+					ExportPluginData(product, _tempDir, WidgetData.HostName);
 					// Blocked to Dispose plugin
 					// case 1:  plugin load configuration fails, throw exception, plugin not be disposed due to not be loaded completely
 					// case 2:  plugin is not load configuration, and when call Dispose, itself code has error, throw exception, plugin not be disposed.
@@ -683,7 +683,7 @@ namespace Truck.Controls.Configuration.Widget
 						try
 						{
 							Logger.Info("Associate.log", string.Format("ImportPluginData, productname {0}. hostName: {1}", product.ProductType, WidgetData.HostName));
-							ImportPluginData(product, WidgetData.HostName, _tempData);
+							ImportPluginData(product, WidgetData.HostName, _tempDir);
 						}
 						catch (Exception ex)
 						{
@@ -694,7 +694,7 @@ namespace Truck.Controls.Configuration.Widget
 
 				// The temp directory is deleted only after LoadPlugin returns, so the imports can
 				// still read their files.
-				Directory.Delete(_tempData, true);
+				Directory.Delete(_tempDir, true);
 			}
 			else
 			{
@@ -719,7 +719,7 @@ namespace Truck.Controls.Configuration.Widget
 		}
 
 		/// <summary>
-		/// Retry path for an association whose plugin download failed. It reuses _tempData from
+		/// Retry path for an association whose plugin download failed. It reuses _tempDir from
 		/// AssociateHandle, so the exported files must still exist. AssociateHandle is cleared only
 		/// after a download succeeds, which means a failed retry leaves it set for the next
 		/// attempt.
@@ -758,7 +758,7 @@ namespace Truck.Controls.Configuration.Widget
 						try
 						{
 							Logger.Info("Associate.log", string.Format("[changed ip]ImportPluginData, productname {0}. hostName: {1}", product.ProductType, WidgetData.HostName));
-							ImportPluginData(product, WidgetData.HostName, _tempData);
+							ImportPluginData(product, WidgetData.HostName, _tempDir);
 						}
 						catch (Exception ex)
 						{
@@ -770,7 +770,7 @@ namespace Truck.Controls.Configuration.Widget
 
 				Dispatcher.CheckBeginInvokeOnUI(() => { RightPanelViewModel.InitProduct(); });
 
-				Directory.Delete(_tempData, true);
+				Directory.Delete(_tempDir, true);
 				Logger.Info("Associate.log", string.Format("Associate end. host: {0}", WidgetData.HostName));
 			}
 

@@ -411,9 +411,9 @@ namespace Truck.Controls.Configuration.Widget
                     //if type of an Sony lightweight simultaneous recording remote controller (RM-LSM1) is configured as in . RemoteControllerType <> NONE, the remote controller can be used on this XT server. 
                     try
                     {
-                        var retIS = _xtData.Isslsmrec = WidgetData.Products[0].Plugin.RemotePlugin.GetParameterValue("/channels/inputs/slsmrec");
-                        Truck.Unity.Logger.Info("TruckManager.log", string.Format("Get TypeOfSLSMRec from {0},value {1}", WidgetData.HostName, retIS));
-                        SlsmVisiable = string.IsNullOrEmpty(retIS) || retIS.Equals("None") ? Visibility.Hidden : Visibility.Visible;
+                        var slsmRecType = _xtData.Isslsmrec = WidgetData.Products[0].Plugin.RemotePlugin.GetParameterValue("/channels/inputs/slsmrec");
+                        Truck.Unity.Logger.Info("TruckManager.log", string.Format("Get TypeOfSLSMRec from {0},value {1}", WidgetData.HostName, slsmRecType));
+                        SlsmVisiable = string.IsNullOrEmpty(slsmRecType) || slsmRecType.Equals("None") ? Visibility.Hidden : Visibility.Visible;
 
 
                     }

@@ -222,9 +222,7 @@ namespace Truck.Controls.Configuration.Window
                     RestoreDirectory = true,
                     DefaultExt = ".zip"
                 };
-                var result = cDlg.ShowDialog();
-
-                if (result != System.Windows.Forms.DialogResult.OK)
+                if (cDlg.ShowDialog() != System.Windows.Forms.DialogResult.OK)
                 {
                     return;
                 }
