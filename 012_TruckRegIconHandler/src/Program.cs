@@ -13,7 +13,7 @@ namespace Truck.RegIconHandler
         /// Only the operating system's bitness is checked, not this process's. It picks which
         /// registry view every call below uses.
         /// </summary>
-        static readonly bool Systemtype = Environment.Is64BitOperatingSystem;
+        static readonly bool Is64BitSystem = Environment.Is64BitOperatingSystem;
 
         static void Main(string[] args)
         {
@@ -48,7 +48,7 @@ namespace Truck.RegIconHandler
 
                 if (server != null)
                 {
-                    if (Systemtype)
+                    if (Is64BitSystem)
                     {
                         Console.WriteLine("InstallServer 64-bit system");
                         // The flag passed as true is SharpShell's codebase option, which records
@@ -89,7 +89,7 @@ namespace Truck.RegIconHandler
             {
                 if (server != null)
                 {
-                    if (Systemtype)
+                    if (Is64BitSystem)
                     {
                         Console.WriteLine("UnRegister 64-bit system");
                         // Unregister comes before uninstall, the reverse of the order in Reg, so
@@ -113,7 +113,7 @@ namespace Truck.RegIconHandler
 
                 // If unregistering fails, the server is still uninstalled for the same bitness. An
                 // exception thrown here is not caught.
-                if (Systemtype)
+                if (Is64BitSystem)
                 {
                     if (server != null)
                         ServerRegistrationManager.UninstallServer(server.Value, RegistrationType.OS64Bit);

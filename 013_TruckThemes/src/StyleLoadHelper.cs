@@ -10,14 +10,14 @@ namespace Truck.Themes
     public static class StyleLoadHelper
     {
         /// <summary>
-        /// The mypack URI
+        /// The pack URI of the Truck theme
         /// </summary>
-        private const string mypackUri = "/Truck.Themes;component/Truck.Theme.xaml";
+        private const string TruckThemeUri = "/Truck.Themes;component/Truck.Theme.xaml";
 
         /// <summary>
-        /// The mypack URI 1
+        /// The pack URI of the common controls' theme
         /// </summary>
-        private const string mypackUri1 = "/Truck.Controls.Common;component/Theme.xaml";
+        private const string ControlsThemeUri = "/Truck.Controls.Common;component/Theme.xaml";
 
         private static readonly StyleConfig styleconfig;
 
@@ -84,10 +84,10 @@ namespace Truck.Themes
                     // returned after logging.
                     LoadStyle((ThemeManager.ThemeType)Enum.Parse(typeof(ThemeManager.ThemeType), ThemeType));
                     // Added after the base theme so these dictionaries override its keys.
-                    var mypackSource = new ResourceDictionary { Source = new Uri(mypackUri, UriKind.Relative) };
-                    Application.Current.Resources.MergedDictionaries.Add(mypackSource);
-                    var mypackSource1 = new ResourceDictionary { Source = new Uri(mypackUri1, UriKind.Relative) };
-                    Application.Current.Resources.MergedDictionaries.Add(mypackSource1);
+                    var truckTheme = new ResourceDictionary { Source = new Uri(TruckThemeUri, UriKind.Relative) };
+                    Application.Current.Resources.MergedDictionaries.Add(truckTheme);
+                    var controlsTheme = new ResourceDictionary { Source = new Uri(ControlsThemeUri, UriKind.Relative) };
+                    Application.Current.Resources.MergedDictionaries.Add(controlsTheme);
                     issucess = true;
                 }
 

@@ -10,10 +10,10 @@ namespace Truck.Themes
     public class StyleModel
     {
         /// <summary>
-        /// filename
+        /// theme type
         /// </summary>
         [XmlIgnore]
-        private string _fileName = string.Empty;
+        private string _themeType = string.Empty;
 
         /// <summary>
         /// isenable
@@ -28,20 +28,19 @@ namespace Truck.Themes
         private string _language = string.Empty;
 
         /// <summary>
-        /// Stored in the field named _fileName; the value must be a member name of
-        /// ThemeManager.ThemeType.
+        /// The value must be a member name of ThemeManager.ThemeType.
         /// </summary>
         [XmlAttribute]
         public string ThemeType
         {
             get
             {
-                return this._fileName;
+                return this._themeType;
             }
 
             set
             {
-                this._fileName = value;
+                this._themeType = value;
             }
         }
 

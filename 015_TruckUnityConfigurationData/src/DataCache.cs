@@ -337,11 +337,9 @@ namespace Truck.Unity.Configuration.Data
                 }
                 else
                 {
-                   HostNicDto ipDto = commonData.HostNicDtos.FirstOrDefault(item => PingUnity.Instance.Ping(item.IPAddress, 200)) ??
+                    commonData.SourceNicDto = commonData.HostNicDtos.FirstOrDefault(item => PingUnity.Instance.Ping(item.IPAddress, 200)) ??
                         commonData.HostNicDtos.FirstOrDefault(item => item.IPAddress!= null &&!item.IPAddress.Equals("0.0.0.0")) ?? 
                        commonData.HostNicDtos[0];
-
-                    commonData.SourceNicDto = ipDto;
                 }
                 // The FTP info follows the NIC chosen for the device.
                 commonData.DeviceFtpInfo.IPAddress = commonData.SourceNicDto.IPAddress;

@@ -106,8 +106,7 @@ namespace Truck.Unity.Configuration.Data
         {
             if (isFullClone)
             {
-                var json = data.ToJsonInTM();
-                return json.ToObjectInTM<WizardData>();
+                return data.ToJsonInTM().ToObjectInTM<WizardData>();
             }
 
             return dataJson.ToObjectInTM<WizardData>();

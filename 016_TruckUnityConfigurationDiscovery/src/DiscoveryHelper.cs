@@ -185,29 +185,28 @@ namespace Truck.Unity.Configuration.Discovery
             {
                 // Take the first card that answers a 200 ms ping, in NIC order, not the one with
                 // the lowest latency. Each card that fails to answer adds its own wait.
-                DiscoveryHostNicDto fastestIP = deviceDto.Host.NICs
+                DiscoveryHostNicDto sourceNic = deviceDto.Host.NICs
                     .FirstOrDefault(dto =>
                         PingUnity.Instance.Ping(dto.IPAddress, 200));
-                if (fastestIP != null)
+                if (sourceNic != null)
                 {
                     isSetSourceNIC = true;
                 }
                 else
                 {
-                    DiscoveryHostNicDto nic = deviceDto.SourceNIC ??
-                                              deviceDto.Host.NICs.FirstOrDefault(dto => !dto.IPAddress.Equals("0.0.0.0")) ??
-                                              deviceDto.Host.NICs[0];
-                    fastestIP = nic;
+                    sourceNic = deviceDto.SourceNIC ??
+                                deviceDto.Host.NICs.FirstOrDefault(dto => !dto.IPAddress.Equals("0.0.0.0")) ??
+                                deviceDto.Host.NICs[0];
                 }
                 // SourceNIC is replaced with a new object rather than pointing at an entry in
                 // Host.NICs.
                 deviceDto.SourceNIC = new DiscoveryHostNicDto()
                 {
-                    IPAddress = fastestIP.IPAddress,
-                    DefaultGateway = fastestIP.DefaultGateway,
-                    FriendlyName = fastestIP.FriendlyName,
-                    MACAddress = fastestIP.MACAddress,
-                    SubNetMask = fastestIP.SubNetMask
+                    IPAddress = sourceNic.IPAddress,
+                    DefaultGateway = sourceNic.DefaultGateway,
+                    FriendlyName = sourceNic.FriendlyName,
+                    MACAddress = sourceNic.MACAddress,
+                    SubNetMask = sourceNic.SubNetMask
                 };
             }
 

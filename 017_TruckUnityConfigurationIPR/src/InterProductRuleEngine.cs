@@ -203,13 +203,12 @@ namespace Truck.Unity.Configuration.IPR
             }
             catch (Exception)
             {
-                var msg = "An error occured during the check of the unreserved connections";
                 ConfigCheckUnity.Instance.AddCheckList(new CommonMessageModel
                 {
                     DesiredUnreservedConnections = completeUnreservedconnectionsum,
                     ConfigurationPart = "Gbe",
                     Data = iprData.Data,
-                    Message = msg
+                    Message = "An error occured during the check of the unreserved connections"
                 });
             }
             return true;
@@ -625,12 +624,12 @@ namespace Truck.Unity.Configuration.IPR
                                     {
                                         try
                                         {
-                                            var uniqueValueDesc = item.Plugin.RemotePlugin.GetParameterValue(uniqueValue);
+                                            var parameterValue = item.Plugin.RemotePlugin.GetParameterValue(uniqueValue);
                                             // Empty or null values are not collected, so several
                                             // unset devices never produce a duplicate message.
-                                            if (uniqueValueDesc.IsNullOrEmpty() == false)
+                                            if (parameterValue.IsNullOrEmpty() == false)
                                             {
-                                                iprDataDic.Add(item, uniqueValueDesc);
+                                                iprDataDic.Add(item, parameterValue);
                                             }
                                         }
                                         catch (Exception ex)

@@ -53,8 +53,8 @@ namespace Truck.Unity.Configuration.IPR
             {
                 // Only NICs with both an address and a gateway are checked. Pending ModifyData
                 // values take precedence over stored ones.
-                var pairIfNetNpGtw = ((device.ModifyData ?? device).HostNicDtos ?? new List<HostNicDto>()).Where(h => !string.IsNullOrWhiteSpace(h.IPAddress) && !string.IsNullOrWhiteSpace(h.DefaultGateway)).Select(n => new { Ip1 = n.IPAddress, Ip2 = n.DefaultGateway });
-                foreach (var nw in pairIfNetNpGtw)
+                var ipGatewayPairs = ((device.ModifyData ?? device).HostNicDtos ?? new List<HostNicDto>()).Where(h => !string.IsNullOrWhiteSpace(h.IPAddress) && !string.IsNullOrWhiteSpace(h.DefaultGateway)).Select(n => new { Ip1 = n.IPAddress, Ip2 = n.DefaultGateway });
+                foreach (var nw in ipGatewayPairs)
                 {
                     if (EqualsIps(nw.Ip1, nw.Ip2))
                     {
@@ -160,11 +160,11 @@ namespace Truck.Unity.Configuration.IPR
 
                         // The MTU is read from the stored NIC with the same MACAddress, not from
                         // the pending ModifyData NIC that matched the subnet.
-                        var resultedEnumerable = objectDataToPick.HostNicDtos.Find(t => hostNicDto.MACAddress.Equals(t.MACAddress));
+                        var storedNic = objectDataToPick.HostNicDtos.Find(t => hostNicDto.MACAddress.Equals(t.MACAddress));
 
                         // "unknown" is accepted so that devices whose MTU could not be read are
                         // not flagged. Only the exact string "9000" counts as jumbo frames.
-                        if (resultedEnumerable.MTU.Equals("unknown", StringComparison.CurrentCultureIgnoreCase) || resultedEnumerable.MTU.Equals("9000"))
+                        if (storedNic.MTU.Equals("unknown", StringComparison.CurrentCultureIgnoreCase) || storedNic.MTU.Equals("9000"))
                         {
                             continue;
                         }

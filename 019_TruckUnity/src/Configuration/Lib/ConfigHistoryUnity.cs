@@ -170,15 +170,15 @@ namespace Truck.Unity.Configuration.Lib
 
             try
             {
-                var fileInfo = _filePath.ToObjectFromXmlFileInTM<ConfigFileHistory>();
+                var loadedHistory = _filePath.ToObjectFromXmlFileInTM<ConfigFileHistory>();
 
                 // Cleared only after a successful read, so a parse failure leaves the list as it
                 // was.
                 _configFileHistory.ConfigFileInfoList.Clear();
 
-                if (fileInfo != null)
+                if (loadedHistory != null)
                 {
-                    _configFileHistory.ConfigFileInfoList.AddRange(fileInfo.ConfigFileInfoList);
+                    _configFileHistory.ConfigFileInfoList.AddRange(loadedHistory.ConfigFileInfoList);
                 }
             }
             catch (Exception ex)

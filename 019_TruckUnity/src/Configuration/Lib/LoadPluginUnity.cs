@@ -360,8 +360,7 @@ namespace Truck.Unity.Configuration.Lib
             {
                 // load the plugin config file xml
                 Logger.Info("PluginLib.log", string.Format("[{0}_{1}][{2}].plugin update first level A/V setting Xml", productType, productVersion, hostName));
-                string tempFirstConfig = plugin.RemotePlugin.GetFirstLevelParameterValuesFile();
-                FormatDataCache.Instance.UpdateFirstLevelConfig(tempFirstConfig, productType);
+                FormatDataCache.Instance.UpdateFirstLevelConfig(plugin.RemotePlugin.GetFirstLevelParameterValuesFile(), productType);
             }
             catch (Exception ex)
             {

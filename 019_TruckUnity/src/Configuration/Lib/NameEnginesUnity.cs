@@ -18,20 +18,20 @@ namespace Truck.Unity.Configuration.Lib
         {
             if (!nameHashtable.ContainsKey(type))
             {
-                nameHashtable.Add(type, new List<tempClass>());
+                nameHashtable.Add(type, new List<NameSlot>());
             }
-            int temp = 1;
-            var allNames = (List<tempClass>)nameHashtable[type];
+            int freeIndex = 1;
+            var allNames = (List<NameSlot>)nameHashtable[type];
             for (int i = 1; i < 10000; i++)
             {
                 if (!allNames.Any(item => item.Index.Equals(i)))
                 {
-                    temp = i;
-                    allNames.Add(new tempClass { Index = i, IsCofirmed = false});
+                    freeIndex = i;
+                    allNames.Add(new NameSlot { Index = i, IsCofirmed = false});
                     break;
                 }
             }
-            return type.Replace(" ", "") + temp;
+            return type.Replace(" ", "") + freeIndex;
         }
 
         /// <summary>
@@ -86,18 +86,18 @@ namespace Truck.Unity.Configuration.Lib
         /// </summary>
         public static void Confirm(string type, string name)
         {
-            var remove = type.Replace(" ", "");
-            if (name.StartsWith(remove))
+            var typePrefix = type.Replace(" ", "");
+            if (name.StartsWith(typePrefix))
             {
                 // The Hashtable indexer gives null for an unknown type.
-                var itemList = (List<tempClass>)nameHashtable[type];
+                var itemList = (List<NameSlot>)nameHashtable[type];
                 if (itemList == null)
                 {
                     return;
                 }
                 foreach (var item in itemList)
                 {
-                    if (name.Replace(remove, "").Equals(item.Index.ToString(CultureInfo.InvariantCulture)))
+                    if (name.Replace(typePrefix, "").Equals(item.Index.ToString(CultureInfo.InvariantCulture)))
                     {
                         item.IsCofirmed = true;
                     }
@@ -110,7 +110,7 @@ namespace Truck.Unity.Configuration.Lib
             // Drops every name that was not confirmed, for all types.
             foreach (DictionaryEntry de in nameHashtable)
             {
-                var nameList = (List<tempClass>)de.Value;
+                var nameList = (List<NameSlot>)de.Value;
                 for (var i = 0; i < nameList.Count; i++)
                 {
                     var item = nameList[i];
@@ -127,7 +127,7 @@ namespace Truck.Unity.Configuration.Lib
         #endregion
 
         #region Public classes
-        class tempClass
+        class NameSlot
         {
             #region Public
 
