@@ -63,7 +63,7 @@ namespace Truck.Main.Wizard
 
         private ObservableCollection<Video> _videos = new ObservableCollection<Video>();
 
-        private ObservableCollection<StandardFormate> _wizardAVModels = new ObservableCollection<StandardFormate>();
+        private ObservableCollection<StandardFormate> _standardFormates = new ObservableCollection<StandardFormate>();
 
         #endregion fielder
 
@@ -171,10 +171,10 @@ namespace Truck.Main.Wizard
 
         public ObservableCollection<StandardFormate> StandardFormates
         {
-            get { return _wizardAVModels; }
+            get { return _standardFormates; }
             set
             {
-                _wizardAVModels = value;
+                _standardFormates = value;
                 RaisePropertyChanged(nameof(StandardFormates));
             }
         }
@@ -256,10 +256,10 @@ namespace Truck.Main.Wizard
                     if (Videos.Count > 0)
                     {
                         var itemFromWizardData = Videos.FirstOrDefault(a => a.ResolutionValue.Equals(WizardData.AVSettingModel.Video.Formate));
-                        var itemIndex = Videos.FirstOrDefault(a => a.ResolutionValue.Equals(SelectStandardFormate.DefaultResolutionValue));
+                        var defaultVideo = Videos.FirstOrDefault(a => a.ResolutionValue.Equals(SelectStandardFormate.DefaultResolutionValue));
                         // The default resolution is absent from its own field rate, so the whole
                         // tree is rebuilt from the format data.
-                        if (itemIndex == null)
+                        if (defaultVideo == null)
                         {
                             if (!_isSettingDefault)
                             {
@@ -267,14 +267,14 @@ namespace Truck.Main.Wizard
                                 try { SetDefault(); } finally { _isSettingDefault = false; }
                                 return;
                             }
-                            itemIndex = Videos[0];
+                            defaultVideo = Videos[0];
                         }
 
                         if (itemFromWizardData == null)
                         {
                             if (oldSelectVideo == null)
                             {
-                                SelectVideo = itemIndex;
+                                SelectVideo = defaultVideo;
                             }
                             else
                             {
@@ -295,7 +295,7 @@ namespace Truck.Main.Wizard
                                     }
                                     else
                                     {
-                                        SelectVideo = itemIndex;
+                                        SelectVideo = defaultVideo;
                                     }
                                 }
                             }
@@ -349,10 +349,10 @@ namespace Truck.Main.Wizard
                     {
                         var itemFromWizardData = CodecIntras.FirstOrDefault(x =>
                             x.CodecIntraValue.Equals(WizardData.AVSettingModel.Video.CodecIntra));
-                        var itemIndex = CodecIntras.FirstOrDefault(x =>
+                        var defaultCodeBit = CodecIntras.FirstOrDefault(x =>
                             x.CodecIntraValue.Equals(SelectVideo.DefaultCodecIntraValue));
 
-                        if (itemIndex == null)
+                        if (defaultCodeBit == null)
                         {
                             if (!_isSettingDefault)
                             {
@@ -360,14 +360,14 @@ namespace Truck.Main.Wizard
                                 try { SetDefault(); } finally { _isSettingDefault = false; }
                                 return;
                             }
-                            itemIndex = CodecIntras[0];
+                            defaultCodeBit = CodecIntras[0];
                         }
 
                         if (itemFromWizardData == null)
                         {
                             if (oldSelectCodeBit == null)
                             {
-                                SelectCodeBit = itemIndex;
+                                SelectCodeBit = defaultCodeBit;
                             }
                             else
                             {
@@ -385,7 +385,7 @@ namespace Truck.Main.Wizard
                                     }
                                     else
                                     {
-                                        SelectCodeBit = itemIndex;
+                                        SelectCodeBit = defaultCodeBit;
                                     }
                                 }
                             }
@@ -518,8 +518,7 @@ namespace Truck.Main.Wizard
                 var indexfile = Path.Combine(FileUnity.WizardConfigurationPath, "AVsettingIndex.txt");
                 if (File.Exists(indexfile))
                 {
-                    var indexstr = File.ReadAllText(indexfile);
-                    var indexModel = indexstr.ToObjectInTM<AVSettingIndex>();
+                    var indexModel = File.ReadAllText(indexfile).ToObjectInTM<AVSettingIndex>();
 
                     if (indexModel != null)
                     {
@@ -539,12 +538,12 @@ namespace Truck.Main.Wizard
                         {
                             if (StandardFormates != null && StandardFormates.Count > 0)
                             {
-                                var itemdefaultindex =
+                                var savedStandardFormate =
                                     StandardFormates.FirstOrDefault(x =>
                                         x.Frequency.Equals(indexModel.DefaultStandardFormate));
-                                if (itemdefaultindex != null)
+                                if (savedStandardFormate != null)
                                 {
-                                    SelectStandardFormate = itemdefaultindex;
+                                    SelectStandardFormate = savedStandardFormate;
                                     // Runs after the setter's own cascade and replaces its picks
                                     // with the saved resolution, codec and audio tracks. If a
                                     // saved value no longer exists in its list, the setter's
@@ -668,16 +667,16 @@ namespace Truck.Main.Wizard
                             };
                             resolution.AllowedCodecsIntra.AllowedCodecIntra.ForEach(codec =>
                             {
-                                var codecResol =
+                                var codecIntra =
                                     formatData.FirstLevelConfigurationValues.CodecsIntra.FirstOrDefault(a =>
                                         a.value.Equals(codec.value));
-                                if (codecResol != null)
+                                if (codecIntra != null)
                                 {
                                     var bit = new CodeBit
                                     {
                                         Bitrate = $"{codec.Bitrate.@default}",
                                         CodecIntraValue = codec.value,
-                                        CodecIntra = codecResol.label,
+                                        CodecIntra = codecIntra.label,
                                         MaxBit = $"{codec.Bitrate.max}",
                                         MinBit = $"{codec.Bitrate.min}"
                                     };
@@ -776,7 +775,7 @@ namespace Truck.Main.Wizard
             _lowResCodec.Clear();
             _nbmonos.Clear();
             _videos.Clear();
-            _wizardAVModels.Clear();
+            _standardFormates.Clear();
             SelectStandardFormate = null;
             SelectVideo = null;
             SelectCodeBit = null;

@@ -135,8 +135,8 @@ namespace Truck.Main.Wizard
                                                       // ethernet.LanName here is the model's default name
                                                       // before the number is appended; the comparison
                                                       // ignores case.
-                                                      var flag = Ethernets.FirstOrDefault(x => x.LanName.ToLower().Equals((ethernet.LanName + _removedNets[0].Lannum).ToLower()));
-                                                      if (flag == null)
+                                                      var sameNameEthernet = Ethernets.FirstOrDefault(x => x.LanName.ToLower().Equals((ethernet.LanName + _removedNets[0].Lannum).ToLower()));
+                                                      if (sameNameEthernet == null)
                                                       {
                                                           ethernet.Lannum = _removedNets[0].Lannum;
                                                           _removedNets.Remove(_removedNets[0]);

@@ -191,7 +191,7 @@ namespace Truck.Main.Wizard
                     else
                     {
                         // This branch runs only when no welcome window is open; canOpenWelcome is
-                        // never set true in the shown code.
+                        // set for a .tm file given at start (StartUpHelper).
                         if (canOpenWelcome)
                             MainActions.Instance.ShowWizardWelcomeAction();
                     }

@@ -484,7 +484,7 @@ namespace Truck.Main.Wizard
             //Open the main interface
             MainActions.Instance.ShowMainElementAction(true);
             ConfigurationActions.NotifyMainBusyAction(true);
-            var tk = new Thread(() =>
+            var registerThread = new Thread(() =>
             {
                 try
                 {
@@ -511,7 +511,7 @@ namespace Truck.Main.Wizard
                 }
                 loaded?.Invoke();
             }) {Priority = ThreadPriority.Highest};
-            tk.Start();
+            registerThread.Start();
         }
 
         #endregion private function

@@ -153,8 +153,8 @@ namespace Truck.Main.Wizard
                     //Import the configuration from the old configuration file
                     else if (obj.Equals("oldConfig"))
                     {
-                        var str = new StartHelper();
-                        var fileName = str.GetImportFileName();
+                        var startHelper = new StartHelper();
+                        var fileName = startHelper.GetImportFileName();
                         if (!string.IsNullOrEmpty(fileName))
                         {
                             IsExit = false;

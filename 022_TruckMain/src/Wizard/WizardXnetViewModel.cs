@@ -101,11 +101,10 @@ namespace Truck.Main.Wizard
                 var text = new XnetAdd() { Owner = WizardNum == Model.Configuration.Wizard.WizardNum.Edit ? MainActions.Instance.WizardEditWindow : MainActions.Instance.WizardWindow }.Showx();
                 // An empty or cancelled name adds nothing.
                 if (string.IsNullOrEmpty(text)) return;
-                var vm = new XnetModel()
+                ControlTemplates.Add(new XnetModel()
                 {
                     XnetName = text
-                };
-                ControlTemplates.Add(vm);
+                });
                 AddBtVisibility = ControlTemplates.Count >= 3 ? Visibility.Hidden : Visibility.Visible;
             });
 

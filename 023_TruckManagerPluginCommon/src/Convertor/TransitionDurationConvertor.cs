@@ -24,8 +24,8 @@ namespace TruckManagerPlugin.Common.Convertor
             if(!(value is TransitionDuration))
             {
                 duration = new TransitionDuration();
-                duration.Frame = 10;
-                duration.Second = 0;
+                duration.Frame = TransitionDurationHelper.DefaultFrame;
+                duration.Second = TransitionDurationHelper.DefaultSecond;
             }
 
             // Frame and Second must each lie in 0 to 59 or the DateTime constructor throws.

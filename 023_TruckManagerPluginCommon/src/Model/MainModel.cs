@@ -334,8 +334,8 @@ namespace TruckManagerPlugin.Common.Model
             // The transition is kept as the enum name text, so the default is "MIX" with a
             // duration of 0 seconds and 10 frames.
             Transitions = TransitionTypes.MIX.ToString();
-            TranDurSecond = 0;
-            TranDurFrame = 10;
+            TranDurSecond = TransitionDurationHelper.DefaultSecond;
+            TranDurFrame = TransitionDurationHelper.DefaultFrame;
 
             // Empty rather than null, so that a new model always serialises these two as strings.
             AttachServerIp = "";

@@ -77,14 +77,14 @@ namespace TruckManagerPlugin.Common.ResourceLoader
             var values = Enum.GetValues(typeof(LanguageType));
             // ToDictionary throws if two LanguageType members share the same LocalCode, or if a
             // member has no LocationAttribute.
-            var dictXml = values.Cast<LanguageType>().ToDictionary(@enum => @enum.GetCustormAttribute<LocationAttribute>().LocalCode);
+            var languageByCode = values.Cast<LanguageType>().ToDictionary(@enum => @enum.GetCustormAttribute<LocationAttribute>().LocalCode);
             Array.Clear(values,0,values.Length);
 
-            if (!dictXml.ContainsKey(nativeCode))
+            if (!languageByCode.ContainsKey(nativeCode))
             {
                 throw new LanguageNotSurportException();
             }
-            return dictXml[nativeCode];
+            return languageByCode[nativeCode];
         }
 
         private void ApplyLanguage()
@@ -235,16 +235,16 @@ namespace TruckManagerPlugin.Common.ResourceLoader
                     Encoding = Encoding.UTF8
                 };
 
-                var stringDewriter = new StringBuilder();
+                var xamlText = new StringBuilder();
                 // UTF8 is set here, but the text is written to a StringBuilder and then to the
                 // file by File.WriteAllText, which uses its own UTF-8 default.
-                var writer = XmlWriter.Create(stringDewriter, settings);
+                var writer = XmlWriter.Create(xamlText, settings);
                 //将对象（资源字典[Local Applicaiton resources]）序列化为 XAML 作者应用程序
                XamlWriter.Save(Resource, writer);
                 writer.Close();
                 // Any exception in saving is swallowed, so a failed write leaves the old file as
                 // it was with no sign of failure.
-                File.WriteAllText(filePath, stringDewriter.ToString());
+                File.WriteAllText(filePath, xamlText.ToString());
             }
             catch (Exception)
             {

@@ -17,10 +17,9 @@ namespace TruckManagerPlugin.Common.SessionEntity
         /// </summary>
         public TransitionDuration()
         {
-            // Default is 10 frames and 0 seconds, the same values as
-            // TransitionDurationHelper.DefaultFrame and DefaultSecond.
-            Frame = 10; 
-            Second = 0;
+            // Default is 10 frames and 0 seconds.
+            Frame = TransitionDurationHelper.DefaultFrame;
+            Second = TransitionDurationHelper.DefaultSecond;
         }
 
         /// <summary>
