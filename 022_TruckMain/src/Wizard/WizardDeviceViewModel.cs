@@ -581,38 +581,38 @@ namespace Truck.Main.Wizard
         }
 
         /// <summary>
-        /// Counts offline devices already listed, per category; Combo and Tool share one "pedal"
-        /// count. Each category allows at most MaxDeviceCount (30).
+        /// Counts offline devices already listed, per category; TB and MPC share one count. Each
+        /// category allows at most MaxDeviceCount (30).
         /// </summary>
         bool CanAddOfflineDevice(CommonData commonData)
         {
-            int joystickCount = 0;
-            int mouseCount = 0;
-            int pedalCount = 0;
+            int xtCount = 0;
+            int pcCount = 0;
+            int tabletCount = 0;
             foreach (WizardDeviceModel deviceModel in _userControlsDisCover.Where(wizardDeviceModel => !wizardDeviceModel.Data.IsOnline))
             {
                 if (deviceModel.DeviceType == DeviceType.XT.ToString())
                 {
-                    joystickCount++;
+                    xtCount++;
                 }
                 if (deviceModel.DeviceType == DeviceType.PC.ToString())
                 {
-                    mouseCount++;
+                    pcCount++;
                 }
                 if (deviceModel.DeviceType == DeviceType.TB.ToString() || deviceModel.DeviceType == DeviceType.MPC.ToString())
                 {
-                    pedalCount++;
+                    tabletCount++;
                 }
             }
 
             // && binds tighter than ||, so each line is one category's test.
-            if (joystickCount >= MaxDeviceCount &&
+            if (xtCount >= MaxDeviceCount &&
                 commonData.CustomDeviceType == DeviceType.XT ||
 
-                mouseCount >= MaxDeviceCount &&
+                pcCount >= MaxDeviceCount &&
                 commonData.CustomDeviceType == DeviceType.PC ||
 
-                pedalCount >= MaxDeviceCount && (commonData.CustomDeviceType == DeviceType.TB || commonData.CustomDeviceType == DeviceType.MPC))
+                tabletCount >= MaxDeviceCount && (commonData.CustomDeviceType == DeviceType.TB || commonData.CustomDeviceType == DeviceType.MPC))
             {
                 return false;
             }
