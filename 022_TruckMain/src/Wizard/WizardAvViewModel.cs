@@ -261,12 +261,7 @@ namespace Truck.Main.Wizard
                         // tree is rebuilt from the format data.
                         if (defaultVideo == null)
                         {
-                            if (!_isSettingDefault)
-                            {
-                                _isSettingDefault = true;
-                                try { SetDefault(); } finally { _isSettingDefault = false; }
-                                return;
-                            }
+                            if (TrySetDefault()) return;
                             defaultVideo = Videos[0];
                         }
 
@@ -354,12 +349,7 @@ namespace Truck.Main.Wizard
 
                         if (defaultCodeBit == null)
                         {
-                            if (!_isSettingDefault)
-                            {
-                                _isSettingDefault = true;
-                                try { SetDefault(); } finally { _isSettingDefault = false; }
-                                return;
-                            }
+                            if (TrySetDefault()) return;
                             defaultCodeBit = CodecIntras[0];
                         }
 
@@ -471,6 +461,19 @@ namespace Truck.Main.Wizard
         }
 
         public string DefaultFieldValue { get; set; }
+
+        /// <summary>
+        /// Runs SetDefault unless it is already running. False means the caller is inside that
+        /// rebuild and must fall back on its own, so a default missing from the format data
+        /// cannot recurse.
+        /// </summary>
+        private bool TrySetDefault()
+        {
+            if (_isSettingDefault) return false;
+            _isSettingDefault = true;
+            try { SetDefault(); } finally { _isSettingDefault = false; }
+            return true;
+        }
 
         /// <summary>
         /// Rebuilds the format tree and reselects the field rate: the one stored in WizardData,
