@@ -174,9 +174,8 @@ namespace Truck.Main.Wizard
             {
                 try
                 {
-                    // Here _closedAction is the window's Close, called while the window is already
-                    // closing.
-                    _closedAction();
+                    // This runs on the window's Closed event, so the window is not closed again
+                    // here: Close during closing throws and would skip the lines below.
                     if (MainActions.Instance.WelcomeWindow != null)
                     {
                         //Get the view model from the main interface
