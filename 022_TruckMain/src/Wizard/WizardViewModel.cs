@@ -475,7 +475,8 @@ namespace Truck.Main.Wizard
         /// <summary>
         /// Makes wizardData the session's data and opens the main interface. Device registration
         /// runs off the UI thread while the main window shows busy; the busy flag is cleared inside
-        /// the thread once every device is confirmed, and loaded runs at the thread's end.
+        /// the thread once every device is confirmed or registration fails, and loaded runs at the
+        /// thread's end.
         /// </summary>
         internal static void ShowWizardData(WizardData wizardData, Action loaded)
         {
@@ -508,6 +509,7 @@ namespace Truck.Main.Wizard
                 catch (Exception e)
                 {
                     Logger.Error("TruckManager.log", "Task.Factory.StartNew method error", e);
+                    ConfigurationActions.NotifyMainBusyAction(false);
                 }
                 loaded?.Invoke();
             }) {Priority = ThreadPriority.Highest};
