@@ -143,6 +143,8 @@ namespace Truck.Main.Wizard
                 {
                     if (DragDropModel == null) DragDropModel = new DragDropModel();
                     DragDropModel.LeftListBox = obj;
+                    Reg();
+                    RegEach();
                 });
             }
             #endregion
@@ -152,9 +154,9 @@ namespace Truck.Main.Wizard
         #region 拖拽相关逻辑
         private void Reg()
         {
-            // Nothing is registered until at least one right list exists. LeftListBox is read
-            // here, so the left initialized command has to run before the first right one.
-            if (DragDropModel.DragDropRights.Count <= 0) return;
+            // Nothing is registered until the left list and at least one right list exist. Both
+            // initialized commands call this, so either may run first.
+            if (DragDropModel.DragDropRights.Count <= 0 || DragDropModel.LeftListBox == null) return;
             if (!DragDropModel.IsLeftReg)
             {
                 var dpLeft = new DataProviderBase<ListBox, ListBoxItem>("dataLeft");
