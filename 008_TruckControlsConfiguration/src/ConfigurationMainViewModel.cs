@@ -992,7 +992,7 @@ namespace Truck.Controls.Configuration
                 // plugin reports a pending clear request.
                 if (DataCache.Instance.CloneSelectDatas(true)
                 .Where(d => d.CustomDeviceType == DeviceType.XT && d.Products.Any(p => p.Plugin != null && p.Plugin.RemotePlugin != null))
-                .Select(xtDevice => xtDevice.Products[0].Plugin.RemotePlugin.GetParameterValue("/status/disks/video/clearrequest").ToBoolean())
+                .Select(xtDevice => xtDevice.Products.First(p => p.Plugin != null && p.Plugin.RemotePlugin != null).Plugin.RemotePlugin.GetParameterValue("/status/disks/video/clearrequest").ToBoolean())
                 .Any(clearDiskActivatedParameterValue => clearDiskActivatedParameterValue))
                     if (!MessageBoxManager.ShowWarning("Clear disks will be performed on the multicam devices. Are you sure you want to continue?", MessageBoxButton.YesNo))
                         return;
@@ -1338,11 +1338,11 @@ namespace Truck.Controls.Configuration
 
         private string GetSelectedDeviceGuid()
         {
-            // In thumbnail mode the selected control is used, and it must not be null. In flat
-            // mode the flat selection is used.
+            // In thumbnail mode the selected control is used; with none selected no device is. In
+            // flat mode the flat selection is used.
             if (ThrumbVisibility == Visibility.Visible)
             {
-                return ((WidgetViewModelBase)_selectItemControl.DataContext).WidgetData.DeviceGuid;
+                return _selectItemControl == null ? string.Empty : ((WidgetViewModelBase)_selectItemControl.DataContext).WidgetData.DeviceGuid;
 
             }
             if (SelectedCommonData != null)
@@ -1354,12 +1354,12 @@ namespace Truck.Controls.Configuration
 
         protected static string GetDeviceNetName(CommonData device)
         {
-            // Returns an empty name for devices that are not CCDP, or that have no products.
-            // Otherwise it reads the name from the first product's plugin.
+            // Returns an empty name for devices that are not CCDP, or that have no product with a
+            // loaded plugin. Otherwise it reads the name from the first such product's plugin.
             if (device.CustomDeviceType != DeviceType.XT || device.Products == null || device.Products.Count == 0)
                 return string.Empty;
 
-            return device.Products[0].Plugin.RemotePlugin.GetParameterValue("/network/sdti/name");
+            return device.Products.FirstOrDefault(p => p.Plugin != null)?.Plugin.RemotePlugin.GetParameterValue("/network/sdti/name") ?? string.Empty;
         }
 
         /// <summary>
@@ -1827,10 +1827,10 @@ namespace Truck.Controls.Configuration
 
         private void OnErrorStateChanged(object sender, bool error)
         {
-            // An error from one widget sets the flag. A cleared error resets it to false when the
-            // flag was set, and rescans every widget's error icon when it was not. The result is
-            // then passed on as the enabled state for Apply All.
-            _errorsInWidgets = error || (!_errorsInWidgets && CollectionUserControls.Select(userControl => (WidgetViewModelBase)userControl.DataContext).Any(viewModel => viewModel.ShowErrorIcon == Visibility.Visible));
+            // An error from one widget sets the flag. A cleared error rescans every widget's error
+            // icon, so another widget's error keeps it set. The result is then passed on as the
+            // enabled state for Apply All.
+            _errorsInWidgets = error || (CollectionUserControls.Select(userControl => (WidgetViewModelBase)userControl.DataContext).Any(viewModel => viewModel.ShowErrorIcon == Visibility.Visible));
             Extension.CheckBeginInvokeOnUI(Dispatcher, new Action(() =>
             {
                 SetApplyAllIsEnabled(!_errorsInWidgets);
