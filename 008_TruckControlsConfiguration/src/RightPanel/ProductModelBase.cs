@@ -530,12 +530,14 @@ namespace Truck.Controls.Configuration.RightPanel
                     }
                     catch (Exception ex)
                     {
+                        ReloadVisibility = Visibility.Visible;
                         Logger.Error("TruckManager.log", "Device Name{" + CommonData.HostName + "} CreateView or InitData error", ex);
                     }
                 }));
             }
             catch (Exception ex)
             {
+                ReloadVisibility = Visibility.Visible;
                 Logger.Error("TruckManager.log", "Device Name{" + CommonData.HostName + "} data changed and create control error", ex);
             }
         }        
@@ -656,12 +658,10 @@ namespace Truck.Controls.Configuration.RightPanel
                         if (this.CommonData.CustomDeviceType == DeviceType.XT) //对于自定义设备
                         {
                             // For custom devices, the clear-disk request parameter is read from
-                            // the first product's plugin. This assumes Products[0] is the one that
-                            // has a plugin. The check before it only proves that some product has
-                            // one.
+                            // the first product that has a plugin.
                             if (this.CommonData.Products.Any(p => p.Plugin != null && p.Plugin.RemotePlugin != null))
                             {
-                                var parameterResult = this.CommonData.Products[0].Plugin.RemotePlugin.GetParameterValue("/status/disks/video/clearrequest");
+                                var parameterResult = this.CommonData.Products.First(p => p.Plugin != null && p.Plugin.RemotePlugin != null).Plugin.RemotePlugin.GetParameterValue("/status/disks/video/clearrequest");
                                 var clearDisks = true;
                                 if (!string.IsNullOrWhiteSpace(parameterResult) && parameterResult.ToBoolean())
                                 {
@@ -779,31 +779,39 @@ namespace Truck.Controls.Configuration.RightPanel
                             return;
                         }
 
-                        // The export runs on a worker thread, so the catch below does not see its
-                        // exceptions, and the MouseHook restart below runs before the export is
-                        // done.
+                        // The export runs on a worker thread with its own catch, and the MouseHook
+                        // restart below runs before the export is done.
                         Task.Factory.StartNew(() =>
                         {
                             var tempPath = GetTempDir();
-                            // The folder is kept for the next export by cutting the file name out
-                            // of the chosen path.
-                            ConfigHistoryUnity.ExportDataPath = saveFileSysDialog.FileName.Replace(saveFileSysDialog.SafeFileName, "");
-                            // The plugin writes a .dat file into a clean temp folder, and that
-                            // folder is then zipped into the chosen .cnf file. An empty folder
-                            // means the plugin exported nothing.
-                            Plugin.RemotePlugin.ExportConfigFile(tempPath + saveFileSysDialog.SafeFileName.Replace(".cnf", ProductConfigFileSuffix));
-                            // 压缩临时文件夹下文件到选定的路径下
-                            if (!new DirectoryInfo(tempPath).GetFiles().Any())
+                            try
                             {
-                                MessageBoxManager.ShowError("Export failed: the product plugin don't export any config files.", MessageBoxButton.OK);
+                                // The folder is kept for the next export by cutting the file name out
+                                // of the chosen path.
+                                ConfigHistoryUnity.ExportDataPath = saveFileSysDialog.FileName.Replace(saveFileSysDialog.SafeFileName, "");
+                                // The plugin writes a .dat file into a clean temp folder, and that
+                                // folder is then zipped into the chosen .cnf file. An empty folder
+                                // means the plugin exported nothing.
+                                Plugin.RemotePlugin.ExportConfigFile(tempPath + saveFileSysDialog.SafeFileName.Replace(".cnf", ProductConfigFileSuffix));
+                                // 压缩临时文件夹下文件到选定的路径下
+                                if (!new DirectoryInfo(tempPath).GetFiles().Any())
+                                {
+                                    MessageBoxManager.ShowError("Export failed: the product plugin don't export any config files.", MessageBoxButton.OK);
+                                }
+                                else
+                                {
+                                    // The dialog has confirmed overwriting an existing file.
+                                    File.Delete(saveFileSysDialog.FileName);
+                                    Extension.ZipFile(tempPath, saveFileSysDialog.FileName);
+                                }
+                                Directory.Delete(tempPath, true);
                             }
-                            else
+                            catch (Exception ex)
                             {
-                                // The dialog has confirmed overwriting an existing file.
-                                File.Delete(saveFileSysDialog.FileName);
-                                Extension.ZipFile(tempPath, saveFileSysDialog.FileName);
+                                Logger.Error("TruckManager.log", string.Format("Export command error[product]"), ex);
+                                ExceptionMessageUnity.DealWithPluginExceptionAction(Dispatcher, CommonData, ex, "ExportConfigFile");
+                                if (Directory.Exists(tempPath)) Directory.Delete(tempPath, true);
                             }
-                            Directory.Delete(tempPath, true);
                         });
                     }
                 }
@@ -836,40 +844,48 @@ namespace Truck.Controls.Configuration.RightPanel
                         {
                             return;
                         }
-                        // As with export, exceptions thrown in this task are not caught by the
-                        // outer handler.
+                        // As with export, exceptions thrown in this task are caught in the task.
                         Task.Factory.StartNew(() =>
                         {
                             var tempPath = GetTempDir();
-                            // 解压选定的文件到plugin临时文件夹中
-                            Extension.UnZipFile(openFileDialog.FileName, tempPath);
-                            var files = new DirectoryInfo(tempPath).GetFiles();
-                            if (!files.Any())
+                            try
                             {
-                                MessageBoxManager.ShowError("Import failed: Invalid product config file, the content are empty!", MessageBoxButton.OK);
-                            }
-                            else
-                            {
-                                var configFileName = string.Empty;
-                                // Only the first .dat file in the archive is imported; any others
-                                // are ignored.
-                                foreach (var info in files)
+                                // 解压选定的文件到plugin临时文件夹中
+                                Extension.UnZipFile(openFileDialog.FileName, tempPath);
+                                var files = new DirectoryInfo(tempPath).GetFiles();
+                                if (!files.Any())
                                 {
-                                    if (info.Extension == ProductConfigFileSuffix)
+                                    MessageBoxManager.ShowError("Import failed: Invalid product config file, the content are empty!", MessageBoxButton.OK);
+                                }
+                                else
+                                {
+                                    var configFileName = string.Empty;
+                                    // Only the first .dat file in the archive is imported; any others
+                                    // are ignored.
+                                    foreach (var info in files)
                                     {
-                                        configFileName = info.Name;
-                                        break;
+                                        if (info.Extension == ProductConfigFileSuffix)
+                                        {
+                                            configFileName = info.Name;
+                                            break;
+                                        }
                                     }
+                                    if (!string.IsNullOrEmpty(configFileName))
+                                    {
+                                        // 导入配置文件。在临时目录中找到相应product的文件进行导入，手动刷新
+                                        Plugin.RemotePlugin.ImportConfigFile(tempPath + configFileName, false);
+                                    }
+                                    RemotePlugin_ConfigurationChanged("ImportCommand");
+                                    Logger.Info("TruckManager.log", "Plugin import file path[" + tempPath + configFileName + "]");
                                 }
-                                if (!string.IsNullOrEmpty(configFileName))
-                                {
-                                    // 导入配置文件。在临时目录中找到相应product的文件进行导入，手动刷新
-                                    Plugin.RemotePlugin.ImportConfigFile(tempPath + configFileName, false);
-                                }
-                                RemotePlugin_ConfigurationChanged("ImportCommand");
-                                Logger.Info("TruckManager.log", "Plugin import file path[" + tempPath + configFileName + "]");
+                                Directory.Delete(tempPath, true);
                             }
-                            Directory.Delete(tempPath, true);
+                            catch (Exception ex)
+                            {
+                                Logger.Error("TruckManager.log", string.Format("Import command error[product]"), ex);
+                                ExceptionMessageUnity.DealWithPluginExceptionAction(Dispatcher, CommonData, ex, "ImportConfigFile");
+                                if (Directory.Exists(tempPath)) Directory.Delete(tempPath, true);
+                            }
                         });
                     }
                 }
@@ -1000,14 +1016,15 @@ namespace Truck.Controls.Configuration.RightPanel
         }
 
         /// <summary>
-        /// Drops references and callbacks so the remote plugin and views can be collected. Events
-        /// that arrive later find null delegates, and a later Plugin access fails in the handler's
-        /// catch.
+        /// Drops references and callbacks so the remote plugin and views can be collected. The
+        /// plugin's dispose handler is detached first, so a later crash of the plugin no longer
+        /// reaches this model; other events that arrive later find null delegates.
         /// </summary>
         public void Dispose()
         {
             try
             {
+                if (Plugin != null) Plugin.PluginDisposeHandler -= ProPlugin_PluginDisposeHandler;
                 Plugin = null;
                 CustomCommands.Clear();
                 CommonData = null;
