@@ -444,7 +444,8 @@ namespace Truck.Controls.Configuration
                     {
                         // Rebases the stored absolute path onto DataRootPath by keeping the part
                         // from "Configurations" on; for example "D:\a\Configurations\Devices\x"
-                        // becomes "Configurations\Devices\x". If "Configurations" is absent,
+                        // becomes "Configurations\Devices\x", and the plugin files are read from
+                        // the same rebased folder. If "Configurations" is absent,
                         // IndexOf gives -1, Remove throws, and only this device is skipped through
                         // the catch below.
                         var filePath = device.Path.Remove(0, device.Path.IndexOf(Dir, StringComparison.Ordinal));
@@ -488,7 +489,7 @@ namespace Truck.Controls.Configuration
                                     {
                                         try
                                         {
-                                            plugin.RemotePlugin.ImportConfigFile(Path.Combine(device.Path, item),
+                                            plugin.RemotePlugin.ImportConfigFile(Path.Combine(Path.GetDirectoryName(filePath), item),
                                                 data.IsLoadInfrastructureData);
                                         }
                                         catch (Exception e)
@@ -562,7 +563,7 @@ namespace Truck.Controls.Configuration
                                 {
                                     try
                                     {
-                                        plugin.RemotePlugin.ImportConfigFile(Path.Combine(device.Path, item),
+                                        plugin.RemotePlugin.ImportConfigFile(Path.Combine(Path.GetDirectoryName(filePath), item),
                                             data.IsLoadInfrastructureData);
                                     }
                                     catch (Exception e)
@@ -668,8 +669,9 @@ namespace Truck.Controls.Configuration
            return _deviceModificationStatusDictionary.Any(device => device.Value);
         }
         /// <summary>
-        /// Loads one device from its HostName or GUID folder. The plugin file name comes from
-        /// Products[0], so a device with no products throws, and the import is only logged.
+        /// Loads one device from its HostName or GUID folder. Each plugin imports its own
+        /// product's file; a device with no products throws at Products[0], and the import is only
+        /// logged.
         /// </summary>
         public void ImportOne(CommonData data)
         {
@@ -688,7 +690,7 @@ namespace Truck.Controls.Configuration
                     common = DataCache.Instance.GetOneSelectCacheData(common.DeviceGuid);
                     LoadPluginUnity.LoadPluginAsync(common, (plugin, product) =>
                     {
-                        plugin?.RemotePlugin.ImportConfigFile(pluginDataPath, data.IsLoadInfrastructureData);
+                        plugin?.RemotePlugin.ImportConfigFile(Path.Combine(Path.GetDirectoryName(pluginDataPath), product.ProductType + "_" + product.ProductVersion + "_plugindata.dat"), data.IsLoadInfrastructureData);
                         common.IsOnline = DiscoveryUnity.IsOnline(common.DeviceGuid);
 
                     });
