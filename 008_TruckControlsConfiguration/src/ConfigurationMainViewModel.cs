@@ -1830,7 +1830,7 @@ namespace Truck.Controls.Configuration
             // An error from one widget sets the flag. A cleared error rescans every widget's error
             // icon, so another widget's error keeps it set. The result is then passed on as the
             // enabled state for Apply All.
-            _errorsInWidgets = error || (CollectionUserControls.Select(userControl => (WidgetViewModelBase)userControl.DataContext).Any(viewModel => viewModel.ShowErrorIcon == Visibility.Visible));
+            _errorsInWidgets = error || CollectionUserControls.Select(userControl => (WidgetViewModelBase)userControl.DataContext).Any(viewModel => viewModel.ShowErrorIcon == Visibility.Visible);
             Extension.CheckBeginInvokeOnUI(Dispatcher, new Action(() =>
             {
                 SetApplyAllIsEnabled(!_errorsInWidgets);
